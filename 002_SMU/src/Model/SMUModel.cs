@@ -1,0 +1,2873 @@
+using Instrument;
+using Microsoft.Win32;
+using MvvmHelper;
+using SMU.Model.Sequence;
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Collections.Specialized;
+using System.ComponentModel;
+using System.Globalization;
+using System.Linq;
+using System.Net.Sockets;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Windows;
+using System.Windows.Media;
+using System.Xml.Serialization;
+using Utility;
+
+namespace SMU.Model
+{
+	public class SMUModel : ObservableObject
+	{
+		private InstrumentType instType;
+
+		private string instName;
+
+		private string instFullname;
+
+		private string firmware;
+
+		private GenericInstrument instSetings;
+
+		private ObservableCollection<GenericInstrument> allInstrumentSettings;
+
+		private int id;
+
+		private bool isRunning;
+
+		private bool cmdExecutionError;
+
+		private bool cmdError;
+
+		private IComsClient comsClient;
+
+		private string modeName;
+
+		private string liveMode;
+
+		private string port;
+
+		private int portNumber;
+
+		private int bufferCount;
+
+		private PortType portType;
+
+		private IManualSetupMode mode;
+
+		private ChannelNumber selectedChannel;
+
+		private ObservableCollection<Channel> channels;
+
+		protected Thread _pollLoop;
+
+		/// <summary>
+		/// Holds at most 10000 entries.
+		/// </summary>
+		protected FixedSizeConcurrentQueue<string> _messagesInDebug = new FixedSizeConcurrentQueue<string>
+		{
+			Limit = 10000
+		};
+
+		protected FixedSizeConcurrentQueue<string> _messagesESR = new FixedSizeConcurrentQueue<string>
+		{
+			Limit = 10000
+		};
+
+		private bool runningFlag;
+
+		private bool commsError;
+
+		private int errorStatus;
+
+		private string serialNumber = "";
+
+		private string model = "None";
+
+		private bool showMessages = true;
+
+		protected readonly object comsLock = new object();
+
+		[XmlIgnore]
+		public bool ShowMessages
+		{
+			get
+			{
+				return showMessages;
+			}
+			set
+			{
+				showMessages = value;
+			}
+		}
+
+		[XmlIgnore]
+		public bool ValidationRequired { get; set; }
+
+		[XmlIgnore]
+		public bool DataWaiting { get; private set; }
+
+		[XmlIgnore]
+		public bool IsConnected
+		{
+			get
+			{
+				if (comsClient != null)
+				{
+					return comsClient.IsOpen;
+				}
+				return false;
+			}
+		}
+
+		[XmlIgnore]
+		public IComsClient COMSClient => comsClient;
+
+		public string InstName
+		{
+			get
+			{
+				return instName;
+			}
+			set
+			{
+				instName = value;
+				RaisePropertyChanged("InstName");
+			}
+		}
+
+		public string InstFullname
+		{
+			get
+			{
+				return instFullname;
+			}
+			set
+			{
+				instFullname = value;
+				// Splits *IDN? as maker,model,serial,firmware. Replies with fewer than four fields
+				// leave the previous values.
+				string[] array = value.Split(',');
+				if (array.Length >= 4)
+				{
+					model = array[1];
+					serialNumber = array[2];
+					firmware = array[3];
+				}
+			}
+		}
+
+		[XmlIgnore]
+		public string SerialNumber
+		{
+			get
+			{
+				return serialNumber;
+			}
+			set
+            {
+                serialNumber = value;
+			}
+		}
+
+		[XmlIgnore]
+		public string Firmware
+		{
+			get
+			{
+				return firmware;
+			}
+			set
+			{
+				firmware = value;
+			}
+		}
+
+		[XmlIgnore]
+		public string Model
+		{
+			get
+			{
+				return model;
+			}
+			set
+			{
+				model = value;
+			}
+		}
+
+		[XmlIgnore]
+		public IManualSetupMode Mode
+		{
+			get
+			{
+				return mode;
+			}
+			// The previous mode's handler is removed so only the current mode forwards property
+			// changes.
+			set
+			{
+				if (mode != value)
+				{
+					if (mode != null)
+					{
+						mode.PropertyChanged -= Mode_PropertyChanged;
+					}
+					mode = value;
+					// Assigning null throws here after the field is already set.
+					mode.SetInstrument(InstrumentSettings);
+					mode.PropertyChanged += Mode_PropertyChanged;
+					RaisePropertyChanged("Mode");
+				}
+			}
+		}
+
+		public string Name
+		{
+			get
+			{
+				return InstName;
+			}
+			set
+			{
+				if (InstName != value)
+				{
+					InstName = value;
+					RaisePropertyChanged("Name");
+				}
+			}
+		}
+
+		private int selectedPortIndex = -1;
+
+		[XmlIgnore]
+		public int SelectedPortIndex
+		{
+			get
+			{
+				return selectedPortIndex;
+			}
+			set
+			{
+				if (selectedPortIndex != value)
+				{
+					selectedPortIndex = value;
+					RaisePropertyChanged("SelectedPortIndex");
+				}
+			}
+		}
+
+		[XmlIgnore]
+		public string LiveMode
+		{
+			get
+			{
+				return liveMode;
+			}
+			set
+			{
+				liveMode = value;
+				RaisePropertyChanged("LiveMode");
+			}
+		}
+
+		public string Fullname
+		{
+			get
+			{
+				return InstFullname;
+			}
+			set
+			{
+				if (InstFullname != value)
+				{
+					InstFullname = value;
+					RaisePropertyChanged("Fullname");
+				}
+			}
+		}
+
+		public string Port
+		{
+			get
+			{
+				if (comsClient != null)
+				{
+					return comsClient.PortName;
+				}
+				return port;
+			}
+			// The stored port can be changed only while no client exists. Afterwards the client's
+			// port name is reported.
+			set
+			{
+				if (comsClient == null)
+				{
+					port = value;
+					RaisePropertyChanged("Port");
+				}
+			}
+		}
+
+		public int PortNumber
+		{
+			get
+			{
+				if (comsClient != null && comsClient.GetType() == typeof(EthernetClient))
+				{
+					return ((EthernetClient)comsClient).PortNumber;
+				}
+				return portNumber;
+			}
+			// A LAN port number can change only while that connection is closed. Otherwise the set
+			// is ignored.
+			set
+			{
+				if (comsClient != null && comsClient.GetType() == typeof(EthernetClient))
+				{
+					EthernetClient ethernetClient = (EthernetClient)comsClient;
+					if (!ethernetClient.IsOpen)
+					{
+						ethernetClient.PortNumber = value;
+						portNumber = value;
+						RaisePropertyChanged("PortNumber");
+					}
+				}
+				else
+				{
+					portNumber = value;
+					RaisePropertyChanged("PortNumber");
+				}
+			}
+		}
+
+		public PortType PortType
+		{
+			get
+			{
+				return portType;
+			}
+			set
+			{
+				if (portType != value)
+				{
+					portType = value;
+					RaisePropertyChanged("PortType");
+				}
+			}
+		}
+
+		public InstrumentType Type
+		{
+			get
+			{
+				return instType;
+			}
+			set
+			{
+				if (instType != value)
+				{
+					instType = value;
+					RaisePropertyChanged("Type");
+					RaisePropertyChanged("InstTypeColor");
+				}
+			}
+		}
+
+		[XmlIgnore]
+		public SolidColorBrush InstTypeColor
+		{
+			get
+			{
+				switch (instType)
+				{
+				case InstrumentType.Undefined:
+					return (SolidColorBrush)new BrushConverter().ConvertFrom("#ff303030");
+				case InstrumentType.HCPS:
+					return Brushes.Yellow;
+				case InstrumentType.HVPSMini:
+					return Brushes.Purple;
+				default:
+					return Brushes.Black;
+				}
+			}
+		}
+
+		[XmlIgnore]
+		public GenericInstrument InstrumentSettings
+		{
+			get
+			{
+				return instSetings;
+			}
+			set
+			{
+				if (instSetings != value)
+				{
+					instSetings = value;
+					Type = value.Type;
+					UpdateInstrument();
+					Mode?.SetInstrument(instSetings);
+					RaisePropertyChanged("InstrumentSettings");
+				}
+			}
+		}
+
+		[XmlIgnore]
+		public ObservableCollection<GenericInstrument> AllInstrumentSettings
+		{
+			get
+			{
+				return allInstrumentSettings;
+			}
+			set
+			{
+				if (allInstrumentSettings != value)
+				{
+					allInstrumentSettings = value;
+					RaisePropertyChanged("AllInstrumentSettings");
+				}
+			}
+		}
+
+		[XmlIgnore]
+		public ChannelNumber SelectedChannel
+		{
+			get
+			{
+				return selectedChannel;
+			}
+			set
+			{
+				if (selectedChannel != value)
+				{
+					selectedChannel = value;
+					ForceUpdate();
+				}
+			}
+		}
+
+		public ObservableCollection<Channel> Channels
+		{
+			get
+			{
+				return channels;
+			}
+			set
+			{
+				channels = value;
+			}
+		}
+
+		[XmlIgnore]
+		public bool NewStepFlag { get; set; }
+
+		[XmlIgnore]
+		public FixedSizeConcurrentQueue<string> MessagesInDebug
+		{
+			get
+			{
+				return _messagesInDebug;
+			}
+			set
+			{
+				_messagesInDebug = value;
+			}
+		}
+
+		[XmlIgnore]
+		public FixedSizeConcurrentQueue<string> MessagesESR
+		{
+			get
+			{
+				return _messagesESR;
+			}
+			set
+			{
+				_messagesESR = value;
+			}
+		}
+
+		[XmlIgnore]
+		public double MaxSequenceDuration { get; private set; }
+
+		[XmlIgnore]
+		public bool Tick => false;
+
+		[XmlIgnore]
+		public bool CheckState => false;
+
+		[XmlIgnore]
+		public bool Sequence { get; private set; }
+
+		[XmlIgnore]
+		public bool UpdateSelected => false;
+
+		[XmlIgnore]
+		public int ErrorStatus
+		{
+			get
+			{
+				return errorStatus;
+			}
+			set
+			{
+				if (errorStatus != value)
+				{
+					errorStatus = value;
+				}
+			}
+		}
+
+		[XmlIgnore]
+		public bool CmdExecutionError
+		{
+			get
+			{
+				return cmdExecutionError;
+			}
+			set
+			{
+				cmdExecutionError = value;
+				RaisePropertyChanged("CmdExecutionError");
+			}
+		}
+
+		[XmlIgnore]
+		public bool CmdError
+		{
+			get
+			{
+				return cmdError;
+			}
+			set
+			{
+				cmdError = value;
+				RaisePropertyChanged("CmdError");
+			}
+		}
+
+		public int Id
+		{
+			get
+			{
+				return id;
+			}
+			set
+			{
+				id = value;
+			}
+		}
+
+		[XmlIgnore]
+		public bool IsRunning
+		{
+			get
+			{
+				return isRunning;
+			}
+			private set
+			{
+				DebugQueue.Instance.Add(DebugQueue.DiagDebugType.Communications, DebugQueue.DiagSource.PollLoop, "IsRunning", $"Set:{IsRunning}");
+				if (isRunning != value)
+				{
+					DebugQueue.Instance.Add(DebugQueue.DiagDebugType.Communications, DebugQueue.DiagSource.PollLoop, "IsRunning", "Before isRunning = value");
+					isRunning = value;
+					DebugQueue.Instance.Add(DebugQueue.DiagDebugType.Communications, DebugQueue.DiagSource.PollLoop, "IsRunning", "Before RaisePropertyChanged(nameof(IsRunning))");
+					RaisePropertyChanged("IsRunning");
+					DebugQueue.Instance.Add(DebugQueue.DiagDebugType.Communications, DebugQueue.DiagSource.PollLoop, "IsRunning", $"Set Complete:{IsRunning}");
+				}
+			}
+		}
+
+		[XmlIgnore]
+		internal bool RunningFlag => runningFlag;
+
+		[XmlIgnore]
+		public int DataPointCount => comsClient.DataPointCount;
+
+		[XmlIgnore]
+		public int BufferCount
+		{
+			get
+			{
+				return bufferCount;
+			}
+			private set
+			{
+				bufferCount = value;
+				RaisePropertyChanged("BufferCount");
+			}
+		}
+
+		[XmlIgnore]
+		public bool CommsError
+		{
+			get
+			{
+				return commsError;
+			}
+			set
+			{
+				if (commsError != value)
+				{
+					commsError = value;
+					RaisePropertyChanged("CommsError");
+				}
+			}
+		}
+
+		public SMUModel()
+		{
+			Channels = new ObservableCollection<Channel>();
+			((INotifyPropertyChanged)Channels).PropertyChanged += Channel_PropertyChanged;
+			Channels.CollectionChanged += Item_CollectionChanged;
+			modeName = "None";
+			Model = "None";
+			SerialNumber = "";
+			DataWaiting = false;
+			CommsError = false;
+		}
+
+		public SMUModel(ObservableCollection<GenericInstrument> settings)
+		{
+			Channels = new ObservableCollection<Channel>();
+			Channels.CollectionChanged += Item_CollectionChanged;
+			modeName = "None";
+			AllInstrumentSettings = settings;
+			// settings must hold at least one entry. Setting InstrumentSettings also creates the
+			// channels.
+			InstrumentSettings = settings[0];
+			Model = "None";
+			SerialNumber = "";
+			DataWaiting = false;
+			CommsError = false;
+		}
+
+		private void Mode_PropertyChanged(object sender, PropertyChangedEventArgs e)
+		{
+			RaisePropertyChanged(e.PropertyName);
+		}
+
+		public event EventHandler NewData;
+
+		internal void RaiseNewDataEvent()
+		{
+			this.NewData?.Invoke(this, new EventArgs());
+		}
+
+		public event EventHandler IsValidChanged;
+
+		internal void RaiseIsValidChangedEvent()
+		{
+			this.IsValidChanged?.Invoke(this, new EventArgs());
+		}
+
+		/// <summary>
+		/// Keeps Channel_PropertyChanged attached only to channels currently in the collection.
+		/// </summary>
+		private void Item_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
+		{
+			if (e.NewItems != null)
+			{
+				foreach (INotifyPropertyChanged newItem in e.NewItems)
+				{
+					newItem.PropertyChanged += Channel_PropertyChanged;
+				}
+			}
+			if (e.OldItems != null)
+			{
+				foreach (INotifyPropertyChanged oldItem in e.OldItems)
+				{
+					oldItem.PropertyChanged -= Channel_PropertyChanged;
+				}
+			}
+		}
+
+		/// <summary>
+		/// Only Channel senders are handled. Trip and mode flags queue a message when they become
+		/// set and request a view refresh. HV changes queue a message both ways but do not refresh.
+		/// </summary>
+		private void Channel_PropertyChanged(object sender, PropertyChangedEventArgs e)
+		{
+			if (sender.GetType() != typeof(Channel))
+			{
+				return;
+			}
+			Channel channel = (Channel)sender;
+			bool flag = false;
+			switch (e.PropertyName)
+			{
+			case "IsCVChanged":
+				if (channel.IsCV)
+				{
+					AddMessageToESR("Entered CV mode.");
+				}
+				flag = true;
+				break;
+			case "IsCLVChanged":
+				if (channel.IsCLV)
+				{
+					AddMessageToESR("Entered CLV mode.");
+				}
+				flag = true;
+				break;
+			case "IsLVTripChanged":
+				if (channel.IsLVTrip)
+				{
+					AddMessageToESR("LVTRIP trip detected.");
+				}
+				flag = true;
+				break;
+			case "IsCCChanged":
+				if (channel.IsCC)
+				{
+					AddMessageToESR("Entered CC mode.");
+				}
+				flag = true;
+				break;
+			case "IsOVPChanged":
+				if (channel.IsOVP)
+				{
+					AddMessageToESR("OVP trip detected.");
+				}
+				flag = true;
+				break;
+			case "IsOCPChanged":
+				if (channel.IsOCP)
+				{
+					AddMessageToESR("OCP trip detected.");
+				}
+				flag = true;
+				break;
+			case "IsOPPChanged":
+				if (channel.IsOPP)
+				{
+					AddMessageToESR("OPP trip detected.");
+				}
+				flag = true;
+				break;
+			case "IsOTPChanged":
+				if (channel.IsOTP)
+				{
+					AddMessageToESR("OTP trip detected.");
+				}
+				flag = true;
+				break;
+			case "IsHWTripChanged":
+				if (channel.IsHWTrip)
+				{
+					AddMessageToESR("HW trip detected.");
+				}
+				flag = true;
+				break;
+			case "IsVDropOutChanged":
+				if (channel.IsVDropOut)
+				{
+					AddMessageToESR("V Dropout active.");
+				}
+				flag = true;
+				break;
+			case "IsPowerFlexChanged":
+				if (channel.IsPowerFlex)
+				{
+					AddMessageToESR("PFX limit active.");
+				}
+				flag = true;
+				break;
+			case "IsOverloadOhmsChanged":
+				flag = true;
+				break;
+			case "IsHVChanged":
+				if (channel.IsHV)
+				{
+					AddMessageToESR("Entered HV mode.");
+				}
+				else
+				{
+					AddMessageToESR("Entered LV mode.");
+				}
+				break;
+			}
+			if (flag)
+			{
+				RaisePropertyChanged("UpdateSelected");
+			}
+		}
+
+		/// <summary>
+		/// Like the InstrumentSettings setter, but it returns the mode's reply from SetInstrument.
+		/// Empty when unchanged or when no mode is set.
+		/// </summary>
+		public string SetInstrument(GenericInstrument settings)
+		{
+			string text = "";
+			if (instSetings != settings)
+			{
+				instSetings = settings;
+				Type = settings.Type;
+				UpdateInstrument();
+				if (Mode != null)
+				{
+					text = Mode.SetInstrument(instSetings);
+				}
+				RaisePropertyChanged("InstrumentSettings");
+			}
+			return text;
+		}
+
+		/// <summary>
+		/// Unknown mode replies fail the dictionary lookup and end up in the general handler,
+		/// setting CommsError.
+		/// </summary>
+		public void QueryLiveMode(int chanNum)
+		{
+			try
+			{
+				string text = InstrumentSettings.ModeQueryCommand + "\n";
+				DebugQueue.Instance.Add(DebugQueue.DiagDebugType.Communications, DebugQueue.DiagSource.PollLoop, "QueryLiveMode", "Tx " + text);
+				modeName = SendQueryLocked(text).Trim();
+				Dictionary<string, CHNL_MODE> modesDictionary = TopLevelModel.Instance.GetModesDictionary(true);
+				Channels[chanNum - 1].LiveMode = modesDictionary[modeName];
+			}
+			catch (SocketException ex)
+			{
+				HandleSocketException(ex, "QueryLiveMode");
+			}
+			catch (Exception ex2)
+			{
+				DebugQueue.Instance.Add(DebugQueue.DiagDebugType.Communications, DebugQueue.DiagSource.PollLoop, "QueryLiveMode", "General Exception: " + ex2.Message);
+				CommsError = true;
+			}
+		}
+
+		public void QueryLookup(string mode, int chanNum)
+		{
+			Channels[chanNum - 1].LookUp = InstrumentSettings.GetLookup(mode);
+		}
+
+		/// <summary>
+		/// Channels are rebuilt only when the count differs from the instrument settings.
+		/// Same-count changes keep the existing channels and their lookups.
+		/// </summary>
+		public void UpdateInstrument()
+		{
+			if (Channels.Count != InstrumentSettings.NumChannels)
+			{
+				Channels.Clear();
+				LookUp lookup = InstrumentSettings.GetLookup(modeName);
+				for (int i = 1; i <= InstrumentSettings.NumChannels; i++)
+				{
+					Channel channel = new Channel(i, lookup);
+					channels.Add(channel);
+				}
+				ForceUpdate();
+			}
+		}
+
+		internal void ForceUpdate()
+		{
+			RaisePropertyChanged("UpdateSelected");
+		}
+
+		public bool IsBadConnection(int chanNum)
+		{
+			return IsBadConnection();
+		}
+
+		public bool IsBadConnection()
+		{
+			if (comsClient == null)
+			{
+				return true;
+			}
+			return !comsClient.IsOpen;
+		}
+
+		internal void SetChannelIsOn(int chanNum, bool value)
+		{
+			try
+			{
+				if (IsBadConnection(chanNum))
+				{
+					return;
+				}
+				string text;
+				int num = 0;
+				if (value)
+				{
+					num = 1;
+				}
+				if (InstrumentSettings.SendChannel)
+				{
+					text = string.Format(InstrumentSettings.ToggleChannelCommand, chanNum, num);
+				}
+				else
+				{
+					text = string.Format(InstrumentSettings.ToggleChannelCommand, num);
+				}
+				SendCommand(text);
+				QueryChannelIsOn(chanNum);
+			}
+			catch (SocketException ex)
+			{
+				HandleSocketException(ex, "setChannelIsOn");
+			}
+			catch (Exception ex2)
+			{
+				DebugQueue.Instance.Add(DebugQueue.DiagDebugType.Communications, DebugQueue.DiagSource.PollLoop, "setChannelIsOn", "General Exception: " + ex2.Message);
+				CommsError = true;
+			}
+		}
+
+		internal bool GetChannelIsOn(int chanNum)
+		{
+// Channel numbers are 1-based. Out-of-range numbers return false instead of throwing.
+int idx = chanNum - 1;
+if (idx < 0 || idx >= Channels.Count)
+    return false;
+
+return Channels[idx].IsOn;
+
+		}
+
+		internal bool QueryChannelIsOn(int chanNum)
+		{
+			bool flag = false;
+			try
+			{
+				if (IsBadConnection(chanNum))
+				{
+					return false;
+				}
+				string text;
+				if (InstrumentSettings.SendChannel)
+				{
+					text = string.Format(InstrumentSettings.ToggleChannelCommand, chanNum, " ");
+				}
+				else
+				{
+					text = string.Format(InstrumentSettings.ToggleChannelCommand, " ");
+				}
+				// The value slot is filled with a space so trimming leaves the bare command. For
+				// example "OUTP1 1" becomes "OUTP1?" when formatted with " ".
+				text = text.Trim() + "?";
+				// Any reply containing the character '1' counts as on.
+				flag = SendQueryLocked(text).Contains("1");
+				Channels[chanNum - 1].IsOn = flag;
+			}
+			catch (SocketException ex)
+			{
+				HandleSocketException(ex, "queryChannelIsOn");
+			}
+			catch (Exception ex2)
+			{
+				DebugQueue.Instance.Add(DebugQueue.DiagDebugType.Communications, DebugQueue.DiagSource.PollLoop, "queryChannelIsOn", "General Exception: " + ex2.Message);
+				CommsError = true;
+			}
+			return flag;
+		}
+
+		internal bool HasOpAll()
+		{
+			return InstrumentSettings.HasOpall;
+		}
+
+		internal void SetOpAll(bool value)
+		{
+			try
+			{
+				if (InstrumentSettings.HasOpall)
+				{
+					int num = 0;
+					if (value)
+					{
+						num = 1;
+					}
+					string command = string.Format(InstrumentSettings.OpAllCommand, num);
+					SendCommand(command);
+					// After OPALL, every channel's on state is read back rather than assumed.
+					for (int i = 1; i <= Channels.Count; i++)
+					{
+						QueryChannelIsOn(i);
+					}
+				}
+			}
+			catch (SocketException ex)
+			{
+				HandleSocketException(ex, "SetOpAll");
+			}
+			catch (Exception ex2)
+			{
+				DebugQueue.Instance.Add(DebugQueue.DiagDebugType.Communications, DebugQueue.DiagSource.PollLoop, "SetOpAll", "General Exception: " + ex2.Message);
+				CommsError = true;
+			}
+		}
+
+		public void RunStop(bool run)
+		{
+			try
+			{
+				int num = 0;
+				if (run)
+				{
+					num = 1;
+				}
+				string command = $"OUTPut:STATe {num}";
+				SendCommand(command);
+			}
+			catch (SocketException ex)
+			{
+				HandleSocketException(ex, "RunStop");
+			}
+			catch (Exception ex2)
+			{
+				DebugQueue.Instance.Add(DebugQueue.DiagDebugType.Communications, DebugQueue.DiagSource.PollLoop, "RunStop", "General Exception: " + ex2.Message);
+				CommsError = true;
+			}
+		}
+
+		/// <summary>
+		/// Only checks that channels exist. chanNum is assumed to be 1-based and in range.
+		/// </summary>
+		internal string GetLevelShape(int chanNum)
+		{
+			if (Channels.Count > 0)
+			{
+				return Channels[chanNum - 1].LevelShape;
+			}
+			return "";
+		}
+
+		internal string GetLiveMode(int chanNum)
+		{
+			if (Channels.Count > 0)
+			{
+				return Helpers.GetStringValue(Channels[chanNum - 1].LiveMode);
+			}
+			return "";
+		}
+
+		internal string GetVoltageMode(int chanNum)
+		{
+			if (Channels.Count > 0)
+			{
+				return Channels[chanNum - 1].VoltageMode;
+			}
+			return "";
+		}
+
+		internal IMath GetMath(int chanNum)
+		{
+			if (Channels.Count > 0)
+			{
+				return Channels[chanNum - 1].Math;
+			}
+			return null;
+		}
+
+		internal double GetPrimary(int chanNum)
+		{
+			if (chanNum > 0 && chanNum <= Channels.Count)
+			{
+				return Channels[chanNum - 1].PrimaryValue;
+			}
+			return 0.0;
+		}
+
+		internal string GetPrimaryUnit(int chanNum)
+		{
+			if (chanNum > 0 && chanNum <= Channels.Count)
+			{
+				return Channels[chanNum - 1].PrimaryUnit;
+			}
+			return "";
+		}
+
+		internal MeasurementType GetPrimaryMeasurement(int chanNum)
+		{
+			if (chanNum > 0 && chanNum <= Channels.Count)
+			{
+				return Channels[chanNum - 1].PrimaryMeasurement;
+			}
+			return MeasurementType.Voltage;
+		}
+
+		internal void QueryPrimaryMeasurement(int chanNum)
+		{
+			if (Channels[chanNum - 1].OffState.GetType() != typeof(OffStateMeasOff))
+			{
+				string text = "";
+				if (InstrumentSettings.SendChannel)
+				{
+					text = $"{chanNum}";
+				}
+				LookUp lookUp = Channels[chanNum - 1].LookUp;
+				// ModeCmdHeader carries a "[c]" placeholder. It gets the channel number only when
+				// the instrument addresses channels; otherwise it is removed.
+				string command = lookUp.ModeCmdHeader.Replace("[c]", text) + "MEASure:PRIMary?";
+				string stringValue = SendQueryLocked(command).Trim();
+				Channels[chanNum - 1].PrimaryUnit = lookUp.GetUnit(stringValue);
+				Channels[chanNum - 1].PrimaryMeasurement = GetMeasurement(stringValue);
+			}
+		}
+
+		/// <summary>
+		/// Picks the first enum value whose string starts with the reply, so a short reply such as
+		/// "V" matches the first name with that prefix. Voltage is returned if none match.
+		/// </summary>
+		private MeasurementType GetMeasurement(string stringValue)
+		{
+			foreach (MeasurementType item in Enum.GetValues(typeof(MeasurementType)).Cast<MeasurementType>().ToList())
+			{
+				if (Helpers.GetStringValue(item).StartsWith(stringValue))
+				{
+					return item;
+				}
+			}
+			return MeasurementType.Voltage;
+		}
+
+		internal void QueryHVState(int chanNum)
+		{
+			try
+			{
+				string text = "";
+				string text2 = "SYSTEM:MODE:HV:STATe?\n";
+				text = SendQueryLocked(text2).Trim();
+				Channels[chanNum - 1].IsHV = text == "1";
+			}
+			catch (SocketException ex)
+			{
+				HandleSocketException(ex, "QueryHVState");
+			}
+			catch (Exception ex2)
+			{
+				DebugQueue.Instance.Add(DebugQueue.DiagDebugType.Communications, DebugQueue.DiagSource.PollLoop, "QueryHVState", "General Exception: " + ex2.Message);
+				CommsError = true;
+			}
+		}
+
+		internal void QueryOffState(int chanNum)
+		{
+			try
+			{
+				string text = "";
+				if (InstrumentSettings.SendChannel)
+				{
+					text = $"{chanNum}";
+				}
+				string command = Channels[chanNum - 1].LookUp.ModeCmdHeader.Replace("[c]", text) + "OUTput:OFF:MODE?";
+				string text3 = "";
+				text3 = SendQueryLocked(command).Trim();
+				Channel channel = Channels[chanNum - 1];
+				IOffState offState;
+				switch (text3)
+				{
+				case "OPEN":
+					offState = new OpenOffState();
+					break;
+				case "HIZ":
+					offState = new HiZOffState();
+					break;
+				case "LIMCURR":
+					offState = new ZeroV100uAOffState();
+					break;
+				case "ZERO":
+					offState = new ZeroOffState();
+					break;
+				default:
+					offState = null;
+					break;
+				}
+				channel.OffState = offState;
+			}
+			catch (SocketException ex)
+			{
+				HandleSocketException(ex, "QueryOffState");
+			}
+			catch (Exception ex2)
+			{
+				DebugQueue.Instance.Add(DebugQueue.DiagDebugType.Communications, DebugQueue.DiagSource.PollLoop, "QueryHVState", "General Exception: " + ex2.Message);
+				CommsError = true;
+			}
+		}
+
+		internal void QueryLevelMode(int chanNum)
+		{
+			try
+			{
+				string text = "";
+				if (InstrumentSettings.SendChannel)
+				{
+					text = $"{chanNum}";
+				}
+				LookUp lookUp = Channels[chanNum - 1].LookUp;
+				if (lookUp.HasOutput)
+				{
+					string command = lookUp.ModeCmdHeader.Replace("[c]", text) + lookUp.ModeCmd + "?";
+					string text3 = "";
+					text3 = SendQueryLocked(command).Trim();
+					Channels[chanNum - 1].LevelMode = lookUp.GetLevel(text3).Mode;
+				}
+				else
+				{
+					Channels[chanNum - 1].LevelMode = "None";
+				}
+			}
+			catch (SocketException ex)
+			{
+				HandleSocketException(ex, "QueryLevelMode");
+			}
+			catch (Exception ex2)
+			{
+				DebugQueue.Instance.Add(DebugQueue.DiagDebugType.Communications, DebugQueue.DiagSource.PollLoop, "QueryLevelMode", "General Exception: " + ex2.Message);
+				CommsError = true;
+			}
+		}
+
+		internal string GetLevelUnit(int chanNum)
+		{
+			LookUp lookUp = Channels[chanNum - 1].LookUp;
+			LevelLookup level = lookUp.GetLevel(Channels[chanNum - 1].LevelMode);
+			if (level != null && level.HasLevel)
+			{
+				return lookUp.LevelUnit;
+			}
+			return "";
+		}
+
+		internal void SetLevel(int chanNum, double value)
+		{
+			try
+			{
+				if (IsBadConnection(chanNum))
+				{
+					return;
+				}
+				string command;
+				if (InstrumentSettings.SendChannel)
+				{
+					command = string.Format(InstrumentSettings.SoftKeyOne.Command, chanNum, value);
+				}
+				else
+				{
+					command = string.Format(InstrumentSettings.SoftKeyOne.Command, value);
+				}
+				SendCommand(command);
+				Channels[chanNum - 1].SetLevel1 = QueryLevel(chanNum);
+			}
+			catch (SocketException ex)
+			{
+				HandleSocketException(ex, "SetLevel");
+			}
+			catch (Exception ex2)
+			{
+				DebugQueue.Instance.Add(DebugQueue.DiagDebugType.Communications, DebugQueue.DiagSource.PollLoop, "SetLevel", "General Exception: " + ex2.Message);
+				CommsError = true;
+			}
+		}
+
+		internal string GetSourceName(int chanNum)
+		{
+int idx = chanNum - 1;
+if (idx < 0 || idx >= Channels.Count)
+    return "Source";
+
+return Channels[idx].SourceName;
+
+		}
+
+		internal string GetLimitName(int chanNum)
+		{
+int idx = chanNum - 1;
+if (idx < 0 || idx >= Channels.Count)
+    return "Limit";
+
+return Channels[idx].LimitName;
+
+		}
+
+		internal double GetLevel1(int chanNum)
+		{
+int idx = chanNum - 1;
+if (idx < 0 || idx >= Channels.Count)
+    return 0.0;
+
+return Channels[idx].SetLevel1;
+
+		}
+
+		internal double GetLevel2(int chanNum)
+		{
+int idx = chanNum - 1;
+if (idx < 0 || idx >= Channels.Count)
+    return 0.0;
+
+return Channels[idx].SetLevel2;
+
+		}
+
+		internal bool HasOutput(int chanNum)
+		{
+			if (Channels.Count > 0)
+			{
+				LookUp lookUp = Channels[chanNum - 1].LookUp;
+				if (lookUp != null)
+				{
+					return lookUp.HasOutput;
+				}
+			}
+			return false;
+		}
+
+		internal bool HasLevel(int chanNum)
+		{
+			if (Channels.Count > 0)
+			{
+				LevelLookup level = Channels[chanNum - 1].LookUp.GetLevel(Channels[chanNum - 1].LevelMode);
+				if (level != null)
+				{
+					return level.HasLevel;
+				}
+			}
+			return false;
+		}
+
+		internal double QueryLevel(int chanNum)
+		{
+			try
+			{
+				LookUp lookUp = Channels[chanNum - 1].LookUp;
+				LevelLookup level = Channels[chanNum - 1].GetLevelLookup();
+				if (level != null && level.HasLevel)
+				{
+					if (IsBadConnection(chanNum))
+					{
+						return 0.0;
+					}
+					string text = "";
+					if (InstrumentSettings.SendChannel)
+					{
+						text = $"{chanNum}";
+					}
+					string command = lookUp.ModeCmdHeader.Replace("[c]", text) + level.LevelCmd + "?";
+					string text3 = SendQueryLocked(command).Trim();
+					DebugQueue.Instance.Add(DebugQueue.DiagDebugType.Communications, DebugQueue.DiagSource.PollLoop, "GetLevel", comsClient.PortName + " : " + text3);
+					if (!double.TryParse(text3, NumberStyles.Any, CultureInfo.InvariantCulture, out var result))
+					{
+						result = 0.0;
+					}
+					Channels[chanNum - 1].SetLevel1 = result;
+					// A second level is queried only when the level lookup defines Level2Cmd.
+					// Unparsable replies store 0.
+					if (level.Level2Cmd != "")
+					{
+						command = lookUp.ModeCmdHeader.Replace("[c]", text) + level.Level2Cmd + "?";
+						text3 = SendQueryLocked(command).Trim();
+						DebugQueue.Instance.Add(DebugQueue.DiagDebugType.Communications, DebugQueue.DiagSource.PollLoop, "GetLevel2", comsClient.PortName + " : " + text3);
+						if (!double.TryParse(text3, NumberStyles.Any, CultureInfo.InvariantCulture, out var result2))
+						{
+							result2 = 0.0;
+						}
+						Channels[chanNum - 1].SetLevel2 = result2;
+					}
+					return result;
+				}
+			}
+			catch (SocketException ex)
+			{
+				HandleSocketException(ex, "QueryLevel");
+			}
+			catch (Exception ex2)
+			{
+				DebugQueue.Instance.Add(DebugQueue.DiagDebugType.Communications, DebugQueue.DiagSource.PollLoop, "QueryLevel", "General Exception: " + ex2.Message);
+				CommsError = true;
+			}
+			return 0.0;
+		}
+
+		internal bool HasSecondaryMeasurement(int chanNum)
+		{
+			if (Channels.Count > 0)
+			{
+				return Channels[chanNum - 1].LookUp.HasSecondary;
+			}
+			return false;
+		}
+
+		internal double GetSecondary(int chanNum)
+		{
+			if (chanNum > 0 && chanNum <= Channels.Count)
+			{
+				return Channels[chanNum - 1].SecondaryValue;
+			}
+			return 0.0;
+		}
+
+		internal string GetSecondaryUnit(int chanNum)
+		{
+			if (chanNum > 0 && chanNum <= Channels.Count)
+			{
+				return Channels[chanNum - 1].SecondaryUnit;
+			}
+			return "";
+		}
+
+		internal bool GetCanShowOffMeasurements(int chanNum)
+		{
+			if (chanNum > 0 && chanNum <= Channels.Count)
+			{
+				return Channels[chanNum - 1].CanShowOffMeasurements;
+			}
+			return false;
+		}
+
+		internal void QuerySecondaryMeasurement(int chanNum)
+		{
+			string text = "";
+			if (Channels[chanNum - 1].OffState.GetType() != typeof(OffStateMeasOff))
+			{
+				if (InstrumentSettings.SendChannel)
+				{
+					text = $"{chanNum}";
+				}
+				LookUp lookUp = Channels[chanNum - 1].LookUp;
+				if (lookUp != null && lookUp.HasSecondary)
+				{
+					string command = lookUp.ModeCmdHeader.Replace("[c]", text) + "MEASure:SECondary?";
+					string index = SendQueryLocked(command).Trim();
+					Channels[chanNum - 1].SecondaryUnit = lookUp.GetUnit(index);
+				}
+			}
+		}
+
+		internal string GetLimitUnit(int chanNum)
+		{
+			LookUp lookUp = Channels[chanNum - 1].LookUp;
+			if (lookUp.HasLimit)
+			{
+				return lookUp.LimitUnit;
+			}
+			return "";
+		}
+
+		/// <summary>
+		/// The command is built under the lock but sent afterwards. SendCommand and QueryLimit take
+		/// the lock themselves.
+		/// </summary>
+		internal void SetLimit(int chanNum, double value)
+		{
+			string text = "";
+			lock (comsLock)
+			{
+				try
+				{
+					if (IsBadConnection(chanNum))
+					{
+						return;
+					}
+					if (InstrumentSettings.SendChannel)
+					{
+						text = string.Format(InstrumentSettings.SoftKeyTwo.Command, chanNum, value);
+					}
+					else
+					{
+						text = string.Format(InstrumentSettings.SoftKeyTwo.Command, value);
+					}
+				}
+				catch (SocketException sock)
+				{
+					HandleSocketException(sock, "SetLimit");
+				}
+				catch (Exception ex)
+				{
+					DebugQueue.Instance.Add(DebugQueue.DiagDebugType.Communications, DebugQueue.DiagSource.PollLoop, "SetLimit", "General Exception: " + ex.Message);
+					CommsError = true;
+				}
+			}
+			if (text != "")
+			{
+				SendCommand(text);
+			}
+			// The readback from the instrument, not the requested value, becomes the stored limit.
+			Channels[chanNum - 1].SetLimit = QueryLimit(chanNum);
+		}
+
+		/// <summary>
+		/// Logs the error and reopens the link by closing and opening the client. With no client,
+		/// the poll loop is stopped. Errors while reconnecting are swallowed after a 50 ms pause.
+		/// </summary>
+		private void HandleSocketException(SocketException sock, string methodName)
+		{
+			try
+			{
+				DebugQueue.Instance.Add(DebugQueue.DiagDebugType.Communications, DebugQueue.DiagSource.PollLoop, methodName, "Network Exception: " + sock.Message);
+				CommsError = true;
+				if (comsClient == null)
+				{
+					runningFlag = false;
+					CommsError = false;
+				}
+				else
+				{
+					if (comsClient.IsOpen)
+					{
+						comsClient.Close();
+					}
+					comsClient.Open();
+				}
+			}
+			catch
+			{
+				Thread.Sleep(50);
+			}
+		}
+
+		/// <summary>
+		/// Same as the overload above, but it logs only when the message differs from the last one,
+		/// so a repeating fault is logged once.
+		/// </summary>
+		private void HandleSocketException(SocketException sock, string methodName, ref string lastExceptionMessage)
+		{
+			try
+			{
+				if (lastExceptionMessage != sock.Message)
+				{
+					lastExceptionMessage = sock.Message;
+					DebugQueue.Instance.Add(DebugQueue.DiagDebugType.Communications, DebugQueue.DiagSource.PollLoop, methodName, "Network Exception: " + sock.Message);
+				}
+				CommsError = true;
+				if (comsClient == null)
+				{
+					runningFlag = false;
+					CommsError = false;
+				}
+				else
+				{
+					if (comsClient.IsOpen)
+					{
+						comsClient.Close();
+					}
+					comsClient.Open();
+				}
+			}
+			catch
+			{
+				Thread.Sleep(50);
+			}
+		}
+
+		internal double GetLimit(int chanNum)
+		{
+int idx = chanNum - 1;
+if (idx < 0 || idx >= Channels.Count)
+    return 0.0;
+
+return Channels[idx].SetLimit;
+
+		}
+
+		internal double QueryLimit(int chanNum)
+		{
+			LookUp lookUp = Channels[chanNum - 1].LookUp;
+			if (lookUp.HasLimit)
+			{
+				if (IsBadConnection(chanNum))
+				{
+					return 0.0;
+				}
+				string text = "";
+				if (InstrumentSettings.SendChannel)
+				{
+					text = $"{chanNum}";
+				}
+				string command = lookUp.ModeCmdHeader.Replace("[c]", text) + lookUp.LimitCmd + "?";
+				string text3 = SendQueryLocked(command).Trim();
+				DebugQueue.Instance.Add(DebugQueue.DiagDebugType.Communications, DebugQueue.DiagSource.PollLoop, "QueryLimit", comsClient.PortName + " : " + text3);
+				if (!double.TryParse(text3, NumberStyles.Any, CultureInfo.InvariantCulture, out var result))
+				{
+					result = 0.0;
+				}
+				Channels[chanNum - 1].SetLimit = result;
+				return result;
+			}
+			return 0.0;
+		}
+
+		internal bool HasLimit(int chanNum)
+		{
+			if (Channels.Count > 0)
+			{
+				LookUp lookUp = Channels[chanNum - 1].LookUp;
+				if (lookUp != null)
+				{
+					return lookUp.HasLimit;
+				}
+			}
+			return false;
+		}
+
+		internal string GetMathTypeText(int chanNum)
+		{
+			if (Channels[chanNum - 1].Math != null && Channels[chanNum - 1].Math.GetType() != typeof(MathNone))
+			{
+				return " Math:" + Channels[chanNum - 1].Math.Name + " " + Channels[chanNum - 1].Math.ReferenceText;
+			}
+			return "";
+		}
+
+		internal void QueryMath(int chanNum)
+		{
+			LookUp lookUp = Channels[chanNum - 1].LookUp;
+			if (!IsBadConnection(chanNum))
+			{
+				string text = "";
+				if (InstrumentSettings.SendChannel)
+				{
+					text = $"{chanNum}";
+				}
+				string text2 = lookUp.ModeCmdHeader.Replace("[c]", text);
+				string command = text2 + "CALC:MATH:TYPE?";
+				string text4 = SendQueryLocked(command).Trim();
+				DebugQueue.Instance.Add(DebugQueue.DiagDebugType.Communications, DebugQueue.DiagSource.PollLoop, "QueryMathType", comsClient.PortName + " : " + text4);
+				// Unrecognised math types, including an empty reply, fall back to MathNone. The
+				// short and long SCPI spellings are both accepted.
+				switch (text4)
+				{
+				default:
+					Channels[chanNum - 1].Math = new MathNone(Channels[chanNum - 1].PrimaryMeasurement, instSetings);
+					break;
+				case "DEViation":
+				case "DEV":
+				{
+					command = text2 + "CALC:MATH:REF?";
+					text4 = SendQueryLocked(command).Trim();
+					DebugQueue.Instance.Add(DebugQueue.DiagDebugType.Communications, DebugQueue.DiagSource.PollLoop, "QueryMathReference", comsClient.PortName + " : " + text4);
+					if (!double.TryParse(text4, NumberStyles.Any, CultureInfo.InvariantCulture, out var result))
+					{
+						result = 0.0;
+					}
+					Channels[chanNum - 1].Math = new MathDeviation(Channels[chanNum - 1].PrimaryMeasurement, new MultiplierNone(), result, instSetings, Channels[chanNum - 1].LiveMode, new CurrentRangeAuto(Channels[chanNum - 1].LiveMode), new VoltageRangeAuto(instSetings));
+					break;
+				}
+				case "DEVP":
+				case "DEVPct":
+				{
+					command = text2 + "CALC:MATH:REF?";
+					text4 = SendQueryLocked(command).Trim();
+					DebugQueue.Instance.Add(DebugQueue.DiagDebugType.Communications, DebugQueue.DiagSource.PollLoop, "QueryMathReference", comsClient.PortName + " : " + text4);
+					if (!double.TryParse(text4, NumberStyles.Any, CultureInfo.InvariantCulture, out var result2))
+					{
+						result2 = 0.0;
+					}
+					Channels[chanNum - 1].Math = new MathPercentDeviation(Channels[chanNum - 1].PrimaryMeasurement, new MultiplierNone(), result2, instSetings, Channels[chanNum - 1].LiveMode, new CurrentRangeAuto(Channels[chanNum - 1].LiveMode), new VoltageRangeAuto(instSetings));
+					break;
+				}
+				case "RATP":
+				case "RATPct":
+				{
+					command = text2 + "CALC:MATH:REF?";
+					text4 = SendQueryLocked(command).Trim();
+					DebugQueue.Instance.Add(DebugQueue.DiagDebugType.Communications, DebugQueue.DiagSource.PollLoop, "QueryMathReference", comsClient.PortName + " : " + text4);
+					if (!double.TryParse(text4, NumberStyles.Any, CultureInfo.InvariantCulture, out var result3))
+					{
+						result3 = 0.0;
+					}
+					Channels[chanNum - 1].Math = new MathPercentRatio(Channels[chanNum - 1].PrimaryMeasurement, new MultiplierNone(), result3, instSetings, Channels[chanNum - 1].LiveMode, new CurrentRangeAuto(Channels[chanNum - 1].LiveMode), new VoltageRangeAuto(instSetings));
+					break;
+				}
+				case "MXPB":
+				{
+					command = text2 + "CALC:MATH:MXPB:MTER?";
+					text4 = SendQueryLocked(command).Trim();
+					DebugQueue.Instance.Add(DebugQueue.DiagDebugType.Communications, DebugQueue.DiagSource.PollLoop, "QueryMathMTerm", comsClient.PortName + " : " + text4);
+					if (!double.TryParse(text4, NumberStyles.Any, CultureInfo.InvariantCulture, out var result4))
+					{
+						result4 = 0.0;
+					}
+					command = text2 + "CALC:MATH:MXPB:BTER?";
+					text4 = SendQueryLocked(command).Trim();
+					DebugQueue.Instance.Add(DebugQueue.DiagDebugType.Communications, DebugQueue.DiagSource.PollLoop, "QueryMathBTerm", comsClient.PortName + " : " + text4);
+					if (!double.TryParse(text4, NumberStyles.Any, CultureInfo.InvariantCulture, out var result5))
+					{
+						result5 = 0.0;
+					}
+					Channels[chanNum - 1].Math = new MathMXPlusB(Channels[chanNum - 1].PrimaryMeasurement, new MultiplierNone(), result4, result5, instSetings, Channels[chanNum - 1].LiveMode, new CurrentRangeAuto(Channels[chanNum - 1].LiveMode), new VoltageRangeAuto(instSetings));
+					break;
+				}
+				}
+			}
+		}
+
+		internal bool GetHV(int chanNum)
+		{
+int idx = chanNum - 1;
+if (idx < 0 || idx >= Channels.Count)
+    return false;
+
+return Channels[idx].IsHV;
+
+		}
+
+		internal bool GetCV(int chanNum)
+		{
+int idx = chanNum - 1;
+if (idx < 0 || idx >= Channels.Count)
+    return false;
+
+return Channels[idx].IsCV;
+
+		}
+
+		internal bool GetCLV(int chanNum)
+		{
+int idx = chanNum - 1;
+if (idx < 0 || idx >= Channels.Count)
+    return false;
+
+return Channels[idx].IsCLV;
+
+		}
+
+		internal bool GetLVTrip(int chanNum)
+		{
+int idx = chanNum - 1;
+if (idx < 0 || idx >= Channels.Count)
+    return false;
+
+return Channels[idx].IsLVTrip;
+
+		}
+
+		internal bool GetCC(int chanNum)
+		{
+int idx = chanNum - 1;
+if (idx < 0 || idx >= Channels.Count)
+    return false;
+
+return Channels[idx].IsCC;
+
+		}
+
+		internal bool GetOVP(int chanNum)
+		{
+int idx = chanNum - 1;
+if (idx < 0 || idx >= Channels.Count)
+    return false;
+
+return Channels[idx].IsOVP;
+
+		}
+
+		internal bool GetOCP(int chanNum)
+		{
+int idx = chanNum - 1;
+if (idx < 0 || idx >= Channels.Count)
+    return false;
+
+return Channels[idx].IsOCP;
+
+		}
+
+		internal bool GetOPP(int chanNum)
+		{
+int idx = chanNum - 1;
+if (idx < 0 || idx >= Channels.Count)
+    return false;
+
+return Channels[idx].IsOPP;
+
+		}
+
+		internal bool GetOTP(int chanNum)
+		{
+int idx = chanNum - 1;
+if (idx < 0 || idx >= Channels.Count)
+    return false;
+
+return Channels[idx].IsOTP;
+
+		}
+
+		internal bool GetIsHWTrip(int chanNum)
+		{
+int idx = chanNum - 1;
+if (idx < 0 || idx >= Channels.Count)
+    return false;
+
+return Channels[idx].IsHWTrip;
+
+		}
+
+		internal bool GetIsVDropOut(int chanNum)
+		{
+int idx = chanNum - 1;
+if (idx < 0 || idx >= Channels.Count)
+    return false;
+
+return Channels[idx].IsVDropOut;
+
+		}
+
+		internal bool GetIsPowerFlex(int chanNum)
+		{
+int idx = chanNum - 1;
+if (idx < 0 || idx >= Channels.Count)
+    return false;
+
+return Channels[idx].IsPowerFlex;
+
+		}
+
+		internal bool GetIsOverloadOhms(int chanNum)
+		{
+    int idx = chanNum - 1;
+    if (idx < 0 || idx >= Channels.Count)
+        return false;
+
+    return Channels[idx].IsOverloadOhms;
+
+		}
+
+		internal bool GetIsOTP(int chanNum)
+		{
+int idx = chanNum - 1;
+if (idx < 0 || idx >= Channels.Count)
+    return false;
+
+return Channels[idx].IsOTP;
+
+		}
+
+		/// <summary>
+		/// Writes a command under comsLock, optionally waits for *OPC?, then by default checks
+		/// *ESR? so errors are tagged with this command.
+		/// </summary>
+		public void SendCommand(string command, bool checkESR = true, bool waitForOPC = false, bool addToComsQueue = true)
+		{
+			lock (comsLock)
+			{
+				WriteLine(command, addToComsQueue);
+				if (waitForOPC)
+				{
+					WaitForOPC();
+				}
+				if (checkESR)
+				{
+					ESRUpdateNoLock(command);
+				}
+			}
+		}
+
+		/// <summary>
+		/// Public entry for queries. Takes comsLock and by default follows the reply with an *ESR?
+		/// check.
+		/// </summary>
+		public string SendQueryLocked(string command, int delay_ms = 0, int readTimeout = -1, bool checkESR = true)
+		{
+			lock (comsLock)
+			{
+				return SendQuery(command, delay_ms, readTimeout, checkESR);
+			}
+		}
+
+		private string SendQuery(string command, int delay_ms = 0, int readTimeout = -1, bool checkESR = true)
+		{
+			string text = SendQueryNoLock(command, delay_ms, readTimeout);
+			if (checkESR)
+			{
+				ESRUpdateNoLock(command);
+			}
+			return text;
+		}
+
+		/// <summary>
+		/// Caller must hold comsLock. The input buffer is cleared first so a late reply to an
+		/// earlier command is not returned as this answer. A null reply becomes an empty string.
+		/// </summary>
+		private string SendQueryNoLock(string command, int delay_ms = 0, int readTimeout = -1, bool addToComsQueue = true)
+		{
+			DiscardInBuffer();
+			if (addToComsQueue)
+			{
+				DebugQueue.Instance.Add(DebugQueue.DiagDebugType.Communications, DebugQueue.DiagSource.PollLoop, "WriteLine", "Tx " + command);
+				_messagesInDebug.Enqueue("--> " + command.Trim());
+			}
+
+			string text = comsClient.Query(command, readTimeout);
+			if (addToComsQueue)
+			{
+				_messagesInDebug.Enqueue("<-- " + text.Trim());
+				DebugQueue.Instance.Add(DebugQueue.DiagDebugType.Communications, DebugQueue.DiagSource.PollLoop, "ReadTo", "Rx " + text);
+			}
+			if (text == null)
+			{
+				text = string.Empty;
+			}
+			return text;
+		}
+
+		/// <summary>
+		/// Reads an IEEE 488.2 definite-length block reply: '#', one digit giving how many length
+		/// digits follow, those digits, then the payload. For example "#3512" followed by 512
+		/// bytes. On any failure it returns an empty array rather than throwing.
+		/// </summary>
+		public byte[] SendBinaryQuery(string command, int readTimeout = -1)
+		{
+			int num = 0;
+			byte[] array = new byte[1];
+			byte[] array2 = new byte[20];
+			byte[] result = Array.Empty<byte>();
+			lock (comsLock)
+			{
+				try
+				{
+					DiscardInBuffer();
+					DebugQueue.Instance.Add(DebugQueue.DiagDebugType.Communications, DebugQueue.DiagSource.PollLoop, "SendBinaryQuery", "Tx " + command);
+					comsClient.Write(command);
+					Thread.Sleep(25);
+					bool headerFound = false;
+					// Skips up to 1001 leading bytes looking for the '#' (35) that opens the
+					// block. If none arrives, the timeout below is raised and caught further down.
+					for (int num2 = 0; num2 <= 1000; num2++)
+					{
+						comsClient.Read(array, 0, 1, readTimeout);
+						if (array[0] == 35)
+						{
+							headerFound = true;
+							break;
+						}
+					}
+					if (!headerFound)
+					{
+						throw new TimeoutException("Timeout waiting for a response to " + command + ".");
+					}
+					comsClient.Read(array, 0, 1, readTimeout);
+					// The digit count is a single ASCII digit, so at most 9 length digits follow.
+					// This fits the 20-byte buffer.
+					int count = Convert.ToInt32(Encoding.UTF8.GetString(array, 0, 1));
+					comsClient.Read(array2, 0, count, readTimeout);
+					// For example, header "#3512" gives count 3, and num3 then parses "512" as the
+					// payload length.
+					int num3 = Convert.ToInt32(Encoding.UTF8.GetString(array2, 0, count));
+					num = 0;
+					result = new byte[num3];
+					comsClient.Read(result, num, num3, readTimeout);
+					// Clears anything left after the payload so the *ESR? reply read next is not
+					// mixed with trailing block bytes.
+					DiscardInBuffer();
+					ESRUpdateNoLock(command);
+				}
+				catch (SocketException sock)
+				{
+					HandleSocketException(sock, "SendBinaryQuery");
+				}
+				catch (Exception ex2)
+				{
+					DebugQueue.Instance.Add(DebugQueue.DiagDebugType.Communications, DebugQueue.DiagSource.PollLoop, "SendBinaryQuery", "General Exception: " + ex2.Message + "\r\n" + ex2.StackTrace);
+					CommsError = true;
+					DiscardInBuffer();
+				}
+				return result;
+			}
+		}
+
+		/// <summary>
+		/// Uploads the current Mode, either a sequence or a single setup, with its lists. Returns 1
+		/// on success. Failure codes: -1 general exception, -2 socket error, -3 OPC timeout after
+		/// LIST:NAMe, -4 OPC timeout after the main data, -5 list transfer failed, -6 too many list
+		/// points for LAN, -7 chunked sequence transfer failed.
+		/// </summary>
+		public int SendBinary(BackgroundWorker worker)
+		{
+			lock (comsLock)
+			{
+				try
+				{
+					worker?.ReportProgress(0);
+					byte[] array;
+					int num = 0;
+					ListGroup lists;
+					string text;
+					if (Mode.GetType() == typeof(Sequence.Sequence))
+					{
+						lists = new ListGroup(doInc: true);
+						array = SequenceFileBuilder.BuildFile((Sequence.Sequence)Mode, ref lists);
+						text = $"MEMory:DATA:SEQuence:BINary {array.Length},";
+					}
+					else
+					{
+						lists = new ListGroup(doInc: false);
+						array = ModeFileBuilder.BuildSetupArray(ModeFileBuilder.BuildSetup(Mode, ref lists));
+						text = $"MEMory:DATA:SETup:BINary {array.Length},";
+					}
+					// The progress total is one step for the setup or sequence plus one per list.
+					int num2 = 1 + lists.Count;
+					ProgressReporter progressReporter = null;
+					if (worker != null)
+					{
+						progressReporter = new ProgressReporter(worker, num2);
+					}
+					if (!CheckOKToSend(lists))
+					{
+						return -6;
+					}
+					// Lists go first, so the setup or sequence that names them finds them already
+					// on the instrument.
+					if (!SendListsNoLock(lists, progressReporter))
+					{
+						return -5;
+					}
+					comsClient.NoDelay = false;
+					// Sequences over LAN use the chunked MEMory:DATA protocol. Everything else is
+					// sent as the definite-length header built above, followed by the raw bytes.
+					if (Mode.GetType() == typeof(Sequence.Sequence) && comsClient.ConnectionType == PortType.Ethernet)
+					{
+						// The last 4 bytes of a built sequence file hold its checksum. It is only
+						// logged here.
+						int num3 = BitConverter.ToInt32(array, array.Length - 4);
+						Console.WriteLine($"Version {11}, Checksum {num3}");
+						if (!ChunkedBinaryTransferNoLock(array, list: false, 0, overwrite: true, progressReporter))
+						{
+							return -7;
+						}
+					}
+					else
+					{
+						DebugQueue.Instance.Add(DebugQueue.DiagDebugType.Communications, DebugQueue.DiagSource.PollLoop, "SendOriginal", "Tx " + text);
+						_messagesInDebug.Enqueue("--> " + text.Trim());
+						comsClient.Write(text);
+						comsClient.Write(array, 0, array.Length);
+						num++;
+						progressReporter?.Increment();
+					}
+					Thread.Sleep(100);
+					if (!WaitForOPC())
+					{
+						return -4;
+					}
+					ESRUpdateNoLock(text + " ...");
+					// For a plain setup with lists, the output is pointed at LIST0.CSV after the
+					// setup is loaded.
+					if (Mode.GetType() != typeof(Sequence.Sequence) && lists.Count > 0)
+					{
+						LookUp lookup = instSetings.GetLookup(Helpers.GetModeReturned(Mode.Mode));
+						if (lookup != null && lookup.HasOutput)
+						{
+							text = lookup.ModeCmdHeader.Replace("[c]", "") + "LIST:NAMe LIST0.CSV\n";
+							DebugQueue.Instance.Add(DebugQueue.DiagDebugType.Communications, DebugQueue.DiagSource.PollLoop, "SendOriginal", "Tx " + text);
+							_messagesInDebug.Enqueue("--> " + text.Trim());
+							comsClient.Write(text);
+							if (!WaitForOPC())
+							{
+								return -3;
+							}
+							ESRUpdateNoLock(lookup.ModeCmdHeader.Replace("[c]", "") + "LIST:NAMe LIST0.CSV ...");
+						}
+					}
+					comsClient.NoDelay = false;
+				}
+				catch (SocketException ex)
+				{
+					HandleSocketException(ex, "SendBinary");
+					return -2;
+				}
+				catch (Exception ex2)
+				{
+					DebugQueue.Instance.Add(DebugQueue.DiagDebugType.Communications, DebugQueue.DiagSource.PollLoop, "SendBinary", "General Exception: " + ex2.Message);
+					CommsError = true;
+					return -1;
+				}
+				return 1;
+			}
+		}
+		
+		public void SendBinaryData(string command, byte[] data)
+		{
+			lock (comsLock)
+			{
+				comsClient.Write(command);
+				comsClient.Write(data, 0, data.Length);
+			}
+		}
+
+		public bool ChunkedBinaryTransfer(byte[] data, bool list, int filenumber, bool overwrite, ProgressReporter progress, int length = -1)
+		{
+			lock (comsLock)
+			{
+				return ChunkedBinaryTransferNoLock(data, list, filenumber, overwrite, progress, length);
+			}
+		}
+
+		/// <summary>
+		/// Caller must hold comsLock. Sends the data as MEMory:DATA:STARt, then TRANsfer chunks of
+		/// up to 1200 bytes each confirmed by *OPC?, then COMPlete. For 3000 bytes the chunks are
+		/// 1200, 1200 and 600, and the section total is 2 + 2 + 1 = 5. length defaults to
+		/// data.Length when given as -1.
+		/// </summary>
+		private bool ChunkedBinaryTransferNoLock(byte[] data, bool list, int filenumber, bool overwrite, ProgressReporter progress, int length = -1)
+		{
+			int num = 1200;
+			progress?.SetSectionTotal(2 + data.Length / num + 1);
+			if (length == -1)
+			{
+				length = data.Length;
+			}
+			int num2 = 0;
+			if (list)
+			{
+				num2 = 1;
+			}
+			string command = $"MEMory:DATA:STARt {filenumber},{num2},{length}\n";
+			comsClient.Write(command);
+			// NoDelay is on only while the chunks are streamed and is turned off again before
+			// COMPlete.
+			comsClient.NoDelay = true;
+			progress?.IncrementSection();
+			int i = 0;
+			while (i < data.Length)
+			{
+				int num3 = num;
+				if (data.Length - i < num)
+				{
+					num3 = data.Length - i;
+				}
+				command = $"MEMory:DATA:TRANsfer {i},{num3},";
+				comsClient.Write(command);
+				comsClient.Write(data, i, num3);
+				progress?.IncrementSection();
+				i += num3;
+				// A 50 ms pause between chunks, over LAN only.
+				if (COMSClient.ConnectionType == PortType.Ethernet)
+				{
+					Thread.Sleep(50);
+				}
+				// Aborts on the first chunk the instrument does not confirm. COMPlete is then
+				// never sent.
+				if (!WaitForOPC())
+				{
+					return false;
+				}
+			}
+			comsClient.NoDelay = false;
+			command = "MEMory:DATA:COMPlete";
+			comsClient.Write(command + "\n");
+			progress?.Increment();
+			return true;
+		}
+
+		/// <summary>
+		/// LAN uploads are limited to 100000 list points summed over all lists. For example, two
+		/// lists of 60000 points are refused. USB is never limited here.
+		/// </summary>
+		private bool CheckOKToSend(ListGroup lists)
+		{
+			if (comsClient.ConnectionType == PortType.Ethernet && lists.Count > 0)
+			{
+				int num = 0;
+				foreach (Sequence.LIST item in lists.Items)
+				{
+					num += item.values.Length;
+				}
+				if (num > 100000)
+				{
+					string text = "It is only possible to transmit 100000 list points via LAN.\r\n";
+					text += "Please use memory stick or USB to send this setup.\r\n";
+					text += $"Points to send {num}";
+					if (ShowMessages)
+					{
+						MessageBox.Show(text, "Can't send setup/sequence", MessageBoxButton.OK, MessageBoxImage.Hand);
+					}
+					return false;
+				}
+			}
+			return true;
+		}
+
+		public bool SendLists(ListGroup lists, ProgressReporter progress)
+		{
+			lock (comsLock)
+			{
+				return SendListsNoLock(lists, progress);
+			}
+		}
+
+		/// <summary>
+		/// Caller must hold comsLock. ChunkedBinaryTransfer takes the same lock again, which
+		/// Monitor allows on the same thread.
+		/// </summary>
+		private bool SendListsNoLock(ListGroup lists, ProgressReporter progress)
+		{
+			comsClient.NoDelay = false;
+			if (lists.Count > 0)
+			{
+				foreach (LIST item in lists.Items)
+				{
+					if (comsClient.ConnectionType == PortType.Ethernet)
+					{
+						byte[] bytes = item.GetBytes();
+						if (!ChunkedBinaryTransfer(bytes, list: true, item.number, overwrite: true, progress))
+						{
+							return false;
+						}
+					}
+					else
+					{
+						string textData = lists.BuildASCIICommand(item);
+						DebugQueue.Instance.Add(DebugQueue.DiagDebugType.Communications, DebugQueue.DiagSource.PollLoop, "SendOriginal", "Tx MEMory:DATA:LIST:OVERwrite ...");
+						_messagesInDebug.Enqueue("--> MEMory:DATA:LIST:OVERwrite ...");
+						// ASCII list upload over USB uses a 10 s write timeout and a 100 ms settle
+						// delay before *OPC?.
+						comsClient.Write(textData, 10000);
+						Thread.Sleep(100);
+					}
+					if (!WaitForOPC())
+					{
+						return false;
+					}
+					ESRUpdateNoLock("MEMory:DATA:LIST:OVERwrite ...");
+					Console.WriteLine("Sent " + item.name + " to SMU.");
+					progress?.Increment();
+				}
+			}
+			comsClient.NoDelay = false;
+			return true;
+		}
+
+		/// <summary>
+		/// Waits up to 20 s. Any reply other than "1", including a timeout reply, counts as
+		/// failure.
+		/// </summary>
+		private bool WaitForOPC()
+		{
+			return comsClient.Query("*OPC?\n", 20000).Trim() == "1";
+		}
+
+		public byte[] LoadSequenceFromSMU()
+		{
+			byte[] result = Array.Empty<byte>();
+			try
+			{
+				string text = "MEMory:DATA:SEQuence:BINary?\n";
+				DebugQueue.Instance.Add(DebugQueue.DiagDebugType.Communications, DebugQueue.DiagSource.PollLoop, "LoadSequenceFromSMU", "Tx " + text);
+				result = SendBinaryQuery(text, 15000);
+			}
+			catch (SocketException ex)
+			{
+				HandleSocketException(ex, "LoadSequenceFromSMU");
+			}
+			catch (Exception ex2)
+			{
+				DebugQueue.Instance.Add(DebugQueue.DiagDebugType.Communications, DebugQueue.DiagSource.PollLoop, "LoadSequenceFromSMU", "General Exception: " + ex2.Message);
+				CommsError = true;
+			}
+			return result;
+		}
+
+		public byte[] LoadModeFromSMU()
+		{
+			byte[] result = Array.Empty<byte>();
+			try
+			{
+				string text = "MEMory:DATA:SETup:BINary?\n";
+				DebugQueue.Instance.Add(DebugQueue.DiagDebugType.Communications, DebugQueue.DiagSource.PollLoop, "LoadFromSMU", "Tx " + text);
+				result = SendBinaryQuery(text, 15000);
+			}
+			catch (SocketException ex)
+			{
+				HandleSocketException(ex, "LoadFromSMU");
+			}
+			catch (Exception ex2)
+			{
+				DebugQueue.Instance.Add(DebugQueue.DiagDebugType.Communications, DebugQueue.DiagSource.PollLoop, "LoadFromSMU", "General Exception: " + ex2.Message);
+				CommsError = true;
+			}
+			return result;
+		}
+
+		private void WriteLine(string command, bool addToComsQueue = true)
+		{
+			if (addToComsQueue)
+			{
+				DebugQueue.Instance.Add(DebugQueue.DiagDebugType.Communications, DebugQueue.DiagSource.PollLoop, "WriteLine", "Tx " + command);
+				_messagesInDebug.Enqueue("--> " + command.Trim());
+			}
+			// Trailing whitespace is trimmed and CRLF appended, so callers may pass commands with
+			// or without their own "\n".
+			comsClient.Write(command.Trim() + "\r\n");
+		}
+
+		private string ReadTo(string endMarker, int readTimeout = -1, bool addToComsQueue = true)
+		{
+			string text = comsClient.ReadTo(endMarker, readTimeout);
+			if (addToComsQueue)
+			{
+				_messagesInDebug.Enqueue("<-- " + text.Trim());
+				DebugQueue.Instance.Add(DebugQueue.DiagDebugType.Communications, DebugQueue.DiagSource.PollLoop, "ReadTo", "Rx " + text);
+			}
+			return text;
+		}
+
+		private void DiscardInBuffer()
+		{
+			comsClient?.ClearBuffer();
+		}
+
+		public void SetPortAndConnect(PortInterfaceBase port)
+		{
+			if (port.PortType == PortType.Ethernet)
+			{
+				PortType = PortType.Ethernet;
+				SetPortAndConnect(ComsClient.GetNetConnection(port.PortName, (port as EthernetPortInterface).PortNumber, 20000, 2000, false));
+			}
+			else
+			{
+				PortType = PortType.USB;
+				SetPortAndConnect(ComsClient.GetConnection(port.PortName, 20000, 2000, false));
+			}
+			RaisePropertyChanged("IsConnected");
+		}
+
+		/// <summary>
+		/// Adopts the client, opens it if needed and reads *IDN? under the lock. Fullname then
+		/// fills Model, SerialNumber and Firmware. getMinimal skips the sequence check and the
+		/// per-channel state read. Connect also registers the instrument in ConnectedInstruments.
+		/// </summary>
+		public void SetPortAndConnect(IComsClient newComsClient, bool startBackground = true, bool getMinimal = false)
+		{
+			try
+			{
+				lock (comsLock)
+				{
+					comsClient = newComsClient;
+					if (!comsClient.IsOpen)
+					{
+						comsClient.Open();
+					}
+					string text = "*IDN?";
+					DebugQueue.Instance.Add(DebugQueue.DiagDebugType.Communications, DebugQueue.DiagSource.PollLoop, "SetPortAndConnect", "Tx " + text);
+					Fullname = comsClient.Query(text);
+					ESRUpdateNoLock(text);
+				}
+				DebugQueue.Instance.AddIDN(DebugQueue.DiagDebugType.Communications, DebugQueue.DiagSource.PollLoop, "Connect", Fullname + ", " + comsClient.ConnectionInfo);
+				RaisePropertyChanged("SerialNumber");
+				RaisePropertyChanged("Name");
+				RaisePropertyChanged("Fullname");
+				RaisePropertyChanged("Port");
+				RaisePropertyChanged("Type");
+				RaisePropertyChanged("InstTypeColor");
+				RaisePropertyChanged("InstrumentSettings");
+				if (!getMinimal)
+				{
+					QueryIsSequence();
+					CheckInstrument();
+				}
+				Connect(startBackground);
+				ForceUpdate();
+				RaiseIsValidChangedEvent();
+			}
+			catch (SocketException sock)
+			{
+				HandleSocketException(sock, "SetPortAndConnect");
+			}
+			catch (Exception ex)
+			{
+				DebugQueue.Instance.Add(DebugQueue.DiagDebugType.Communications, DebugQueue.DiagSource.PollLoop, "SetPortAndConnect", "General Exception: " + ex.Message);
+				CommsError = true;
+			}
+		}
+
+		/// <summary>
+		/// Bit 0x400 of the operation condition register marks a loaded sequence. The reply is
+		/// parsed directly, so anything but a bare integer gives false.
+		/// </summary>
+		internal void QueryIsSequence()
+		{
+			string text = "STATus:OPERation:CONDition?\n";
+			DebugQueue.Instance.Add(DebugQueue.DiagDebugType.Communications, DebugQueue.DiagSource.PollLoop, "UpdateLiveInfo", "Tx " + text);
+			if (int.TryParse(SendQueryLocked(text), out var result))
+			{
+				Sequence = (result & 0x400) > 0;
+			}
+			else
+			{
+				Sequence = false;
+			}
+			RaisePropertyChanged("Sequence");
+		}
+
+		/// <summary>
+		/// The poll thread is created per connection. runningFlag must be set before Start, or the
+		/// loop exits immediately.
+		/// </summary>
+		internal virtual void Connect(bool startBackground)
+		{
+			if (startBackground)
+			{
+				runningFlag = true;
+				_pollLoop = new Thread(PollLoop);
+				_pollLoop.SetApartmentState(ApartmentState.STA);
+				_pollLoop.Start();
+			}
+			TopLevelModel.Instance.ConnectedInstruments.Add(this);
+			RaisePropertyChanged("IsConnected");
+		}
+
+		/// <summary>
+		/// Clears the flag, then waits 500 ms, about one poll pass, so the loop can stop before the
+		/// client is closed.
+		/// </summary>
+		public void Disconnect()
+		{
+			runningFlag = false;
+			Thread.Sleep(500);
+			DoDisconnect();
+		}
+
+		internal void DoDisconnect()
+		{
+			runningFlag = false;
+			lock (comsLock)
+			{
+				if (comsClient != null)
+				{
+					// SYSTem:LOCAl returns the instrument to front-panel control before the link
+					// is closed.
+					comsClient.Write("SYSTem:LOCAl\r\n");
+					comsClient.Close();
+					comsClient = null;
+				}
+			}
+			runningFlag = false;
+			Name = "None";
+			Type = InstrumentType.Undefined;
+			Model = "None";
+			SerialNumber = "";
+			InstFullname = "";
+			CommsError = false;
+			TopLevelModel.Instance.ConnectedInstruments.Remove(this);
+			RaiseIsValidChangedEvent();
+			RaisePropertyChanged("IsConnected");
+		}
+
+		/// <summary>
+		/// Background poll loop, one pass per iteration, started by Connect and stopped by clearing
+		/// runningFlag. Each pass reads live values per channel, throttled LSR flags, operation
+		/// status, buffer info and the error queue. Exceptions are logged once per distinct
+		/// message, so a persistent fault does not flood the debug queue.
+		/// </summary>
+		private void PollLoop()
+{
+    DebugQueue.Instance.Add(DebugQueue.DiagDebugType.Communications, DebugQueue.DiagSource.PollLoop, "PollLoop", "loop starting");
+
+    string command = string.Empty;
+    double result = 0.0;
+    DateTime lsrLastUpdate = DateTime.Now;
+    DateTime now2 = DateTime.Now;
+    string lastExceptionMessage = string.Empty;
+
+    while (runningFlag)
+    {
+        DebugQueue.Instance.Add(DebugQueue.DiagDebugType.Communications, DebugQueue.DiagSource.PollLoop, "PollLoop", "start");
+
+        // Starts a 500 ms timer at the top of the pass. The finally block waits on it, so a pass
+        // takes at least 500 ms even when the instrument answers quickly.
+        Task waitTask = Task.Run(async () =>
+        {
+            await Task.Delay(500);
+            return 42;
+        });
+
+        try
+        {
+            foreach (Channel channel in Channels)
+            {
+                if (!runningFlag)
+                    break;
+
+                if (channel.OffState.GetType() != typeof(OffStateMeasOff))
+                {
+                    if (InstrumentSettings.SendChannel)
+                        command = string.Format(InstrumentSettings.GetPrimaryValue, channel.Number);
+                    else
+                        command = InstrumentSettings.GetPrimaryValue;
+
+                    // Readings skip the *ESR? check to keep the per-channel round trip short.
+                    // Errors are collected once per pass by ReadErrorQueue below.
+                    string rawResult = SendQueryLocked(command, 0, -1, false).Trim();
+                    // A successful read clears any comms error left by an earlier failed pass.
+                    CommsError = false;
+
+                    DebugQueue.Instance.Add(DebugQueue.DiagDebugType.Communications, DebugQueue.DiagSource.PollLoop, "PollLoop", comsClient.PortName + " 1st : " + rawResult);
+
+                    // An unparsable reply leaves the previous PrimaryValue in place rather than
+                    // writing 0.
+                    if (double.TryParse(rawResult, NumberStyles.Any, CultureInfo.InvariantCulture, out result))
+                        channel.PrimaryValue = result;
+
+                    if (!runningFlag)
+                        break;
+
+                    if (channel.LookUp.HasSecondary)
+                    {
+                        if (InstrumentSettings.SendChannel)
+                            command = string.Format(InstrumentSettings.GetSecondaryValue, channel.Number);
+                        else
+                            command = InstrumentSettings.GetSecondaryValue;
+
+                        rawResult = SendQueryLocked(command, 0, -1, false).Trim();
+                        DebugQueue.Instance.Add(DebugQueue.DiagDebugType.Communications, DebugQueue.DiagSource.PollLoop, "PollLoop", comsClient.PortName + " 2nd : " + rawResult);
+
+                        if (double.TryParse(rawResult, NumberStyles.Any, CultureInfo.InvariantCulture, out result))
+                            channel.SecondaryValue = result;
+                    }
+                }
+
+                if (!runningFlag)
+                    break;
+
+                // lsrLastUpdate is shared by all channels and reset inside LsrUpdate, so at most
+                // one channel's status flags are read in any 0.8 s window.
+                if (InstrumentSettings.CanGetLSR && DateTime.Now.AddSeconds(-0.8) > lsrLastUpdate)
+                    LsrUpdate(channel, ref lsrLastUpdate);
+            }
+
+            if (!runningFlag)
+                break;
+
+            if (!runningFlag)
+                break;
+
+            GetStatusOperation();
+
+            if (!runningFlag)
+                break;
+
+            int totalPoints = 0;
+            DateTime startDate = DateTime.Now;
+            BufferStatus(ref totalPoints, ref startDate);
+
+            // ReadErrorQueue uses the no-lock query path, so the lock must be held here.
+            lock (comsLock)
+                ReadErrorQueue();
+
+            RaisePropertyChanged("Tick");
+
+            // CheckState is raised at most every 2 s, separately from the every-pass Tick.
+            if (DateTime.Now.AddSeconds(-2.0) > now2)
+            {
+                now2 = DateTime.Now;
+                RaisePropertyChanged("CheckState");
+            }
+        }
+        catch (InvalidOperationException sock)
+        {
+            try
+            {
+                if (lastExceptionMessage != sock.Message)
+                {
+                    lastExceptionMessage = sock.Message;
+                    DebugQueue.Instance.Add(DebugQueue.DiagDebugType.Communications, DebugQueue.DiagSource.PollLoop, "PollLoop", "Serial Exception: " + lastExceptionMessage);
+                }
+
+                CommsError = true;
+
+                if (comsClient == null)
+                {
+                    runningFlag = false;
+                    CommsError = false;
+                }
+                else
+                {
+                    comsClient.Open();
+                }
+            }
+            catch
+            {
+                Thread.Sleep(50);
+            }
+        }
+        catch (SocketException sock)
+        {
+            HandleSocketException(sock, "PollLoop", ref lastExceptionMessage);
+        }
+        catch (Exception ex)
+        {
+            if (lastExceptionMessage != ex.Message)
+            {
+                lastExceptionMessage = ex.Message;
+                DebugQueue.Instance.Add(DebugQueue.DiagDebugType.Communications, DebugQueue.DiagSource.PollLoop, "PollLoop", "General Exception: " + lastExceptionMessage);
+            }
+
+            CommsError = true;
+            Thread.Sleep(50);
+        }
+        finally
+        {
+            // The pacing wait is skipped once stopping, so Disconnect's 500 ms sleep is normally
+            // enough for the loop to exit.
+            if (runningFlag)
+            {
+                waitTask.Wait();
+            }
+        }
+
+        DebugQueue.Instance.Add(DebugQueue.DiagDebugType.Communications, DebugQueue.DiagSource.PollLoop, "PollLoop", "end");
+    }
+
+    DebugQueue.Instance.Add(DebugQueue.DiagDebugType.Communications, DebugQueue.DiagSource.PollLoop, "PollLoop", "loop exiting");
+}
+
+		/// <summary>
+		/// Expects "start,count". Replies of 3 characters or fewer mean no points. "no data" in the
+		/// start field leaves startDate untouched.
+		/// </summary>
+		public void BufferStatus(ref int totalPoints, ref DateTime startDate)
+		{
+			string text = "MEMory:DATA:BUFFer:INFO?\n";
+			string text2 = SendQueryLocked(text, 0, -1, false);
+			DebugQueue.Instance.Add(DebugQueue.DiagDebugType.Communications, DebugQueue.DiagSource.PollLoop, "PollLoop", $"{comsClient.PortName} {text.Trim()} : {text2.Trim()}");
+			if (text2.Length > 3)
+			{
+				string[] array = text2.Split(',');
+				if (array[0].ToLower() != "no data")
+				{
+					startDate = Helpers.ParseDateTimeString(array[0].Trim());
+				}
+				totalPoints = Convert.ToInt32(array[1]);
+			}
+			else
+			{
+				totalPoints = 0;
+			}
+			DataWaiting = totalPoints > 0;
+			BufferCount = totalPoints;
+		}
+
+		public ESRStatus ESRUpdate(string lastCommand)
+		{
+			lock (comsLock)
+			{
+				return ESRUpdateNoLock(lastCommand);
+			}
+		}
+
+		/// <summary>
+		/// Caller must hold comsLock. Reads *ESR?, records its value, and queues EXE or CME
+		/// messages tagged with the command that preceded it.
+		/// </summary>
+		private ESRStatus ESRUpdateNoLock(string lastCommand)
+		{
+			string text = "*ESR?";
+			string text2 = SendQueryNoLock(text, 0, -1, false);
+			DebugQueue.Instance.Add(DebugQueue.DiagDebugType.Communications, DebugQueue.DiagSource.PollLoop, "ESRUpdate", $"{comsClient.PortName} {text} : {text2} : Last Command {lastCommand}");
+			// The pattern can match a decimal such as "1.5". int.TryParse then fails and the ESR
+			// fields are left unchanged.
+			text2 = Regex.Match(text2, "[+-]?([0-9]*[.])?[0-9]+").Value;
+			ESRStatus eSRStatus = null;
+			if (int.TryParse(text2, out var result))
+			{
+				ErrorStatus = result;
+				eSRStatus = new ESRStatus(result);
+				CmdExecutionError = eSRStatus.CmdExecutionError;
+				CmdError = eSRStatus.CmdError;
+				if (CmdExecutionError && text != "")
+				{
+					AddMessageToESR("EXE " + lastCommand);
+				}
+				if (CmdError && text != "")
+				{
+					AddMessageToESR("CME " + lastCommand);
+				}
+			}
+			// ErrorStatus keeps its previous value when the parse fails, so a nonzero earlier
+			// status still triggers an error-queue read here.
+			if (ErrorStatus != 0)
+			{
+				ReadErrorQueue();
+			}
+			return eSRStatus;
+		}
+
+		/// <summary>
+		/// Caller must hold comsLock. Drains SYSTem:ERRor? until the exact reply 0,"No Error". The
+		/// empty starting value counts as an error, so at least one query is always sent. Any other
+		/// text, including an empty reply, keeps the loop going.
+		/// </summary>
+		private void ReadErrorQueue()
+		{
+			string text = "SYSTem:ERRor?";
+			string text2 = "";
+			List<string> list = new List<string>();
+			while (IsError(text2))
+			{
+				text2 = SendQueryNoLock(text, 0, -1, false).Trim();
+				DebugQueue.Instance.Add(DebugQueue.DiagDebugType.Communications, DebugQueue.DiagSource.PollLoop, "ReadErrorQueue", $"{comsClient.PortName} {text} : {text2}");
+				if (IsError(text2))
+				{
+					list.Add(text2);
+				}
+			}
+			if (list.Count <= 0)
+			{
+				return;
+			}
+			// Entries are queued to the message list in the reverse of the order they were read.
+			list.Reverse();
+			foreach (string item in list)
+			{
+				if (item.Contains(','))
+				{
+					// Keeps only the text field. For example, -113,"Undefined header" is queued as
+					// Undefined header.
+					string text3 = item.Split(',')[1].Replace("\"", "");
+					AddMessageToESR(text3);
+				}
+				else
+				{
+					AddMessageToESR(item);
+				}
+			}
+		}
+
+		private bool IsError(string errorMsg)
+		{
+			if (!(errorMsg != "0,\"No Error\""))
+			{
+				return false;
+			}
+			return true;
+		}
+
+		/// <summary>
+		/// Reads the operation condition register. 0x400 means a sequence is loaded, 0x800 means
+		/// the sequence is running, and 0x1000 flags new buffered data. For a plain setup, running
+		/// is taken from OUTPut:STATe? instead of bit 0x800.
+		/// </summary>
+		public void GetStatusOperation()
+		{
+			string text = "STATus:OPERation:CONDition?";
+			string text2 = SendQueryLocked(text);
+			DebugQueue.Instance.Add(DebugQueue.DiagDebugType.Communications, DebugQueue.DiagSource.PollLoop, "PollLoop", $"{comsClient.PortName} {text} : {text2}");
+			// Keeps only the first number in the reply, so "+1024\n" becomes "+1024". A reply with
+			// no number leaves all state unchanged.
+			text2 = Regex.Match(text2, "[+-]?([0-9]*[.])?[0-9]+").Value;
+			if (int.TryParse(text2, out var result))
+			{
+				Sequence = (result & 0x400) > 0;
+				RaisePropertyChanged("Sequence");
+				if (Sequence)
+				{
+					IsRunning = (result & 0x800) > 0;
+				}
+				else
+				{
+					text = "OUTPut:STATe?";
+					text2 = SendQueryLocked(text);
+					DebugQueue.Instance.Add(DebugQueue.DiagDebugType.Communications, DebugQueue.DiagSource.PollLoop, "PollLoop", $"{comsClient.PortName} {text} : {text2}");
+					text2 = Regex.Match(text2, "[+-]?([0-9]*[.])?[0-9]+").Value;
+					if (int.TryParse(text2, out var result2) && IsRunning != (result2 == 1))
+					{
+						IsRunning = result2 == 1;
+					}
+				}
+				// New data is announced only while not running. For example, result 0x1400
+				// (sequence loaded, data ready, not running) raises NewData.
+				if ((result & 0x1000) > 0 && !IsRunning)
+				{
+					RaiseNewDataEvent();
+				}
+			}
+		}
+
+		private void LsrUpdate(Channel channel, ref DateTime lsrLastUpdate)
+		{
+			lsrLastUpdate = DateTime.Now;
+			string command;
+			if (InstrumentSettings.SendChannel)
+			{
+				command = string.Format(InstrumentSettings.GetLSR, channel.Number);
+			}
+			else
+			{
+				command = InstrumentSettings.GetLSR;
+			}
+			string text = SendQueryLocked(command, 0, -1, false);
+			DebugQueue.Instance.Add(DebugQueue.DiagDebugType.Communications, DebugQueue.DiagSource.PollLoop, "PollLoop", comsClient.PortName + " LSR : " + text);
+			text = Regex.Match(text, "[+-]?([0-9]*[.])?[0-9]+").Value;
+			// LSR bits: 0x1 CV, 0x2 CC, 0x4 OPP, 0x8 OVP, 0x10 OCP, 0x40 HW trip, 0x80 CLV, 0x100
+			// LV trip, 0x200 V dropout, 0x400 PowerFlex, 0x800 overload ohms, 0x1000 OTP. Bit 0x20
+			// is not read. Each setter can raise an Is...Changed notification, which
+			// Channel_PropertyChanged turns into an ESR message.
+			if (int.TryParse(text, out var result))
+			{
+				channel.IsCV = (result & 1) > 0;
+				channel.IsCC = (result & 2) > 0;
+				channel.IsOPP = (result & 4) > 0;
+				channel.IsOVP = (result & 8) > 0;
+				channel.IsOCP = (result & 0x10) > 0;
+				channel.IsHWTrip = (result & 0x40) > 0;
+				channel.IsCLV = (result & 0x80) > 0;
+				channel.IsLVTrip = (result & 0x100) > 0;
+				channel.IsVDropOut = (result & 0x200) > 0;
+				channel.IsPowerFlex = (result & 0x400) > 0;
+				channel.IsOverloadOhms = (result & 0x800) > 0;
+				channel.IsOTP = (result & 0x1000) > 0;
+				// Protection trips request an immediate state check rather than waiting for the 2
+				// s cycle.
+				if (channel.IsOVP || channel.IsOCP || channel.IsOPP || channel.IsHWTrip)
+				{
+					RaisePropertyChanged("CheckState");
+				}
+			}
+		}
+
+		/// <summary>
+		/// Reads each channel's full state in order. LiveMode must come first, since it sets
+		/// modeName, which picks the lookup that the later queries use to build their commands.
+		/// Primary measurement must precede QueryMath, which passes it to the math object.
+		/// </summary>
+		internal void CheckInstrument()
+		{
+			DebugQueue.Instance.Add(DebugQueue.DiagDebugType.Communications, DebugQueue.DiagSource.PollLoop, "CheckInstrument", "Start");
+			try
+			{
+				for (int i = 1; i <= Channels.Count; i++)
+				{
+					QueryLiveMode(i);
+					QueryLookup(modeName, i);
+					QueryChannelIsOn(i);
+					QueryLevel(i);
+					QueryLimit(i);
+					QueryOffState(i);
+					QueryLevelMode(i);
+					QueryHVState(i);
+					QueryPrimaryMeasurement(i);
+					QuerySecondaryMeasurement(i);
+					QueryMath(i);
+				}
+				RaisePropertyChanged("UpdateSelected");
+			}
+			catch (SocketException sock)
+			{
+				HandleSocketException(sock, "CheckInstrument");
+			}
+			catch (Exception ex)
+			{
+				DebugQueue.Instance.Add(DebugQueue.DiagDebugType.Communications, DebugQueue.DiagSource.PollLoop, "CheckInstrument", "General Exception: " + ex.Message);
+				CommsError = true;
+			}
+			DebugQueue.Instance.Add(DebugQueue.DiagDebugType.Communications, DebugQueue.DiagSource.PollLoop, "CheckInstrument", "End");
+		}
+
+		internal void AddMessageToESR(string msg)
+		{
+			_messagesESR.Enqueue(msg);
+		}
+	}
+}

@@ -1,0 +1,8 @@
+namespace SMU.Model
+{
+    public enum ShowControls : int
+    {
+        Settings = 0,
+        Menu
+    };
+}

@@ -1,0 +1,43 @@
+using MahApps.Metro.Controls;
+using System;
+using System.Linq;
+
+using System.Windows;
+using System.Windows.Controls;
+using SMU.ViewModel;
+
+namespace SMU.View
+{
+    /// <summary>
+    /// Interaction logic for LoadResistanceView.xaml
+    /// </summary>
+    public partial class LoadResistanceView : UserControl
+    {
+        public LoadResistanceView()
+        {
+            InitializeComponent();
+        }
+
+        /// <summary>
+        /// Used as the UpdateSourceExceptionFilter: when updating the source throws, the resistance
+        /// view model is marked invalid, and the returned string becomes the validation error
+        /// content shown.
+        /// </summary>
+        private object ReturnExceptionHandler(object bindingExpression, Exception exception)
+        {
+            (this.DataContext as LoadResistanceViewModel).IsValid = false;
+            return "This is from the UpdateSourceExceptionFilterCallBack.";
+        }
+
+        /// <summary>
+        /// Rules are attached as each text box loads, after it has taken this view's DataContext.
+        /// The cast requires that this handler be wired only to TextBox elements.
+        /// </summary>
+        private void TextBox_Loaded(object sender, RoutedEventArgs e)
+        {
+            var context = this.DataContext as LoadResistanceViewModel;
+            var textBox = (TextBox)sender;
+            context.AddRules(textBox);
+        }
+    }
+}

@@ -1,0 +1,37 @@
+using System;
+using System.Windows;
+using System.Windows.Controls;
+using SMU.ViewModel;
+
+namespace SMU.View
+{
+    /// <summary>
+    /// Interaction logic for MeasureVoltageView.xaml
+    /// </summary>
+    public partial class MeasureVoltageView : UserControl
+    {
+        public MeasureVoltageView()
+        {
+            InitializeComponent();
+        }
+
+        /// <summary>
+        /// Binding exception filter callback: a failed conversion sets IsValid false. The returned
+        /// string becomes the validation error content.
+        /// </summary>
+        private object ReturnExceptionHandler(object bindingExpression, System.Exception exception)
+        {
+            (this.DataContext as MeasureVoltageViewModel).IsValid = false;
+            return "This is from the UpdateSourceExceptionFilterCallBack.";
+        }
+
+        private void TextBox_Loaded(System.Object sender, RoutedEventArgs e)
+        {
+            // DataContext must be a MeasureVoltageViewModel when the box loads, or AddRules
+            // throws.
+            var dc = this.DataContext as MeasureVoltageViewModel;
+            var tx = (TextBox)sender;
+            dc.AddRules(tx);
+        }
+    }
+}

@@ -1,0 +1,18 @@
+using System.Windows.Controls;
+
+namespace SMU.View.Sorting
+{
+    /// <summary>
+    /// SortingView.xaml에 대한 상호 작용 논리
+    /// </summary>
+    public partial class SortingView : UserControl
+    {
+        /// <summary>
+        /// This is a XAML-only view with nothing beyond component initialization.
+        /// </summary>
+        public SortingView()
+        {
+            InitializeComponent();
+        }
+    }
+}
