@@ -655,6 +655,8 @@ namespace Instrument
         None,
         Simulation,  
         SMU,
+        HCPS,
+        HVPSMini,
 
     }
 

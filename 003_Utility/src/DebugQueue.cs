@@ -11,8 +11,8 @@ namespace Utility
     {
         private const int MaxQueueSize = 8192;          // Max size of debug messages
         private const int MaxIDNQueueSize = 100;          // Max size of IDN messages
-        public enum DiagDebugType { Status, Error, Diagnostic, StateMachine };
-        public enum DiagSource { GUI, Sequencer, ViewModel, Model, Hardware, Internal, Beckhoff, BeckhoffSimulation };
+        public enum DiagDebugType { Status, Error, Diagnostic, StateMachine, Communications, Information };
+        public enum DiagSource { GUI, Sequencer, ViewModel, Model, Hardware, Internal, Beckhoff, BeckhoffSimulation, PollLoop, Main, App };
 
         static DebugQueue _instance;       // Only one instance is allowed, per application
 
