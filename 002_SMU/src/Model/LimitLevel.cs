@@ -1,6 +1,4 @@
 using SMU.Model;
-using static Instrument.Utils;
-
 namespace SMU.Model
 {
     /// <summary>

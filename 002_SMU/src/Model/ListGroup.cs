@@ -128,6 +128,27 @@ namespace SMU.Model
             }
         }
         /// <summary>
+        /// Reads back the lists WriteToCSV wrote beside a mode or sequence file. The slot number
+        /// comes from the file name (LIST3.CSV is slot 3); with no folder the result is empty.
+        /// </summary>
+        public static List<SMU.Model.Sequence.LIST> ReadFromCSV(string modeFilename)
+        {
+            List<SMU.Model.Sequence.LIST> lists = new List<SMU.Model.Sequence.LIST>();
+            string uploadLocation = Path.Combine(Path.GetDirectoryName(modeFilename), Path.GetFileNameWithoutExtension(modeFilename));
+            if (Directory.Exists(uploadLocation))
+            {
+                foreach (string filepath in Directory.GetFiles(uploadLocation, "LIST*.CSV"))
+                {
+                    string name = Path.GetFileName(filepath);
+                    int.TryParse(Path.GetFileNameWithoutExtension(name).Substring("LIST".Length), out int number);
+                    string[] fields = File.ReadAllText(filepath).Split(new char[] { ',', '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
+                    float[] values = fields.Select(f => float.Parse(f, NumberStyles.Float, CultureInfo.InvariantCulture)).ToArray();
+                    lists.Add(new SMU.Model.Sequence.LIST() { name = name, number = number, values = values });
+                }
+            }
+            return lists;
+        }
+        /// <summary>
         /// Builds one memory write command: the command, the list name and the value count, then
         /// the values separated by commas and ending in a newline, e.g. "MEMory:DATA:LIST:OVERwrite
         /// LIST1.CSV,2,..." for two points.

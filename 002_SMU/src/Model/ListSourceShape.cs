@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using Instrument;
-using UtilityCore.WPF;
-
 namespace SMU.Model
 {
     public class ListSourceShape : Shape, ISourceShape

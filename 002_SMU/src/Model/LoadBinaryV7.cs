@@ -1,7 +1,6 @@
 using System;
 using System.Text;
 using Instrument;
-using Instrument.Setup.Common;
 using SMU.Model.Sequence;
 
 namespace SMU.Model

@@ -42,7 +42,7 @@ namespace SMU.Model
 
             // The slew rate here is expressed in current, not resistance, even though the primary
             // measurement is resistance.
-            SlewRate = new SlewRate(MeasurementType.Current, settings);
+            SlewRate = new SlewRate(MeasurementType.Current, settings, true);
 
             // V Dropout is a voltage source starting at 0 with no multiplier. Its handler forwards
             // value changes as "Value", not as "VDropoutValue".
@@ -500,11 +500,11 @@ namespace SMU.Model
             // The sweep runs from 10 to 100 with the Kilo multiplier, over 100 points.
             AllowedShapes.Add(new SweepSourceShape(PrimaryMeasurement, new Kilo(), 10d, 100d, 100,
                     pulsecount, CurrentRange, VoltageRange,
-                    new MeasurePeriod(1, true, settings),
+                    new MeasurePeriod(1, true, settings, "Measurement Timing"),
                     new MeasurementCount(false, 100000) { Value = "1" }, new TriggerDisabled(), Mode, AllowNegative, AllowZero, settings, ""));
 
             AllowedShapes.Add(new ListSourceShape(PrimaryMeasurement, pulsecount, CurrentRange, VoltageRange,
-                new MeasurePeriod(1, true, settings),
+                new MeasurePeriod(1, true, settings, "Measurement Timing"),
                 new MeasurementCount(false, 100000) { Value = "1" }, new TriggerDisabled(), "", Mode, AllowNegative, AllowZero, settings, ""));
 
             AllowedShapes.Add(new PulsedSweepSourceShape(PrimaryMeasurement, new Kilo(), 10d, 100d,

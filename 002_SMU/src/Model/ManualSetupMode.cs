@@ -277,7 +277,7 @@ public abstract class ManualSetupMode : ModelBase, IManualSetupMode
             {
                 description = value;
             }
-            RaisePropertyChanged("Description", raiseChange: true);
+            RaisePropertyChanged("Description", raiseHasChanged: true);
         }
     }
 
@@ -369,8 +369,8 @@ public abstract class ManualSetupMode : ModelBase, IManualSetupMode
                 // measurement type or range.
                 math.MeasurementType = primaryMeasurement;
                 math.PropertyChanged += Math_PropertyChanged;
-                math.SetCurrentRange(CurrentRange, force: false);
-                math.SetVoltageRange(VoltageRange, force: false);
+                math.SetCurrentRange(CurrentRange, raiseEvents: false);
+                math.SetVoltageRange(VoltageRange, raiseEvents: false);
             }
             EndInit();
             // Blocks until the dispatcher has drained everything queued above idle priority, so
@@ -380,7 +380,7 @@ public abstract class ManualSetupMode : ModelBase, IManualSetupMode
             Application.Current?.Dispatcher.BeginInvoke(DispatcherPriority.ApplicationIdle, new Action(delegate
             {
             })).Wait();
-            RaisePropertyChanged("Math", raiseChange: true, raiseValidation: true);
+            RaisePropertyChanged("Math", raiseHasChanged: true, raiseValidationRequired: true);
             RaiseChangeEvent();
         }
     }
@@ -401,7 +401,7 @@ public abstract class ManualSetupMode : ModelBase, IManualSetupMode
                     Sorting.SetMeasurementType(value, primary: true);
                 }
             }
-            RaisePropertyChanged("PrimaryMeasurement", !initialise, !initialise, raiseValidation: true);
+            RaisePropertyChanged("PrimaryMeasurement", !initialise, !initialise, raiseValidationRequired: true);
             RaiseChangeEvent();
         }
     }
@@ -435,11 +435,11 @@ public abstract class ManualSetupMode : ModelBase, IManualSetupMode
             if (value != null)
             {
                 sorting.PropertyChanged += Sorting_PropertyChanged;
-                sorting.SetCurrentRange(CurrentRange, force: false);
-                sorting.SetVoltageRange(VoltageRange, force: false);
+                sorting.SetCurrentRange(CurrentRange, raiseEvents: false);
+                sorting.SetVoltageRange(VoltageRange, raiseEvents: false);
             }
             EndInit();
-            RaisePropertyChanged("Sorting", raiseChange: true, raiseValidation: true);
+            RaisePropertyChanged("Sorting", raiseHasChanged: true, raiseValidationRequired: true);
             RaiseChangeEvent();
         }
     }
@@ -453,7 +453,7 @@ public abstract class ManualSetupMode : ModelBase, IManualSetupMode
             // as a change to the main range.
             autoMinCurrentRange = FindCurrentRange(value);
             SetCurrentRange();
-            RaisePropertyChanged("AutoMinCurrentRange", raiseChange: true);
+            RaisePropertyChanged("AutoMinCurrentRange", raiseHasChanged: true);
         }
     }
 
@@ -464,7 +464,7 @@ public abstract class ManualSetupMode : ModelBase, IManualSetupMode
         {
             autoMinVoltageRange = FindVoltageRange(value);
             SetVoltageRange();
-            RaisePropertyChanged("AutoMinVoltageRange", raiseChange: true);
+            RaisePropertyChanged("AutoMinVoltageRange", raiseHasChanged: true);
         }
     }
 
@@ -476,7 +476,7 @@ public abstract class ManualSetupMode : ModelBase, IManualSetupMode
             // A range type missing from AllCurrentRanges becomes null here.
             currentRange = FindCurrentRange(value);
             SetCurrentRange();
-            RaisePropertyChanged("CurrentRange", raiseChange: true);
+            RaisePropertyChanged("CurrentRange", raiseHasChanged: true);
             RaiseCurrentRangeChangeEvent();
         }
     }
@@ -488,7 +488,7 @@ public abstract class ManualSetupMode : ModelBase, IManualSetupMode
         {
             voltageRange = FindVoltageRange(value);
             SetVoltageRange();
-            RaisePropertyChanged("VoltageRange", raiseChange: true);
+            RaisePropertyChanged("VoltageRange", raiseHasChanged: true);
             RaiseVoltageRangeChangeEvent();
         }
     }

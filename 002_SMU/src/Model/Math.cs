@@ -185,8 +185,8 @@ namespace SMU.Model {
 
         private void Reference_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e) {
             switch (e.PropertyName) {
-                case nameof(this.Value):
-                    this.RaisePropertyChanged(nameof(Value), false);
+                case "Value":
+                    this.RaisePropertyChanged("Value", false);
                     break;
                 case nameof(this.ValidationRequired):
                     // Validation requests are passed on only once initialisation is over, so
@@ -313,8 +313,8 @@ namespace SMU.Model {
 
         private void Reference_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e) {
             switch (e.PropertyName) {
-                case nameof(this.Value):
-                    this.RaisePropertyChanged(nameof(Value), false);
+                case "Value":
+                    this.RaisePropertyChanged("Value", false);
                     break;
                 case nameof(this.ValidationRequired):
                     this.RaisePropertyChanged(nameof(ValidationRequired), !this.initialise, !this.initialise);
@@ -424,8 +424,8 @@ namespace SMU.Model {
 
         private void Reference_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e) {
             switch (e.PropertyName) {
-                case nameof(this.Value):
-                    this.RaisePropertyChanged(nameof(Value), false);
+                case "Value":
+                    this.RaisePropertyChanged("Value", false);
                     break;
                 case nameof(this.ValidationRequired):
                     this.RaisePropertyChanged(nameof(ValidationRequired), !this.initialise, !this.initialise);
@@ -538,8 +538,8 @@ namespace SMU.Model {
 
         private void B_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e) {
             switch (e.PropertyName) {
-                case nameof(this.Value):
-                    this.RaisePropertyChanged(nameof(Value), false);
+                case "Value":
+                    this.RaisePropertyChanged("Value", false);
                     break;
                 case nameof(this.ValidationRequired):
                     this.RaisePropertyChanged(nameof(ValidationRequired), !this.initialise, !this.initialise);

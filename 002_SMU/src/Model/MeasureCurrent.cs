@@ -361,7 +361,7 @@ namespace SMU.Model
             AllowedMeasurementTypes.Add(MeasurementType.Current);
 
             // The measure period starts at 1.0.
-            Measure = new MeasurePeriod(1.0, true, settings);
+            Measure = new MeasurePeriod(1.0, true, settings, "Measurement Timing");
 
             // sorting
             AllSorting.Add(new SortingNone(PrimaryMeasurement, PrimaryMeasurement));

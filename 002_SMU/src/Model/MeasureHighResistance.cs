@@ -35,7 +35,7 @@ namespace SMU.Model
             BuildAllowedLists(new TwoWire(), 0d, new MultiplierNone(), sequence, settings);
             // The base and slew rate are voltage-based, because this mode sources voltage and
             // measures resistance.
-            SlewRate = new SlewRate(MeasurementType.Voltage, settings);
+            SlewRate = new SlewRate(MeasurementType.Voltage, settings, true);
             HighReactance = false;
             // The default current limit is 1 mA.
             Limit = new SteadySource(MeasurementType.Current, new Milli(), 1d, CurrentRange, VoltageRange, settings, "Current Limit", Mode, false, false, false);
@@ -70,7 +70,7 @@ namespace SMU.Model
             PrimaryMeasurement = MeasurementType.Resistance;
             SecondaryMeasurement = MeasurementType.Current;
             BuildAllowedLists(terminals, voltageLevel, voltageMultiplier, sequence, settings);
-            SlewRate = new SlewRate(MeasurementType.Voltage, settings);
+            SlewRate = new SlewRate(MeasurementType.Voltage, settings, true);
             HighReactance = false;
             Limit = new SteadySource(MeasurementType.Current, currentMultiplier, currentLimit, CurrentRange, VoltageRange, settings, "Current Limit", Mode, false, false, false);
 
@@ -456,10 +456,10 @@ namespace SMU.Model
                 new MeasurementCount(false, 100000) { Value = "1" }, Mode, AllowNegative, AllowZero, settings, LimitPowerLimit));
             // This sweep runs from 0.5 V to 2 V over 100 points with no multiplier.
             AllowedShapes.Add(new SweepSourceShape(MeasurementType.Voltage, new MultiplierNone(), 0.5, 2d, 100, pulsecount, CurrentRange, 
-                VoltageRange, new MeasurePeriod(1, true, settings),
+                VoltageRange, new MeasurePeriod(1, true, settings, "Measurement Timing"),
                 new MeasurementCount(false, 100000) { Value = "1" }, new TriggerDisabled(), Mode, AllowNegative, AllowZero, settings, LimitPowerLimit));
             AllowedShapes.Add(new ListSourceShape(MeasurementType.Voltage, pulsecount, CurrentRange, VoltageRange,
-                new MeasurePeriod(1, true, settings),
+                new MeasurePeriod(1, true, settings, "Measurement Timing"),
                 new MeasurementCount(false, 100000) { Value = "1" }, new TriggerDisabled(), "", Mode, AllowNegative, AllowZero, settings, LimitPowerLimit));
             // This pulsed sweep runs from 0.5 V to 1 V over 100 points.
             AllowedShapes.Add(new PulsedSweepSourceShape(MeasurementType.Voltage, new MultiplierNone(), 0.5, 1d, 100, 0d, pulsecount, CurrentRange, VoltageRange,

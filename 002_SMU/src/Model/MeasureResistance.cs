@@ -1,8 +1,6 @@
 using MvvmHelper;
 using System;
 using System.Collections.Generic;
-using static SMU.Model.Constants;
-
 namespace SMU.Model
 {
 	/// <summary>
@@ -89,10 +87,10 @@ namespace SMU.Model
 			}
 		}
 
-		public override Instrument.CHNL_MODE Mode {
+		public override CHNL_MODE Mode {
 			get
 			{
-				return Instrument.CHNL_MODE.CHNL_MODE_MR;
+				return CHNL_MODE.CHNL_MODE_MR;
 			}
 		}
 

@@ -1,8 +1,5 @@
 using System;
 using Instrument;
-using UtilityCore;
-using static SMU.Model.Constants;
-
 namespace SMU.Model
 {
 	/// <summary>
@@ -82,10 +79,10 @@ namespace SMU.Model
 				return "Measure Voltage";
 			}
 		}
-		public override Instrument.CHNL_MODE Mode {
+		public override CHNL_MODE Mode {
 			get
 			{
-				return Instrument.CHNL_MODE.CHNL_MODE_MV;
+				return CHNL_MODE.CHNL_MODE_MV;
 			}
 		}
 		public override bool AllowNegative

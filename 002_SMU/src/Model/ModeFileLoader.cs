@@ -726,8 +726,8 @@ namespace SMU.Model
                             // with unit "V" becomes "0.5V".
                             sShape.Level.Value = tmpLevel0 + sShape.Level.UnitName;
                         }
-                        shape.SetCurrentRange(currentRange);
-                        shape.SetVoltageRange(voltageRange);
+                        shape.SetCurrentRange(currentRange, true);
+                        shape.SetVoltageRange(voltageRange, true);
                         shape.SetInstrument(settings);
                     }
                     break;
@@ -748,9 +748,10 @@ namespace SMU.Model
                             pShape.Level1.Value = tmpLevel0 + pShape.Level1.UnitName;
                             pShape.Level2.Value = tmpLevel1 + pShape.Level2.UnitName;
                             pShape.Trigger = trigger;
+                            pShape.NumberOfShapes.Value = shapeCount.Value;
                         }
-                        shape.SetCurrentRange(currentRange);
-                        shape.SetVoltageRange(voltageRange);
+                        shape.SetCurrentRange(currentRange, true);
+                        shape.SetVoltageRange(voltageRange, true);
                         shape.SetInstrument(settings);
                     }
                     break;
@@ -768,6 +769,7 @@ namespace SMU.Model
                             sShape.MeasCount.Value = measurementCount.Value;
                             sShape.Timing.Value = measurePeriod.Value;
                             sShape.Trigger = trigger;
+                            sShape.NumberOfShapes.Value = shapeCount.Value;
                             // Exactly one sweep type matches the stored lin/log code. If none
                             // matches, sShape.Shape keeps whatever it had before.
                             foreach (ISweepShape ss in sShape.AllowedSweepShapes)
@@ -806,8 +808,8 @@ namespace SMU.Model
                                 }
                             }
                         }
-                        shape.SetCurrentRange(currentRange);
-                        shape.SetVoltageRange(voltageRange);
+                        shape.SetCurrentRange(currentRange, true);
+                        shape.SetVoltageRange(voltageRange, true);
                         shape.SetInstrument(settings);
                     }
                     break;
@@ -821,12 +823,13 @@ namespace SMU.Model
                             lShape.MeasCount.Value = measurementCount.Value;
                             lShape.Timing.Value = measurePeriod.Value;
                             lShape.Trigger = trigger;
+                            lShape.NumberOfShapes.Value = shapeCount.Value;
                             // Points come from the list found by name in LoadFile. They are empty
                             // when that list was missing.
-                            lShape.LoadPoints(listValues);
+                            lShape.LoadPoints(listValues, true);
                         }
-                        shape.SetCurrentRange(currentRange);
-                        shape.SetVoltageRange(voltageRange);
+                        shape.SetCurrentRange(currentRange, true);
+                        shape.SetVoltageRange(voltageRange, true);
                         shape.SetInstrument(settings);
                     }
                     break;
@@ -851,6 +854,7 @@ namespace SMU.Model
                             pShape.SteadyLevel.Value = tmpSteadyLevel.ToString() + pShape.SteadyLevel.UnitName;
                             pShape.Trigger = trigger;
                             pShape.FilterSteadyMeasurements = receivSteadyMeasurement;
+                            pShape.NumberOfShapes.Value = shapeCount.Value;
                             foreach (ISweepShape ss in pShape.AllowedSweepShapes)
                             {
                                 if (ss.GetType() == typeof(LinearSweepShape) && config.lin_log_pulsed_sweep.shape == LIN_LOG.SINGLE_LIN_SWEEP)
@@ -887,8 +891,8 @@ namespace SMU.Model
                                 }
                             }
                         }
-                        shape.SetCurrentRange(currentRange);
-                        shape.SetVoltageRange(voltageRange);
+                        shape.SetCurrentRange(currentRange, true);
+                        shape.SetVoltageRange(voltageRange, true);
                         shape.SetInstrument(settings);
                     }
                     break;
@@ -902,7 +906,7 @@ namespace SMU.Model
         /// depending on the measurement type. For resistance, the mV code gives kilo, uV gives
         /// none, nA gives milli and anything else gives mega. Voltage never uses the nA code.
         /// </summary>
-        private static IMultiplier GetMultiplier(MeasurementType measType, byte unit)
+        internal static IMultiplier GetMultiplier(MeasurementType measType, byte unit)
         {
             LEVEL_UNIT levelUnit = (LEVEL_UNIT)Enum.ToObject(typeof(LEVEL_UNIT), unit);
 
@@ -1052,7 +1056,7 @@ namespace SMU.Model
         /// Rounds the stored value to 6 decimals before scaling. For example, 150.0000004 with the
         /// nA code for current becomes 150 times the nano factor, which is 1.5e-7.
         /// </summary>
-        private static double GetLevelNoMultiplier(MeasurementType measType, LEVEL level)
+        internal static double GetLevelNoMultiplier(MeasurementType measType, LEVEL level)
         {
             IMultiplier multiplier = GetMultiplier(measType, level.unit);
             return Math.Round(level.value, 6) * multiplier.Value;
@@ -1307,7 +1311,7 @@ namespace SMU.Model
             {
                 case MEASUREMENT_CONTROL.MEAS_CONTROL_CONTINUOUS:
                     return new MeasurementControlConstantLevel();
-                case MEASUREMENT_CONTROL.MEAS_CONTROL_OFF:
+                case MEASUREMENT_CONTROL.MEAS_CONTROL_AUTO_OFF:
                 default:
                     return new MeasurementControlOff();
             }

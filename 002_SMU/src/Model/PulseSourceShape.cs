@@ -1,8 +1,6 @@
 using Instrument;
 using System;
 using System.Collections.Generic;
-using static SMU.Model.Enums;
-
 namespace SMU.Model
 {
     /// <summary>

@@ -385,7 +385,7 @@ namespace SMU.Model
 			{
 				switch (instType)
 				{
-				case InstrumentType.Undefined:
+				case InstrumentType.None:
 					return (SolidColorBrush)new BrushConverter().ConvertFrom("#ff303030");
 				case InstrumentType.HCPS:
 					return Brushes.Yellow;
@@ -1957,7 +1957,17 @@ return Channels[idx].IsOTP;
 					int num3 = Convert.ToInt32(Encoding.UTF8.GetString(array2, 0, count));
 					num = 0;
 					result = new byte[num3];
-					comsClient.Read(result, num, num3, readTimeout);
+					// One read may return only part of the block, so reading goes on until all num3
+					// bytes are in.
+					while (num < num3)
+					{
+						int read = comsClient.Read(result, num, num3 - num, readTimeout);
+						if (read <= 0)
+						{
+							throw new TimeoutException("Connection closed while reading the response to " + command + ".");
+						}
+						num += read;
+					}
 					// Clears anything left after the payload so the *ESR? reply read next is not
 					// mixed with trailing block bytes.
 					DiscardInBuffer();
@@ -1996,13 +2006,13 @@ return Channels[idx].IsOTP;
 					string text;
 					if (Mode.GetType() == typeof(Sequence.Sequence))
 					{
-						lists = new ListGroup(doInc: true);
+						lists = new ListGroup(sequence: true);
 						array = SequenceFileBuilder.BuildFile((Sequence.Sequence)Mode, ref lists);
 						text = $"MEMory:DATA:SEQuence:BINary {array.Length},";
 					}
 					else
 					{
-						lists = new ListGroup(doInc: false);
+						lists = new ListGroup(sequence: false);
 						array = ModeFileBuilder.BuildSetupArray(ModeFileBuilder.BuildSetup(Mode, ref lists));
 						text = $"MEMory:DATA:SETup:BINary {array.Length},";
 					}
@@ -2411,7 +2421,8 @@ return Channels[idx].IsOTP;
 			{
 				runningFlag = true;
 				_pollLoop = new Thread(PollLoop);
-				_pollLoop.SetApartmentState(ApartmentState.STA);
+				// STA on Windows; where threads have no apartments the loop starts without one.
+				_pollLoop.TrySetApartmentState(ApartmentState.STA);
 				_pollLoop.Start();
 			}
 			TopLevelModel.Instance.ConnectedInstruments.Add(this);
@@ -2445,7 +2456,7 @@ return Channels[idx].IsOTP;
 			}
 			runningFlag = false;
 			Name = "None";
-			Type = InstrumentType.Undefined;
+			Type = InstrumentType.None;
 			Model = "None";
 			SerialNumber = "";
 			InstFullname = "";

@@ -108,7 +108,7 @@ namespace SMU.Model
                                 return String.Format("Min ({0})", RateToString(this.Type, this.Rate, this.LimitUnits, this.Units));
                         case SlewRateValueType.Max:
                                 return String.Format("Max ({0})", RateToString(this.Type, this.Rate, this.LimitUnits, this.Units));
-                        case SlewRateValueType.Level:
+                        case SlewRateValueType.Value:
                         default:
                                 return RateToString(this.Type, this.Rate, this.LimitUnits, this.Units);
                     }

@@ -28,7 +28,7 @@ namespace SMU.Model
             this.Secondary = new ToleranceMeasurement(secondary, mSecondary, 0.0, 0.0, currentRange, voltageRange, settings, mode, "Secondary");
             // A secondary band is allowed only in modes other than the two single source-and-meter
             // combinations.
-            if (mode == CHNL_MODE.SOURCE_I_METER_V || mode == CHNL_MODE.SOURCE_V_METER_I)
+            if (mode == CHNL_MODE.CHNL_MODE_MV || mode == CHNL_MODE.CHNL_MODE_MC)
             {
                 this.SecondaryAllowed = false;
             }

@@ -1,8 +1,5 @@
 using System;
 using System.Collections.Generic;
-
-using UtilityCore;
-
 using Instrument;
 
 using Utility;
@@ -272,10 +269,10 @@ namespace SMU.Model
                 settings);
 
             // Both ranges default to auto. The auto lower bounds default to 20mV and 200nA.
-            this.VoltageRange = (IMeasurementRange)this.FindVoltageRange(new VoltageRangeAuto(settings));
-            this.CurrentRange = (IMeasurementRange)this.FindCurrentRange(new CurrentRangeAuto(this.Mode));
-            this.AutoMinVoltageRange = (IMeasurementRange)this.FindVoltageRange(new VoltageRange20mV());
-            this.AutoMinCurrentRange = (IMeasurementRange)this.FindCurrentRange(new CurrentRange200nA());
+            this.VoltageRange = this.FindVoltageRange(new VoltageRangeAuto(settings));
+            this.CurrentRange = this.FindCurrentRange(new CurrentRangeAuto(this.Mode));
+            this.AutoMinVoltageRange = this.FindVoltageRange(new VoltageRange20mV());
+            this.AutoMinCurrentRange = this.FindCurrentRange(new CurrentRange200nA());
 
             //Terminals
             this.AllowedTerminals.Add(new TwoWire());

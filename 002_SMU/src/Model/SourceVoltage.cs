@@ -173,7 +173,7 @@ namespace SMU.Model
             string command = base.SetInstrument(settings);
             // Commands from the limit are not added to the returned command text.
             Limit?.SetInstrument(settings);
-            RaisePropertyChanged("Settings", refreshValidationRequired: true);
+            RaisePropertyChanged("Settings", raiseValidationRequired: true);
             EndInit();
             RaiseValidationRequired();
             return command;
@@ -280,9 +280,9 @@ namespace SMU.Model
             AllowedShapes.Add(new PulseSourceShape(PrimaryMeasurement, new MultiplierNone(), 0, 0, numPoints,
                                                    this.CurrentRange, this.VoltageRange, new MeasurementCount(false, 100000) { Value = "1" }, Mode, AllowNegative, AllowZero, settings, LimitPowerLimit));
             AllowedShapes.Add(new SweepSourceShape(PrimaryMeasurement, new MultiplierNone(), 0.5, 2, 100, numPoints,
-                                                   this.CurrentRange, this.VoltageRange, new MeasurePeriod(1, true, settings), new MeasurementCount(false, 100000) { Value = "1" }, new TriggerDisabled(), Mode, AllowNegative, AllowZero, settings, LimitPowerLimit));
+                                                   this.CurrentRange, this.VoltageRange, new MeasurePeriod(1, true, settings, "Measurement Timing"), new MeasurementCount(false, 100000) { Value = "1" }, new TriggerDisabled(), Mode, AllowNegative, AllowZero, settings, LimitPowerLimit));
             AllowedShapes.Add(new ListSourceShape(PrimaryMeasurement, numPoints, this.CurrentRange, this.VoltageRange,
-                                                   new MeasurePeriod(1, true, settings), new MeasurementCount(false, 100000) { Value = "1" }, new TriggerDisabled(), "", Mode, AllowNegative, AllowZero, settings, LimitPowerLimit));
+                                                   new MeasurePeriod(1, true, settings, "Measurement Timing"), new MeasurementCount(false, 100000) { Value = "1" }, new TriggerDisabled(), "", Mode, AllowNegative, AllowZero, settings, LimitPowerLimit));
             AllowedShapes.Add(new PulsedSweepSourceShape(PrimaryMeasurement, new MultiplierNone(), 0.5, 1, 100, 0, numPoints,
                                                    this.CurrentRange, this.VoltageRange, new MeasurementCount(false, 100000) { Value = "1" }, Mode, AllowNegative, AllowZero, settings, LimitPowerLimit));
             AllSorting.Add(new SortingNone(PrimaryMeasurement, SecondaryMeasurement));

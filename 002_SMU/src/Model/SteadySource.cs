@@ -26,7 +26,7 @@ namespace SMU.Model
 			// Level is assigned after the type, ranges and power limit are set, because InRange
 			// reads Min and Max from all of them. A value out of range here leaves level at 0.
 			Level = level * multiplier.Value;
-			RaisePropertyChanged("Value", broadcast: true);
+			RaisePropertyChanged("Value", raise: true);
 		}
 
 		public Instrument.GenericInstrument Settings
@@ -115,7 +115,7 @@ namespace SMU.Model
 				RaisePropertyChanged("MeasurementType");
 				RaisePropertyChanged("Value");
 				RaisePropertyChanged("Level");
-				RaisePropertyChanged("Limits", broadcast: true);
+				RaisePropertyChanged("Limits", raise: true);
 			}
 		}
 
@@ -443,7 +443,7 @@ namespace SMU.Model
 					// off it leaves the stored level unchanged. The text is kept in invalidValue
 					// so Value echoes what the user typed.
 					Level = -999999999.0;
-					RaisePropertyChanged("Value", broadcast: true, updateSettings: true, invalidateErrors: true);
+					RaisePropertyChanged("Value", raise: true, raiseHasChanged: true, raiseValidationRequired: true);
 					// The exception reaches the binding as the validation message. The
 					// property-changed event is raised first so the view shows the rejected text.
 					throw new Exception($"No units found, please use M{Units.Unit}, k{Units.Unit}, {Units.Unit}, m{Units.Unit}, µ{Units.Unit} (or u{Units.Unit}) or n{Units.Unit}");
@@ -455,7 +455,7 @@ namespace SMU.Model
 				{
 					invalidValue = value;
 					Level = -999999999.0;
-					RaisePropertyChanged("Value", broadcast: true, updateSettings: true, invalidateErrors: true);
+					RaisePropertyChanged("Value", raise: true, raiseHasChanged: true, raiseValidationRequired: true);
 					throw new Exception("No number found, please use values in the range " + Limits);
 				}
 
@@ -518,7 +518,7 @@ namespace SMU.Model
 						// With unknown units the bare number is still passed to Level. If it is in
 						// range it becomes the level, even though the input is reported invalid.
 						Level = number;
-						RaisePropertyChanged("Value", broadcast: true, updateSettings: true, invalidateErrors: true);
+						RaisePropertyChanged("Value", raise: true, raiseHasChanged: true, raiseValidationRequired: true);
 						throw new Exception($"Incorrect units found, please use M{Units.Unit}, k{Units.Unit}, {Units.Unit}, m{Units.Unit}, µ{Units.Unit} (or u{Units.Unit}) or n{Units.Unit}");
 					}
 
@@ -532,10 +532,10 @@ namespace SMU.Model
 				{
 					invalidValue = value;
 					Level = -999999999.0;
-					RaisePropertyChanged("Value", broadcast: true, updateSettings: true, invalidateErrors: true);
+					RaisePropertyChanged("Value", raise: true, raiseHasChanged: true, raiseValidationRequired: true);
 					throw new Exception("Invalid number found, please use values in the range " + Limits);
 				}
-				RaisePropertyChanged("Value", broadcast: true, updateSettings: true, invalidateErrors: true);
+				RaisePropertyChanged("Value", raise: true, raiseHasChanged: true, raiseValidationRequired: true);
 			}
 		}
 

@@ -1,8 +1,6 @@
 using Instrument;
 using System;
 using System.Collections.Generic;
-using static Instrument.Utils;
-
 namespace SMU.Model
 {
     /// <summary>

@@ -8,12 +8,7 @@ using System.Windows.Threading;
 using OxyPlot;
 using OxyPlot.Series;
 using OxyPlot.Axes;
-using static Common.Unit;
-using static SMU.Define;
 using Instrument;
-using Instrument.B2901BL;
-using Instrument.B2900B;
-
 namespace SMU.View
 {
   /// <summary>

@@ -8,9 +8,6 @@ using System.Windows.Threading;
 using OxyPlot;
 using OxyPlot.Series;
 using OxyPlot.Axes;
-using static SMU.Define;
-using static Common.Unit;
-
 namespace SMU.View
 {
   /// <summary>

@@ -5,7 +5,6 @@ using System.Xml.Serialization;
 using System.Windows;
 using SMU.Model;
 using Utility;
-using static Utility.EnumHelper;
 using System.Collections.Generic;
 
 namespace SMU.View
@@ -83,7 +82,7 @@ namespace SMU.View
                 }
             }
             // The output box and the saved file both reflect the whole tree built from all lines.
-            tbDataOut.Text = Helpers.SerializeObject(instrument);
+            tbDataOut.Text = Model.Helpers.SerializeObject(instrument);
             // The relative path resolves against the current working directory, and the file is
             // overwritten on every run.
             FileControl.SaveDataXml(@".\MySMUIni.tbx", instrument);

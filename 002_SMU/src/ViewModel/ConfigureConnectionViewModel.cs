@@ -208,7 +208,7 @@ namespace SMU.ViewModel
                 //if server has connected
                 if (success)
                 {
-                    EthernetClient client1 = new(address, PortNumber, 2000, 2000);
+                    EthernetClient client1 = new(address, PortNumber, 2000, 2000, false);
 
                     client1.Open();
 
@@ -353,7 +353,7 @@ namespace SMU.ViewModel
         {
             if (SelectedInst != null)
             {
-                ((SelectedInst as FrameworkElement).DataContext as SMUViewModel).DisconnectExecute();
+                ((SelectedInst as FrameworkElement).DataContext as SMUViewModel).DisconnectExecute(true);
             }
         }
 

@@ -10,7 +10,6 @@ using MvvmHelper;
 using OxyPlot;
 using OxyPlot.Axes;
 using OxyPlot.Series;
-using Instruments;
 using SMU.Model;
 using SMU.ViewModel.Arb;
 using SMU.View;

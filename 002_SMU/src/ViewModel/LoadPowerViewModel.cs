@@ -1,14 +1,9 @@
-using SMU.DataLib;
 using SMU.Model;
-using SMU.Support;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Windows;
-using UtilityCore;
-
-
 namespace SMU.ViewModel
 {
 	/// <summary>
@@ -25,7 +20,7 @@ namespace SMU.ViewModel
 			// mode.
 			Source = new SourceViewModel(Mode);
 			Math = new MathViewModel(Mode.Math, Mode);
-			Sorting = new SortingViewModel((this.Mode as IManualSetupMode).Sorting, (this.Mode as IManualSetupMode).SecondaryMeasurement, this.Mode);
+			Sorting = new SortingViewModel((this.Mode as IManualSetupMode).Sorting, this.Mode.SecondaryMeasurement, this.Mode);
 
 			// see if we need to make the measurement range only have auto avilable
 			AutoMinCurrentRangeVisible = (Mode.CurrentRange.GetType() == typeof(CurrentRangeAuto));

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using SMU.Model;
-using UtilityCore;
-
 namespace SMU.ViewModel
 {
     /// <summary>

@@ -1,12 +1,10 @@
 using MahApps.Metro.Controls;
-using MVVMHelper;
+using MvvmHelper;
 using SMU.Model;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
-using UtilityCore;
-
 namespace SMU.ViewModel
 {
     /// <summary>

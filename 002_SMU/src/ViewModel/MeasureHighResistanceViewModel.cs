@@ -1,10 +1,8 @@
-using MVVMHelper;
+using MvvmHelper;
 using SMU.Model;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
-using UtilityCore;
-
 namespace SMU.ViewModel
 {
     /// <summary>
@@ -68,7 +66,7 @@ namespace SMU.ViewModel
                     AutoMinCurrentRangeVisible = CurrentRange.GetType() == typeof(CurrentRangeAuto);
 
 
-                    this.Source.SetCurrentRange(CurrentRange);
+                    this.Source.SetCurrentRange(CurrentRange, true);
 
                     RaisePropertyChanged(nameof(CurrentRange));
                     RaisePropertyChanged(nameof(AutoMinCurrentRangeVisible));
@@ -77,7 +75,7 @@ namespace SMU.ViewModel
                 case "VoltageRange":
                     AutoMinVoltageRangeVisible = this.VoltageRange.GetType() == typeof(VoltageRangeAuto);
 
-                    this.Source.SetVoltageRange(VoltageRange);
+                    this.Source.SetVoltageRange(VoltageRange, true);
 
 
                     RaisePropertyChanged(nameof(VoltageRange));
@@ -373,7 +371,7 @@ namespace SMU.ViewModel
 
                 // The source range follows the measurement range set from the view as well as from
                 // model changes.
-                this.Source.SetCurrentRange(value);
+                this.Source.SetCurrentRange(value, true);
 
 
 
@@ -422,7 +420,7 @@ namespace SMU.ViewModel
                 Mode.VoltageRange = value;
                 AutoMinVoltageRangeVisible = value.GetType() == typeof(VoltageRangeAuto);
 
-                this.Source.SetVoltageRange(value);
+                this.Source.SetVoltageRange(value, true);
 
                 RaisePropertyChanged(nameof(VoltageRange));
                 RaisePropertyChanged(nameof(AutoMinVoltageRangeVisible));

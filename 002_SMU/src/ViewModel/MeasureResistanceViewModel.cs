@@ -68,13 +68,13 @@ namespace SMU.ViewModel
                // A range change that comes from the model must also push the new range into
                // Source. Otherwise the source settings would keep using the old range.
                AutoMinCurrentRangeVisible = CurrentRange.GetType() == typeof(CurrentRangeAuto);
-               Source.SetCurrentRange(CurrentRange);
+               Source.SetCurrentRange(CurrentRange, true);
                RaisePropertyChanged(nameof(CurrentRange));
                RaisePropertyChanged(nameof(AutoMinCurrentRangeVisible));
                break;
             case nameof(MeasureResistance.VoltageRange):
                AutoMinVoltageRangeVisible = VoltageRange.GetType() == typeof(VoltageRangeAuto);
-               Source.SetVoltageRange(VoltageRange);
+               Source.SetVoltageRange(VoltageRange, true);
                RaisePropertyChanged(nameof(VoltageRange));
                RaisePropertyChanged(nameof(AutoMinVoltageRangeVisible));
                break;
@@ -353,7 +353,7 @@ namespace SMU.ViewModel
             }
             Mode.CurrentRange = value;
             AutoMinCurrentRangeVisible = value.GetType() == typeof(CurrentRangeAuto);
-            Source.SetCurrentRange(value);
+            Source.SetCurrentRange(value, true);
             RaisePropertyChanged(nameof(CurrentRange));
             RaisePropertyChanged(nameof(AutoMinCurrentRangeVisible));
             // Changing the range can make other entries fall outside their allowed ranges, so the
@@ -406,7 +406,7 @@ namespace SMU.ViewModel
             }
             Mode.VoltageRange = value;
             AutoMinVoltageRangeVisible = value.GetType() == typeof(VoltageRangeAuto);
-            Source.SetVoltageRange(value);
+            Source.SetVoltageRange(value, true);
             RaisePropertyChanged(nameof(VoltageRange));
             RaisePropertyChanged(nameof(AutoMinVoltageRangeVisible));
             Mode.RaiseValidationRequired();

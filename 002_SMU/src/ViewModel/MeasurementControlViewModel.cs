@@ -1,9 +1,7 @@
-using MVVMHelper;
+using MvvmHelper;
 using SMU.Model;
 using System;
 using System.Collections.ObjectModel;
-using UtilityCore;
-
 namespace SMU.ViewModel
 {
     /// <summary>

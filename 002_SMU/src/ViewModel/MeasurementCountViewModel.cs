@@ -1,10 +1,6 @@
-using MVVMHelper;
+using MvvmHelper;
 using SMU.Model;
-using SMU.Model.Interfaces;
 using System;
-using UtilityCore;
-
-
 namespace SMU.ViewModel
 {
     /// <summary>

@@ -2,7 +2,6 @@ using System;
 using SMU.Model;
 using Instrument;
 using MvvmHelper;
-using UtilityCore;
 using SMU.ViewModel.Sequence;
 
 namespace SMU.ViewModel

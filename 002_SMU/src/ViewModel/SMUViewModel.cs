@@ -63,7 +63,7 @@ namespace SMU.ViewModel
         /// </summary>
         public SMUViewModel(String PortName, ObservableCollection<GenericInstrument> allSettings, SMUDataViewModel smuDataViewModel)
         {
-            disconnectedPort = new PortInterfaceBase() { InstName = "None", InstType = InstrumentType.Unknown };
+            disconnectedPort = new PortInterfaceBase() { InstName = "None", InstType = InstrumentType.None };
             this.smuDataViewModel = smuDataViewModel;
             mainModel = TopLevelModel.Instance;
             mainModel.PropertyChanged += MainModel_PropertyChanged;
@@ -113,7 +113,7 @@ namespace SMU.ViewModel
         /// </summary>
         public SMUViewModel(SMUModel model, SMUDataViewModel smuDataViewModel)
         {
-            disconnectedPort = new PortInterfaceBase() { InstName = "None", InstType = InstrumentType.Unknown };
+            disconnectedPort = new PortInterfaceBase() { InstName = "None", InstType = InstrumentType.None };
             this.smuDataViewModel = smuDataViewModel;
             mainModel = TopLevelModel.Instance;
             mainModel.PropertyChanged += MainModel_PropertyChanged;
@@ -153,7 +153,7 @@ namespace SMU.ViewModel
         /// </summary>
         public SMUViewModel(ObservableCollection<GenericInstrument> allSettings)
         {
-            disconnectedPort = new PortInterfaceBase() { InstName = "None", InstType = InstrumentType.Unknown };
+            disconnectedPort = new PortInterfaceBase() { InstName = "None", InstType = InstrumentType.None };
             
             mainModel = TopLevelModel.Instance;
             mainModel.PropertyChanged += MainModel_PropertyChanged;
@@ -201,7 +201,7 @@ namespace SMU.ViewModel
                     {
                         // A configuration update is applied only while an instrument of a known
                         // type is attached.
-                        if (smuModel.Type != InstrumentType.Unknown)
+                        if (smuModel.Type != InstrumentType.None)
                         {
                             PortName = smuModel.Port;
                             LoadFromSMU();
@@ -831,7 +831,7 @@ namespace SMU.ViewModel
 					// setter stops here without reconnecting.
 					if (smuModel.Id == value.InstrumentHolderId)
 					{
-						if (selectedPort.InstType != InstrumentType.Unknown)
+						if (selectedPort.InstType != InstrumentType.None)
 						{
 							DisconnectExecute(true);
 							// PortNames builds a new list on every read, but the entries are the
@@ -854,7 +854,7 @@ namespace SMU.ViewModel
 					// current one is disconnected first. refreshCommands is false because the new
 					// connection below refreshes what the UI shows, and the old port entry is
 					// released before the field is replaced.
-					if (smuModel.Id != value.InstrumentHolderId && selectedPort.InstType!= InstrumentType.Unknown)
+					if (smuModel.Id != value.InstrumentHolderId && selectedPort.InstType!= InstrumentType.None)
 					{
 						DisconnectExecute(false);
 						SelectedPort.InstrumentHolderId =-1;
@@ -875,7 +875,7 @@ namespace SMU.ViewModel
                     // "None" entry or an unknown device just stores the selection. The holder id
                     // and instrument settings must be set before ConnectExecute, because the
                     // connection uses SelectedPort and its settings.
-                    if (selectedPort.InstType!=InstrumentType.Unknown)
+                    if (selectedPort.InstType!=InstrumentType.None)
                     {
                         SelectedPort.InstrumentHolderId = smuModel.Id;
                         smuModel.InstrumentSettings = SelectedPort.InstSetings;
@@ -1085,7 +1085,7 @@ namespace SMU.ViewModel
                     // Every assignment builds a fresh mode view model from the name, so any
                     // unapplied edits to the previous mode are discarded. An empty string keeps
                     // the current Mode and only re-checks the commands.
-                    Mode = ManualSetupModeViewModel.FromString(value, SelectedModel); //also calls update valid commands.
+                    Mode = ManualSetupModeViewModel.FromString(value, SelectedModel, false); //also calls update valid commands.
                 }
                 else
                 {
@@ -1121,7 +1121,7 @@ namespace SMU.ViewModel
                 currentMode = value.GetStringValue();
                 if (value.GetStringValue() != "")
                 {
-                    Mode = ManualSetupModeViewModel.FromString(value.GetStringValue(), SelectedModel); //also calls update valid commands.
+                    Mode = ManualSetupModeViewModel.FromString(value.GetStringValue(), SelectedModel, false); //also calls update valid commands.
                 }
                 else
                 {
@@ -1844,7 +1844,7 @@ namespace SMU.ViewModel
             
             // Helpers.LoadFile decides between mode and sequence from the file. A null result
             // keeps Mode null and shows an error.
-            Mode = Helpers.LoadFile(filename, settings);
+            Mode = SMU.Model.Helpers.LoadFile(filename, settings);
             if (Mode != null)
             {
                 currentMode = Mode.ModeInterface.GetName();
@@ -1867,7 +1867,7 @@ namespace SMU.ViewModel
         /// <returns><c>true</c> if successful, <c>false</c> otherwise.</returns>
         public bool LoadModeBinary(byte[] data, int packing, bool showMessage, GenericInstrument settings)
         {
-                Mode = ModeFileLoader.LoadFile(data, false, packing, settings);
+                Mode = ModeFileLoader.LoadFile(data, false, packing, settings, false);
                 // Unlike LoadFile, this does not raise HasChanges. A failed load shows a message
                 // only when showMessage is true.
                 if (Mode != null)
@@ -1894,7 +1894,7 @@ namespace SMU.ViewModel
         /// <param name="filename">The filename.</param>
         public void SaveFile(string filename)
         {
-            Helpers.SaveFile(Mode, filename);
+            SMU.Model.Helpers.SaveFile(Mode, filename);
         }
 
         public byte[] GetFileBinary(ref ListGroup lists, ref bool sequence)
@@ -2150,7 +2150,7 @@ namespace SMU.ViewModel
                 data=SMUModel.LoadSequenceFromSMU();
                 if (data.Length!=0)
                 {
-                    Mode = Helpers.LoadSequenceBinary(data, new List<LIST>(), packing, SMUModel.InstrumentSettings);
+                    Mode = SMU.Model.Helpers.LoadSequenceBinary(data, new List<LIST>(), packing, SMUModel.InstrumentSettings);
                 }
             }
             else
@@ -2158,7 +2158,7 @@ namespace SMU.ViewModel
                 data = SMUModel.LoadModeFromSMU();
                 if (data.Length != 0)
                 {
-                    Mode = Helpers.LoadModeBinary(data, new List<LIST>(), packing, SMUModel.InstrumentSettings);
+                    Mode = SMU.Model.Helpers.LoadModeBinary(data, new List<LIST>(), packing, SMUModel.InstrumentSettings);
                 }
             }
 

@@ -1,4 +1,3 @@
-using MvvmDialogs.FrameworkDialogs;
 using MvvmDialogs.ViewModels;
 using System.Collections.Generic;
 

@@ -1,5 +1,4 @@
 using MvvmHelper;
-using Instruments;
 using SMU.Model;
 using SMU.View;
 using System;

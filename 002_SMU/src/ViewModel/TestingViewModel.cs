@@ -246,7 +246,7 @@ namespace SMU.ViewModel
                 }
 
                 comsModel.Mode = v;
-                comsModel.SendBinary();
+                comsModel.SendBinary(null);
             }
             catch (Exception e)
             {
@@ -443,7 +443,7 @@ namespace SMU.ViewModel
             byte[] b = ModeFileBuilder.BuildSetupArray(smd);
             CompareBinaries(data, b);
 
-            ManualSetupModeViewModel x = ModeFileLoader.LoadFile(data, true, channelID, this.SMUViewModel.VM.SMUModel.InstrumentSettings);
+            ManualSetupModeViewModel x = ModeFileLoader.LoadFile(data, true, channelID, this.SMUViewModel.VM.SMUModel.InstrumentSettings, false);
             ListGroup listGroup = new ListGroup(false);
             bool hasList = false;
             byte[] v = x.GetBinary(ref listGroup, ref hasList);

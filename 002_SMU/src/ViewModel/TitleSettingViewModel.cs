@@ -2,10 +2,8 @@ using MvvmHelper;
 using MvvmDialogs.ViewModels;
 using System;
 using System.Windows.Controls;
-using Communication.Interface;
 using Instrument;
 using Utility;
-using SMU.Model.Config;
 using Microsoft.Win32;
 using System.Collections;
 using System.Windows;
@@ -13,7 +11,6 @@ using System.Collections.Generic;
 using System.Windows.Ink;
 using SMU.Model;
 using SMU.ViewModel.Data;
-using Utility.Win32;
 using MvvmDialogs.Behaviors;
 
 namespace SMU.ViewModel

@@ -1,10 +1,8 @@
-using Communication.Interface;
 using Instrument;
 using MvvmHelper;
 using OxyPlot;
 using OxyPlot.Wpf;
 using SMU.Model;
-using SMU.Model.Configuration;
 using SMU.ViewModel.Data;
 using System;
 using System.Collections;
@@ -16,8 +14,6 @@ using System.Text;
 using System.Threading;
 using System.Windows;
 using Utility;
-using static Utility.Constants;
-using static Utility.ExceptionHelpers;
 using static Utility.StringHelpers;
 
 namespace SMU.ViewModel

@@ -35,12 +35,12 @@ namespace SMU.Model.Sequence
                 {
                     return "DIO None";
                 }
-                // Lists the numbers of pins that are not Cleared, for example "P 1 3"; if every
-                // pin is Cleared the result is the same as an empty list.
+                // Lists the numbers of pins that are not Ignore, for example "P 1 3"; if every
+                // pin is Ignore the result is the same as an empty list.
                 string msg = "P";
                 foreach (Pin pin in Pins)
                 {
-                    if (pin.State != PinState.Cleared)
+                    if (pin.State != PinState.Ignore)
                     {
                         msg += $" {pin.Number}";
                     }

@@ -343,7 +343,7 @@ namespace SMU.Model.Sequence
         {
             get { return firstStep; }
             // A first step may not leave an output ignored. Such outputs get a default level: Low
-            // when the config's Action is OR, High otherwise.
+            // when the config's Action is Active Low, High otherwise.
             set
             {
                 firstStep = value;
@@ -355,7 +355,7 @@ namespace SMU.Model.Sequence
                         if (item.Status == PinStatus.Output)
                             if (item.State == PinState.Ignore)
                             {
-                                if (dioConfig.Action == DIO_ACTION.OR)
+                                if (dioConfig.Action == DIO_ACTION.DIO_ACTIVE_LOW)
                                     item.State = PinState.Low;
                                 else
                                     item.State = PinState.High;
@@ -492,7 +492,7 @@ namespace SMU.Model.Sequence
                     // Ignore. The FirstStep setter then replaces Ignore with the default level.
                     if(FirstStep)
                     {
-                        if (dioConfig.Action == DIO_ACTION.OR)
+                        if (dioConfig.Action == DIO_ACTION.DIO_ACTIVE_LOW)
                             npin.State = PinState.Low;
                         else
                             npin.State = PinState.High;

@@ -1,5 +1,3 @@
-using SMU.Model.AnalyzeMeasurement;
-using SMU.Model.TestSetup;
 using SMU.ViewModel;
 using System;
 

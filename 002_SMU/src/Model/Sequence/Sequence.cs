@@ -1,4 +1,4 @@
-using MVVMHelperCore;
+using MvvmHelper;
 using System;
 using System.Collections.ObjectModel;
 using Instrument;
@@ -46,7 +46,7 @@ namespace SMU.Model.Sequence
                     RaisePropertyChanged(nameof(ValidationRequired), !initialise, !initialise);
                     break;
                 case nameof(HasChanged):
-                    RaisePropertyChanged(nameof(HasChanged), useNotificationDelay:true);
+                    RaisePropertyChanged(nameof(HasChanged));
                     break;
             }
         }
@@ -72,7 +72,7 @@ namespace SMU.Model.Sequence
             set
             {
                 settings = value;
-                RaisePropertyChanged(nameof(Settings), useNotificationDelay:true);
+                RaisePropertyChanged(nameof(Settings));
             }
         }
 
@@ -93,7 +93,7 @@ namespace SMU.Model.Sequence
             {
                 dioConfig = value;
                 SetDIOConfig(dioConfig);
-                RaisePropertyChanged(nameof(DIOConfig), useNotificationDelay:true);
+                RaisePropertyChanged(nameof(DIOConfig));
             }
         }
 
@@ -107,7 +107,7 @@ namespace SMU.Model.Sequence
                 if (steps!=null) steps.CollectionChanged -= new NotifyCollectionChangedEventHandler(Steps_CollectionChanged);
                 steps = value;
                 steps.CollectionChanged += new NotifyCollectionChangedEventHandler(Steps_CollectionChanged);
-                RaisePropertyChanged(nameof(Steps), useNotificationDelay:true);
+                RaisePropertyChanged(nameof(Steps));
             }
         }
 
@@ -217,10 +217,106 @@ namespace SMU.Model.Sequence
             set
             {
                 description = value;
-                RaisePropertyChanged(nameof(Description), useValidation:true, useNotificationDelay:true);
+                RaisePropertyChanged(nameof(Description), raiseValidationRequired: true);
             }
         }
 
         public static string Info => "Sequence Mode";
+
+        #region Setup of the first step
+
+        // A sequence has no terminals, ranges, math or sorting of its own: each step carries its
+        // own setup. Read as a single setup, a sequence is the setup its first step starts the
+        // output with, so these members reach the first step's mode. With no steps there is none:
+        // the getters give null or an empty list (PrimaryMeasurement gives Voltage) and the
+        // setters do nothing.
+
+        private IManualSetupMode FirstMode => Steps.Count > 0 ? Steps[0].Mode : null;
+
+        public ITerminals Terminals
+        {
+            get => FirstMode?.Terminals;
+            set
+            {
+                if (FirstMode != null) FirstMode.Terminals = value;
+            }
+        }
+
+        public ObservableCollection<ITerminals> AllowedTerminals => FirstMode?.AllowedTerminals ?? new ObservableCollection<ITerminals>();
+
+        public IOffState OffState
+        {
+            get => FirstMode?.OffState;
+            set
+            {
+                if (FirstMode != null) FirstMode.OffState = value;
+            }
+        }
+
+        public ObservableCollection<IOffState> AllowedOffStates => FirstMode?.AllowedOffStates ?? new ObservableCollection<IOffState>();
+
+        public void SetShape(ISourceShape shape)
+        {
+            FirstMode?.SetShape(shape);
+        }
+
+        public IMath Math
+        {
+            get => FirstMode?.Math;
+            set
+            {
+                if (FirstMode != null) FirstMode.Math = value;
+            }
+        }
+
+        public MeasurementType PrimaryMeasurement
+        {
+            get => FirstMode?.PrimaryMeasurement ?? MeasurementType.Voltage;
+            set
+            {
+                if (FirstMode != null) FirstMode.PrimaryMeasurement = value;
+            }
+        }
+
+        public ObservableCollection<MeasurementType> AllowedMeasurementTypes => FirstMode?.AllowedMeasurementTypes ?? new ObservableCollection<MeasurementType>();
+
+        public ISorting Sorting
+        {
+            get => FirstMode?.Sorting;
+            set
+            {
+                if (FirstMode != null) FirstMode.Sorting = value;
+            }
+        }
+
+        public VoltageRange VoltageRange => FirstMode?.VoltageRange;
+
+        public CurrentRange CurrentRange => FirstMode?.CurrentRange;
+
+        public ISorting FindSorting(Type sortingType)
+        {
+            return FirstMode?.FindSorting(sortingType);
+        }
+
+        #endregion
+
+        /// <summary>
+        /// An independent copy: the description, a copy of the DIO configuration shared by the
+        /// copied steps, and a copy of each step, moved to the given instrument. A sequence is
+        /// never itself part of a sequence, so the sequence flag has no effect; each step's mode
+        /// is copied as a sequence mode.
+        /// </summary>
+        public IManualSetupMode Duplicate(bool sequence, GenericInstrument settings)
+        {
+            Sequence copy = new Sequence(Settings);
+            copy.Description = Description;
+            foreach (SequenceStep step in Steps)
+            {
+                copy.Steps.Add(step.Duplicate());
+            }
+            copy.DIOConfig = DIOConfig.Duplicate();
+            copy.SetInstrument(settings);
+            return copy;
+        }
     }
 }

@@ -1,7 +1,5 @@
 using System;
 using System.ComponentModel;
-using static SMU.Model.ChangeParameterCommand;
-
 namespace SMU.Model.Sequence
 {
     /// <summary>

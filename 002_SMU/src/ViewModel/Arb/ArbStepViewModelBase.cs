@@ -1,4 +1,3 @@
-using Instrument_Base;
 using MvvmDialogs.ViewModels;
 using MvvmHelper;
 using System;

@@ -1,4 +1,3 @@
-using Instrument_Base;
 using MvvmHelper;
 using System;
 using System.Windows.Input;

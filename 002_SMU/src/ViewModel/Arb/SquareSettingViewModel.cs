@@ -1,6 +1,4 @@
 using Instrument;
-using Instrument_Base;
-using Instrument_Base.Model;
 using MvvmHelper;
 using System;
 using System.Windows.Input;

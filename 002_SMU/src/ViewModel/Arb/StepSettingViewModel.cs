@@ -1,5 +1,3 @@
-using Instrument_Base;
-using Instrument_Base.Model;
 using MvvmHelper;
 using System;
 using System.Windows.Input;

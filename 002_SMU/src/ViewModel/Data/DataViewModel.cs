@@ -1,4 +1,3 @@
-using Model.Display.DataModel;
 using System;
 using System.Threading;
 

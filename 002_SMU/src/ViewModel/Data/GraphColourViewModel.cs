@@ -1,7 +1,4 @@
 using SMU.Model.Data;
-
-using Model.Utilities.Extensions;
-
 using System.Collections.Generic;
 
 using MvvmHelper;

@@ -120,7 +120,7 @@ namespace SMU.ViewModel.Data
                 }
                 catch(Exception ex)
                 {
-                    Utility.DebugQueue.Instance.Add(Utility.DebugQueue.DiagDebugType.Error, Utility.DebugQueue.DiagSource.UI, "SetDataSetName", "SetDataSetName failed : " + ex.Message);
+                    Utility.DebugQueue.Instance.Add(Utility.DebugQueue.DiagDebugType.Error, Utility.DebugQueue.DiagSource.GUI, "SetDataSetName", "SetDataSetName failed : " + ex.Message);
                     MessageBoxViewModel vm = new MessageBoxViewModel("Error setting dataset name:\n" + ex.Message, "Failed to set dataset name");
                     vm.Buttons =System.Windows.MessageBoxButton.OK;
                     vm.Image = System.Windows.MessageBoxImage.Warning;
@@ -185,7 +185,7 @@ namespace SMU.ViewModel.Data
 
             pm.Axes.Clear();
 
-            if (XAxis == XAxisOptions.Time)
+            if (XAxis == XAxisOptions.AbsoluteTime)
             {
                 DateTimeAxis dtaxis = new DateTimeAxis();
                 // Series find their axis by these key strings, so the X axis keeps the key "xAxis"

@@ -149,16 +149,16 @@ namespace SMU.ViewModel.Data
                 System.ComponentModel.PropertyChangedEventArgs propertyChangedEventArgs = (System.ComponentModel.PropertyChangedEventArgs)e;
                 // Only changes to a data set's graph assignment for one graph rebuild that graph
                 // and its table. Other property changes on the data set do nothing here.
-                if (propertyChangedEventArgs.PropertyName == nameof(DataSetViewModel.Graph1Primary) ||
-                    propertyChangedEventArgs.PropertyName == nameof(DataSetViewModel.Graph1Secondary))
+                if (propertyChangedEventArgs.PropertyName == nameof(DataViewModel.Graph1Primary) ||
+                    propertyChangedEventArgs.PropertyName == nameof(DataViewModel.Graph1Secondary))
                 {
                     TableLoading = true;
                     MainGraphInitialize(1);
                     BuildTable(1);
                     BuildTableView();
                 }
-                if (propertyChangedEventArgs.PropertyName == nameof(DataSetViewModel.Graph2Primary) ||
-                    propertyChangedEventArgs.PropertyName == nameof(DataSetViewModel.Graph2Secondary))
+                if (propertyChangedEventArgs.PropertyName == nameof(DataViewModel.Graph2Primary) ||
+                    propertyChangedEventArgs.PropertyName == nameof(DataViewModel.Graph2Secondary))
                 {
                     TableLoading = true;
                     MainGraphInitialize(2);
@@ -838,7 +838,7 @@ namespace SMU.ViewModel.Data
             catch (Exception e)
             {
                 DebugQueue.Instance.Add
-                    (DebugQueue.DiagDebugType.Error, DebugQueue.DiagSource.Gui,
+                    (DebugQueue.DiagDebugType.Error, DebugQueue.DiagSource.GUI,
                     "SetTitle", "SetTitle failed : " + e.Message);
                 _ = new MessageBoxViewModel("Error setting graph title:\n" + e.Message, "Failed to set title")
                 {
@@ -1359,7 +1359,7 @@ namespace SMU.ViewModel.Data
                 catch (Exception e)
                 {
                     DebugQueue.Instance.Add
-                        (DebugQueue.DiagDebugType.Error, DebugQueue.DiagSource.Gui,
+                        (DebugQueue.DiagDebugType.Error, DebugQueue.DiagSource.GUI,
                         "SetDataSetName", "SetDataSetName failed : " + e.Message);
                     _ = new MessageBoxViewModel("Error setting dataset name:\n" + e.Message, "Failed to set dataset name")
                     {

@@ -9,8 +9,6 @@ using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.Windows;
 using System.Windows.Controls;
-using UtilityCode;
-
 namespace SMU.ViewModel.Data {
     public class TimePlotItem {
 

@@ -21,14 +21,14 @@ namespace SMU.ViewModel.EasySetup
 		}
 
 		/// <summary>
-		/// Any model change named after NumberValue.Value refreshes both fields, since the event
+		/// Any model change named after SteadySource.Value refreshes both fields, since the event
 		/// does not say which of the two numbers changed.
 		/// </summary>
 		private void EasySetup_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
 		{
 			switch (e.PropertyName)
 			{
-				case nameof(Data.Model.NumberValue.Value):
+				case nameof(Model.SteadySource.Value):
 					RaisePropertyChanged(nameof(LevelValue));
 					RaisePropertyChanged(nameof(DropoutValue));
 					break;

@@ -28,7 +28,7 @@ namespace SMU.ViewModel.EasySetup
 		{
 			switch (e.PropertyName)
 			{
-				case nameof(Data.Model.NumberValue.Value):
+				case nameof(Model.SteadySource.Value):
 					RaisePropertyChanged(nameof(LevelValue));
 					RaisePropertyChanged(nameof(LimitValue));
 					break;

@@ -1,5 +1,3 @@
-using Model.Display.DataModel;
-using Model.Utilities.Extensions;
 using System.Collections.Generic;
 
 namespace SMU.ViewModel.EasySetup

@@ -1,4 +1,3 @@
-using Model.Utilities.Extensions;
 using MvvmDialogs;
 using MvvmDialogs.ViewModels;
 using MvvmHelper;

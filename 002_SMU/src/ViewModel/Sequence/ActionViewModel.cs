@@ -1,4 +1,3 @@
-using Communication.Interface;
 using Instrument;
 using SMU.Model.Sequence;
 using System;

@@ -1,0 +1,58 @@
+using OxyPlot;
+using OxyPlot.Series;
+using SMU.Model;
+using SMU.ViewModel.Arb;
+using Xunit;
+
+namespace SMU.Tests
+{
+    /// <summary>
+    /// The arbitrary-waveform generator's points. The sequence and condition/action view models
+    /// derive from ViewModelBase, which names WPF types, so they cannot run here.
+    /// </summary>
+    public class SequenceViewModelTests
+    {
+        private static void AssertPoints(double[] expected, List<double> actual)
+        {
+            Assert.Equal(expected.Length, actual.Count);
+            for (int i = 0; i < expected.Length; i++)
+            {
+                Assert.Equal(expected[i], actual[i], 9);
+            }
+        }
+
+        [Fact]
+        public void RampIsSampledEverySampleTimeFromTheStepStart()
+        {
+            ArbGeneratorViewModel vm = new ArbGeneratorViewModel(true);
+            vm.SampleTime = 100;
+            vm.SampleTime = 0;
+            Assert.Equal(100, vm.SampleTime);
+
+            vm.Steps.Add(new RampStep { Delay = 0.2, RiseTime = 0.4, EndTime = 0.2, StartAmplitude = 0, EndAmplitude = 8 });
+
+            AssertPoints(new double[] { 0, 0, 0, 2, 4, 6, 8, 8 }, vm.Points);
+            vm.SampleTime = 200;
+            AssertPoints(new double[] { 0, 0, 4, 8 }, vm.Points);
+        }
+
+        [Fact]
+        public void SineRepeatsFollowTheStepBeforeIt()
+        {
+            ArbGeneratorViewModel vm = new ArbGeneratorViewModel(true) { SampleTime = 250 };
+            vm.Steps.Add(new StepStep { Delay = 0.25, EndTime = 0.25, StartAmplitude = 5, EndAmplitude = 7 });
+            vm.Steps.Add(new SineStep { Time = 1, Frequency = 1, Amplitude = 2, Offset = 1, RepeatCount = 1 });
+
+            AssertPoints(new double[] { 5, 7, 1, 3, 1, -1, 1, 3, 1, -1 }, vm.Points);
+            Assert.Equal("2: : 1s", vm.Steps[1].DisplayName);
+
+            // The preview draws the sine from the end of the step (0.5 s) over both runs.
+            List<DataPoint> outline = (List<DataPoint>)((LineSeries)vm.PlotModel.Series[0]).ItemsSource;
+            Assert.Equal(0.5, outline.First(p => p.Y == 1).X, 9);
+            Assert.Equal(2.5, outline.Last().X, 9);
+
+            vm.Steps.RemoveAt(0);
+            AssertPoints(new double[] { 1, 3, 1, -1, 1, 3, 1, -1 }, vm.Points);
+        }
+    }
+}
