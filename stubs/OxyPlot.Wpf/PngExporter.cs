@@ -1,15 +1,11 @@
-// Stand-in for OxyPlot.Wpf (not served by NuGet here): PngExporter, which draws a PlotModel into
-// a bitmap through WpfRenderContext and writes it as PNG.
+// Stand-in for OxyPlot.Wpf (not served by NuGet here): PngExporter. A plain stand-in for a
+// renderer: it writes a PNG image of the plot's size and background, without drawing the plot.
 using System.IO;
-using System.Windows;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 
 namespace OxyPlot.Wpf
 {
-    /// <summary>
-    /// Writes a plot as a PNG image of Width x Height (device-independent pixels) on Background.
-    /// </summary>
     public class PngExporter
     {
         public int Width { get; set; } = 700;
@@ -22,11 +18,20 @@ namespace OxyPlot.Wpf
 
         public void ExportToFile(IPlotModel model, string fileName)
         {
+            int width = (int)Math.Round(Width * Resolution / 96);
+            int height = (int)Math.Round(Height * Resolution / 96);
+            byte[] pixels = new byte[width * height * 4];
+            for (int i = 0; i < pixels.Length; i += 4)
+            {
+                pixels[i] = Background.B;
+                pixels[i + 1] = Background.G;
+                pixels[i + 2] = Background.R;
+                pixels[i + 3] = Background.A;
+            }
+            var encoder = new PngBitmapEncoder();
+            encoder.Frames.Add(BitmapFrame.Create(BitmapSource.Create(width, height, Resolution, Resolution, PixelFormats.Bgra32, null, pixels, width * 4)));
             using (var stream = File.Create(fileName))
             {
-                var bitmap = Render(model, Width, Height, Background, Resolution);
-                var encoder = new PngBitmapEncoder();
-                encoder.Frames.Add(BitmapFrame.Create(bitmap));
                 encoder.Save(stream);
             }
         }
@@ -34,39 +39,6 @@ namespace OxyPlot.Wpf
         public static void Export(IPlotModel model, string fileName, int width, int height, OxyColor background, double resolution = 96)
         {
             new PngExporter { Width = width, Height = height, Background = background, Resolution = resolution }.ExportToFile(model, fileName);
-        }
-
-        /// <summary>
-        /// Draws the plot into a visual (shared with XpsExporter): the background, then the model
-        /// updated and laid out for this size.
-        /// </summary>
-        internal static DrawingVisual DrawPlot(IPlotModel model, double width, double height, OxyColor background)
-        {
-            var visual = new DrawingVisual();
-            using (var dc = visual.RenderOpen())
-            {
-                if (background.IsVisible())
-                {
-                    dc.DrawRectangle(new SolidColorBrush(WpfRenderContext.ToColor(background)), null, new Rect(0, 0, width, height));
-                }
-                var rc = new WpfRenderContext(dc, false);
-                lock ((model as Model)?.SyncRoot ?? model)
-                {
-                    model.Update(true);
-                    model.Render(rc, width, height);
-                }
-                rc.ResetClip();
-            }
-            return visual;
-        }
-
-        private static BitmapSource Render(IPlotModel model, int width, int height, OxyColor background, double resolution)
-        {
-            var visual = DrawPlot(model, width, height, background);
-            var bitmap = new RenderTargetBitmap(
-                (int)Math.Round(width * resolution / 96), (int)Math.Round(height * resolution / 96), resolution, resolution, PixelFormats.Pbgra32);
-            bitmap.Render(visual);
-            return bitmap;
         }
     }
 }

@@ -1,5 +1,5 @@
 // Stand-in for OxyPlot.Wpf (not served by NuGet here): SvgExporter, which hands on to
-// OxyPlot.Core's SVG exporter with WPF text measuring.
+// OxyPlot.Core's SVG exporter.
 using System.IO;
 
 namespace OxyPlot.Wpf
@@ -15,13 +15,7 @@ namespace OxyPlot.Wpf
 
         public void Export(IPlotModel model, Stream stream)
         {
-            var exporter = new global::OxyPlot.SvgExporter
-            {
-                Width = Width,
-                Height = Height,
-                TextMeasurer = new WpfRenderContext(null, false)
-            };
-            exporter.Export(model, stream);
+            new global::OxyPlot.SvgExporter { Width = Width, Height = Height }.Export(model, stream);
         }
     }
 }

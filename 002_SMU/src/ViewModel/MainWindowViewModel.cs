@@ -47,6 +47,12 @@ namespace SMU.ViewModel
             // Results read from either SMU are analysed in the shared data area.
             SMU1.NewData += Smu_NewData;
             SMU2.NewData += Smu_NewData;
+            // The port list tells the SMUs apart by Id, and the configure-connection dialog lists
+            // the instruments it can connect.
+            SMU1.SMUModel.Id = 1;
+            SMU2.SMUModel.Id = 2;
+            TopLevelModel.Instance.Instruments.Add(SMU1.SMUModel);
+            TopLevelModel.Instance.Instruments.Add(SMU2.SMUModel);
 
             SMU1Visible = Settings.Default.SMU1Visible;
             SMU2Visible = Settings.Default.SMU2Visible;
