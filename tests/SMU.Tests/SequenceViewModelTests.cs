@@ -1,14 +1,16 @@
 using OxyPlot;
 using OxyPlot.Series;
 using SMU.Model;
+using SMU.Model.Sequence;
 using SMU.ViewModel.Arb;
+using SMU.ViewModel.Sequence;
 using Xunit;
 
 namespace SMU.Tests
 {
     /// <summary>
-    /// The arbitrary-waveform generator's points. The sequence and condition/action view models
-    /// derive from ViewModelBase, which names WPF types, so they cannot run here.
+    /// The arbitrary-waveform generator's points, and the condition and action item view models
+    /// over their models.
     /// </summary>
     public class SequenceViewModelTests
     {
@@ -53,6 +55,38 @@ namespace SMU.Tests
 
             vm.Steps.RemoveAt(0);
             AssertPoints(new double[] { 1, 3, 1, -1, 1, 3, 1, -1 }, vm.Points);
+        }
+
+        [Fact]
+        public void LevelConditionReadsItsValueWithUnits()
+        {
+            var condition = new ConditionLevelLtEq(0, new VoltageRange20V(), new CurrentRange3A(), new Volt(), new Instrument.GenericInstrument());
+            var vm = new ConditionLevelLtEqViewModel(condition);
+
+            vm.LevelValue = "5V";
+            Assert.Equal(5, condition.Number, 9);
+            Assert.Equal("", vm["LevelValue"]);
+
+            vm.LevelValue = "250mV";
+            Assert.Equal(0.25, condition.Number, 9);
+            Assert.Throws<Exception>(() => vm.LevelValue = "5");
+        }
+
+        [Fact]
+        public void JumpFollowsItsStepWhenTheStepsAreRenumbered()
+        {
+            var jump = new ActionJumpToStep(3, 4);
+            var vm = new ActionJumpToStepViewModel(jump);
+
+            // A move: old numbers [1,3,2,4] become [1,2,3,4], so the jump to old 3 goes to 2.
+            vm.UpdateStepReferences(new List<int> { 1, 3, 2, 4 }, new List<int> { 1, 2, 3, 4 });
+            Assert.Equal(2, jump.Step);
+
+            // A duplicate of step 2 at the end: old [1,2,3,2] become [1,2,3,4]; the first match
+            // wins, so the jump stays on the original step.
+            vm.UpdateStepReferences(new List<int> { 1, 2, 3, 2 }, new List<int> { 1, 2, 3, 4 });
+            Assert.Equal(2, jump.Step);
+            Assert.Equal("", vm["Step"]);
         }
     }
 }
