@@ -105,9 +105,10 @@ namespace SMU.Tests
         [InlineData(JoinOptions.ElapsedTime, 0.1)]
         public void TwoDatasetsJoinXAndYPointsWithinTheTolerance(JoinOptions join, double tolerance)
         {
-            // The Y set lacks index 1 and its clock runs 0.05 s behind.
+            // The Y set lacks index 1 and its clock runs 0.05 s behind. Both sets have number 1,
+            // as after a removal, and are still two sets.
             var x = DataSet(1, "X", TwoSteps, false, false);
-            var y = DataSet(2, "Y", Points((2, 1.05, 1, 0, 5.0), (3, 2.05, 2, 0, 6.0), (4, 3.05, 2, 0, 7.0)), false, false);
+            var y = DataSet(1, "Y", Points((2, 1.05, 1, 0, 5.0), (3, 2.05, 2, 0, 6.0), (4, 3.05, 2, 0, 7.0)), false, false);
             var setup = new GraphSetupTwoDatasetsViewModel(new ObservableCollection<DataViewModel> { x, y }, 1)
             {
                 XDataSet = x, Y1DataSet = y, Type1 = join, Tolerance1 = tolerance,

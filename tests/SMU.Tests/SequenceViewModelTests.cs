@@ -88,5 +88,20 @@ namespace SMU.Tests
             Assert.Equal(2, jump.Step);
             Assert.Equal("", vm["Step"]);
         }
+
+        [Fact]
+        public void DuplicatedDioTriggerKeepsItsPinStates()
+        {
+            var dio = new DIOConfig();
+            dio.Pins[1].Status = PinStatus.Input;
+            dio.Pins[3].Status = PinStatus.Input;
+            var trigger = new SequenceTriggerDIO(dio);
+            trigger.Pins[0].State = PinState.High;
+            trigger.Pins[1].State = PinState.Low;
+
+            var copy = (SequenceTriggerDIO)trigger.Duplicate();
+
+            Assert.Equal(new[] { PinState.High, PinState.Low }, copy.Pins.Select(p => p.State));
+        }
     }
 }

@@ -6,8 +6,8 @@ using System.Text;
 namespace SMU.Model.Sequence
 {
     /// <summary>
-    /// Writes a sequence in the SEQUENCE_FILE_VERSION layout that SequenceFileLoader and
-    /// LoadSeqenceV11 read: the .seq file and the image sent to the instrument. The header is
+    /// Writes a sequence in the SEQUENCE_FILE_VERSION layout that SequenceFileLoader reads
+    /// with LoadSeqenceV9: the .seq file and the image sent to the instrument. The header is
     /// followed by all MAX_SEQUENCE_MODE_STEPS step slots (unused slots have next_step EMPTY_STEP),
     /// the DIO configuration and the XOR checksum of everything before it in the last 4 bytes.
     /// </summary>
@@ -251,7 +251,7 @@ namespace SMU.Model.Sequence
         }
 
         /// <summary>
-        /// One step in the field order of LoadSeqenceV11.
+        /// One step in the field order of LoadSeqenceV9.
         /// </summary>
         private static void WriteStep(BinaryWriter writer, SEQUENCE_STEP step)
         {

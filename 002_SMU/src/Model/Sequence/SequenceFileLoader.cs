@@ -80,12 +80,10 @@ namespace SMU.Model.Sequence
                     loadDioConfig = LoadSeqenceV8.LoadDioConfig;
                     break;
                 case 9:
+                case SMUConstants.SEQUENCE_FILE_VERSION:
+                    // Version 11 keeps the V9 step layout.
                     loadStep = LoadSeqenceV9.LoadSequenceStep;
                     loadDioConfig = LoadSeqenceV9.LoadDioConfig;
-                    break;
-                case SMUConstants.SEQUENCE_FILE_VERSION:
-                    loadStep = LoadSeqenceV11.LoadSequenceStep;
-                    loadDioConfig = LoadSeqenceV11.LoadDioConfig;
                     break;
                 default:
                     if (!ignoreError)

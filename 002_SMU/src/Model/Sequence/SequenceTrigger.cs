@@ -275,12 +275,16 @@ namespace SMU.Model.Sequence
         }
 
         /// <summary>
-        /// The copy starts again from the config's pin states, so states chosen on this trigger are
-        /// not carried over.
+        /// The copy keeps the pin states chosen on this trigger.
         /// </summary>
         public override ISequenceTrigger Duplicate()
         {
-            return new SequenceTriggerDIO(dioConfig);
+            SequenceTriggerDIO trigger = new SequenceTriggerDIO(dioConfig);
+            for (int i = 0; i < Pins.Count; i++)
+            {
+                trigger.Pins[i].State = Pins[i].State;
+            }
+            return trigger;
         }
     }
 }

@@ -256,7 +256,7 @@ namespace SMU.ViewModel.Data
                 string y1Name = $"{XDataSet.Filename} {xAxisTitle} vs {Y1DataSet.Filename}";
 
                 //First check if the datasets are the same.
-                if (XDataSet.Number == Y1DataSet.Number)
+                if (XDataSet == Y1DataSet)
                 {
                     //Add Series from XDataSet
                     AddDataToGraph(XAxis, YAxis1, pm, XDataSet.Points.Points, y1Name,
@@ -281,7 +281,7 @@ namespace SMU.ViewModel.Data
                 string y2Name = $"{XDataSet.Filename} {xAxisTitle} vs {Y2DataSet.Filename}";
 
                 //first check the easy route where the datasets are the same
-                if (XDataSet.Number == Y2DataSet.Number)
+                if (XDataSet == Y2DataSet)
                 {
                     //Data is already in order. Go ahead and add it.
                     AddDataToGraph(XAxis, YAxis2, pm, XDataSet.Points.Points, y2Name,
@@ -740,7 +740,7 @@ namespace SMU.ViewModel.Data
             if (DataSets.Count > 0 && YAxis1 != YAxisOptions.None && XDataSet != null && Y1DataSet != null)
             {
                 //First check if the datasets are the same.
-                if (XDataSet.Number == Y1DataSet.Number)
+                if (XDataSet == Y1DataSet)
                 {
                     //Add Series from XDataSet
                     AddDataToTable(XAxis, YAxis1, XDataSet.Points.Points, XDataSet.Filename, XDataSet.Points.StartTime, tavm1, yAxis1Expression);
@@ -756,7 +756,7 @@ namespace SMU.ViewModel.Data
             if (DataSets.Count > 0 && YAxis2 != YAxisOptions.None && XDataSet != null && Y2DataSet != null)
             {
                 //first check the easy route where the datasets are the same
-                if (XDataSet.Number == Y2DataSet.Number)
+                if (XDataSet == Y2DataSet)
                 {
                     //Data is already in order. Go ahead and add it.
                     AddDataToTable(XAxis, YAxis2, XDataSet.Points.Points, XDataSet.Filename, XDataSet.Points.StartTime, tavm2, yAxis2Expression);

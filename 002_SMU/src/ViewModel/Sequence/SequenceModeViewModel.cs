@@ -171,10 +171,9 @@ namespace SMU.ViewModel.Sequence
                 OnOK = (NewModeViewModel sender) =>
                 {
                     Mode = sender.GetModeViewModel(true, settings);
-                    // Assigning CurrentMode afterwards builds another fresh mode from the name,
-                    // which replaces the one created from the dialog.
                     Mode.ResetHasChanged();
-                    CurrentMode = Mode.ModeInterface.GetName();
+                    currentMode = Mode.ModeInterface.GetName();
+                    RaisePropertyChanged("CurrentMode");
                     sender.Close();
                 },
                 OnCloseRequest = (NewModeViewModel sender) => { sender.Close(); },
@@ -201,7 +200,7 @@ namespace SMU.ViewModel.Sequence
         {
             byte[] data = System.IO.File.ReadAllBytes(filename);
             string description = System.IO.Path.GetFileNameWithoutExtension(filename);
-            List<LIST> lists = new List<LIST>();
+            List<LIST> lists = ListGroup.ReadFromCSV(filename);
 
             LoadModeBinary(data, lists, description);
         }
@@ -209,9 +208,10 @@ namespace SMU.ViewModel.Sequence
         public bool LoadModeBinary(byte[] data, List<LIST> lists, string description)
         {
 
-            Mode = ModeFileLoader.LoadFile(data, lists, true, 1, settings, false);
-            if (Mode != null)
+            IManualSetupViewModel loaded = ModeFileLoader.LoadFile(data, lists, true, 1, settings, true);
+            if (loaded != null)
             {
+                Mode = loaded;
                 // Descriptions longer than 8 characters are cut, e.g. "BatteryTest01" becomes
                 // "BatteryT".
                 if (description.Length > 8) { description = description.Substring(0, 8); }
@@ -222,8 +222,6 @@ namespace SMU.ViewModel.Sequence
                 RaisePropertyChanged("CurrentMode");
                 return true;
             }
-            // The Mode setter dereferences its value, so a null load result may throw before this
-            // point is reached.
             new MessageBoxViewModel("Error loading file.", "Load File")
             {
                 Buttons = MessageBoxButton.OK,
