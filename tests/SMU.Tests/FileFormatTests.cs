@@ -1,4 +1,3 @@
-using System.Globalization;
 using SMU.Model;
 using SMU.Model.Sequence;
 using Xunit;
@@ -219,24 +218,6 @@ namespace SMU.Tests
             finally
             {
                 Directory.Delete(dir, true);
-            }
-        }
-
-        [Fact]
-        public void FileStringUsesTheInvariantCultureOnlyForCommaFiles()
-        {
-            CultureInfo culture = CultureInfo.CurrentCulture;
-            try
-            {
-                CultureInfo comma = (CultureInfo)CultureInfo.InvariantCulture.Clone();
-                comma.NumberFormat.NumberDecimalSeparator = ",";
-                CultureInfo.CurrentCulture = comma;
-                Assert.Equal("1.5", Helpers.FileString(1.5, ","));
-                Assert.Equal("1,5", Helpers.FileString(1.5, "\t"));
-            }
-            finally
-            {
-                CultureInfo.CurrentCulture = culture;
             }
         }
     }

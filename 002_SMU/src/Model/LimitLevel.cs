@@ -1,4 +1,5 @@
 using SMU.Model;
+
 namespace SMU.Model
 {
     /// <summary>

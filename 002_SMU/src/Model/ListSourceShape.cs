@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using Instrument;
+
 namespace SMU.Model
 {
     public class ListSourceShape : Shape, ISourceShape

@@ -1,6 +1,7 @@
 using MvvmHelper;
 using System;
 using System.Collections.Generic;
+
 namespace SMU.Model
 {
 	/// <summary>

@@ -1,5 +1,6 @@
 using System;
 using Instrument;
+
 namespace SMU.Model
 {
 	/// <summary>

@@ -1,6 +1,7 @@
 using Instrument;
 using System;
 using System.Collections.Generic;
+
 namespace SMU.Model
 {
     /// <summary>

@@ -9,6 +9,7 @@ using OxyPlot;
 using OxyPlot.Series;
 using OxyPlot.Axes;
 using Instrument;
+
 namespace SMU.View
 {
   /// <summary>

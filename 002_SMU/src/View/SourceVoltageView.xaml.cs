@@ -8,6 +8,7 @@ using System.Windows.Threading;
 using OxyPlot;
 using OxyPlot.Series;
 using OxyPlot.Axes;
+
 namespace SMU.View
 {
   /// <summary>

@@ -4,6 +4,8 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Windows;
+
+
 namespace SMU.ViewModel
 {
 	/// <summary>

@@ -127,13 +127,13 @@ namespace SMU.ViewModel
         #endregion
 
         #region Commands
-        public RelayCommand AboutCommand => new RelayCommand(p => AboutBoxViewModel.NewAboutBox(this));
+        public RelayCommand AboutCommand { get { return new RelayCommand(p => AboutBoxViewModel.NewAboutBox(this)); } }
 
-        public RelayCommand OptionsCommand => new RelayCommand(p => OptionsViewModel.NewOptions(this));
+        public RelayCommand OptionsCommand { get { return new RelayCommand(p => OptionsViewModel.NewOptions(this)); } }
 
-        public RelayCommand ConfigureConnectionCommand => new RelayCommand(p => OnConfigureConnection());
+        public RelayCommand ConfigureConnectionCommand { get { return new RelayCommand(p => OnConfigureConnection()); } }
 
-        public RelayCommand ExitCommand => new RelayCommand(p => Exit());
+        public RelayCommand ExitCommand { get { return new RelayCommand(p => Exit()); } }
         #endregion
 
         #region Functions

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using SMU.Model;
+
 namespace SMU.ViewModel
 {
     /// <summary>

@@ -3,6 +3,7 @@ using SMU.Model;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
+
 namespace SMU.ViewModel
 {
     /// <summary>

@@ -2,6 +2,7 @@ using MvvmHelper;
 using SMU.Model;
 using System;
 using System.Collections.ObjectModel;
+
 namespace SMU.ViewModel
 {
     /// <summary>

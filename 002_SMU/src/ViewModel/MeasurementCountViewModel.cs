@@ -1,6 +1,8 @@
 using MvvmHelper;
 using SMU.Model;
 using System;
+
+
 namespace SMU.ViewModel
 {
     /// <summary>

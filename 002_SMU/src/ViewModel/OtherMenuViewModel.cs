@@ -44,8 +44,8 @@ namespace SMU.ViewModel
         #endregion
 
         #region Properties
-        public RelayCommand SendCommand => new RelayCommand(p => Send(), p => CanSend());
-        public RelayCommand CloseCommand => new RelayCommand(p => RequestClose());
+        public RelayCommand SendCommand { get { return new RelayCommand(p => Send(), p => CanSend()); } }
+        public RelayCommand CloseCommand { get { return new RelayCommand(p => RequestClose()); } }
 
         public Action<OtherMenuViewModel> OnCloseRequest { get; set; }
 

@@ -6,8 +6,7 @@ using System.Collections.Generic;
 namespace SMU.ViewModel
 {
     /// <summary>
-    /// Dialog telling the user that a setup file cannot be loaded by this version of the program;
-    /// its view links to the download page.
+    /// Dialog telling the user that a setup file cannot be loaded by this version of the program.
     /// </summary>
     public class SMUFileLoadErrorViewModel : ObservableObject, IUserDialogViewModel
     {
@@ -21,7 +20,7 @@ namespace SMU.ViewModel
         #endregion
 
         #region Properties
-        public RelayCommand OkCommand => new RelayCommand(p => RequestClose());
+        public RelayCommand OkCommand { get { return new RelayCommand(p => RequestClose()); } }
 
         public Action<SMUFileLoadErrorViewModel> OnCloseRequest { get; set; }
 

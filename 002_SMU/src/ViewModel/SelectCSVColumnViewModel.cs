@@ -33,8 +33,8 @@ namespace SMU.ViewModel
         #endregion
 
         #region Properties
-        public RelayCommand OkCommand => new RelayCommand(p => Ok(), p => Index >= 0 && Index < Columns.Length);
-        public RelayCommand CancelCommand => new RelayCommand(p => RequestClose());
+        public RelayCommand OkCommand { get { return new RelayCommand(p => Ok(), p => Index >= 0 && Index < Columns.Length); } }
+        public RelayCommand CancelCommand { get { return new RelayCommand(p => RequestClose()); } }
 
         public Action<SelectCSVColumnViewModel> OnOK { get; set; }
         public Action<SelectCSVColumnViewModel> OnCloseRequest { get; set; }

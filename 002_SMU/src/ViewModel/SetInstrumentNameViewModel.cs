@@ -24,8 +24,8 @@ namespace SMU.ViewModel
         #endregion
 
         #region Properties
-        public RelayCommand OkCommand => new RelayCommand(p => Ok(), p => CanOk());
-        public RelayCommand CancelCommand => new RelayCommand(p => RequestClose());
+        public RelayCommand OkCommand { get { return new RelayCommand(p => Ok(), p => CanOk()); } }
+        public RelayCommand CancelCommand { get { return new RelayCommand(p => RequestClose()); } }
 
         public Action<SetInstrumentNameViewModel> OnOK { get; set; }
         public Action<SetInstrumentNameViewModel> OnCloseRequest { get; set; }

@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+
 namespace SMU.Model.Sequence
 {
     /// <summary>

@@ -119,15 +119,15 @@ namespace SMU.ViewModel.Arb
         /// <summary>
         /// Opens the setting dialog for a new step; the parameter is the ArbStepType or its name.
         /// </summary>
-        public RelayCommand NewStepCommand => new RelayCommand(p => NewStep(p), p => p != null);
+        public RelayCommand NewStepCommand { get { return new RelayCommand(p => NewStep(p), p => p != null); } }
 
-        public RelayCommand EditStepCommand => new RelayCommand(p => EditStep(), p => SelectedStep != null);
+        public RelayCommand EditStepCommand { get { return new RelayCommand(p => EditStep(), p => SelectedStep != null); } }
 
-        public RelayCommand DeleteStepCommand => new RelayCommand(p => DeleteStep(), p => SelectedStep != null);
+        public RelayCommand DeleteStepCommand { get { return new RelayCommand(p => DeleteStep(), p => SelectedStep != null); } }
 
-        public RelayCommand OKCommand => new RelayCommand(p => OK(), p => Points.Count > 0);
+        public RelayCommand OKCommand { get { return new RelayCommand(p => OK(), p => Points.Count > 0); } }
 
-        public RelayCommand CancelCommand => new RelayCommand(p => RequestClose());
+        public RelayCommand CancelCommand { get { return new RelayCommand(p => RequestClose()); } }
         #endregion
 
         #region Callbacks

@@ -1,4 +1,6 @@
 using SMU.Model.Data;
+
+
 using System.Collections.Generic;
 
 using MvvmHelper;

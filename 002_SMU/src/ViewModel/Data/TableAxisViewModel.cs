@@ -9,6 +9,7 @@ using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.Windows;
 using System.Windows.Controls;
+
 namespace SMU.ViewModel.Data {
     public class TimePlotItem {
 

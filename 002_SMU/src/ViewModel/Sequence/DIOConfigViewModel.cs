@@ -53,9 +53,9 @@ namespace SMU.ViewModel.Sequence
         public IEnumerable<DIO_ACTION> Actions => Enum.GetValues(typeof(DIO_ACTION)).Cast<DIO_ACTION>();
 
         #region Commands
-        public RelayCommand OKCommand => new RelayCommand(p => OK());
+        public RelayCommand OKCommand { get { return new RelayCommand(p => OK()); } }
 
-        public RelayCommand CancelCommand => new RelayCommand(p => RequestClose());
+        public RelayCommand CancelCommand { get { return new RelayCommand(p => RequestClose()); } }
         #endregion
 
         #region Callbacks
