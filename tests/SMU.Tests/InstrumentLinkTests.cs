@@ -119,6 +119,59 @@ namespace SMU.Tests
         }
 
         [Fact]
+        public void ASerialPortThatCannotBeOpenedEndsInTheCommsError()
+        {
+            SMUModel model = Connect(new PortInterfaceBase() { PortName = "/dev/no-such-smu-port" });
+
+            Assert.True(model.CommsError);
+            Assert.False(model.IsConnected);
+        }
+
+        [Fact]
+        public void EveryMenuSoftKeyOfTheShippedDescriptionsIsAnsweredWithoutError()
+        {
+            foreach (GenericInstrument instrument in TopLevelModel.Instance.KnownInstrumentTypes)
+            {
+                using SimulatedSmuServer server = new SimulatedSmuServer(new SimulatedInstrument(instrument.IdnKey));
+                EthernetPortInterface port = new EthernetPortInterface() { PortName = "127.0.0.1", PortNumber = server.Start(0) };
+                Assert.True(TopLevelModel.Instance.IdentifyPort(port));
+                SMUModel model = Connect(port);
+                try
+                {
+                    Assert.Same(instrument, model.InstrumentSettings);
+                    List<SoftKey> keys = model.InstrumentSettings.Menu.SelectMany(m => m.OtherSettings).ToList();
+                    Assert.NotEmpty(keys);
+                    foreach (SoftKey key in keys)
+                    {
+                        // Each example is a whole command line: the text after its first space is
+                        // the parameter typed in the Menu dialog, which builds the command as here.
+                        Assert.NotEmpty(key.ExampleList);
+                        foreach (Example example in key.ExampleList)
+                        {
+                            string parameter = key.ParameterType == SoftKeyParameterType.None ? "" : example.Command.Substring(example.Command.IndexOf(' ') + 1);
+                            string command = string.Format(key.Command, parameter);
+                            Assert.Equal(example.Command, command);
+                            if (key.Query)
+                            {
+                                Assert.NotEqual("", model.SendQueryLocked(command + "\n").Trim());
+                            }
+                            else
+                            {
+                                model.SendCommand(command);
+                            }
+                        }
+                    }
+                    Assert.DoesNotContain(model.MessagesESR, m => m.StartsWith("CME") || m.StartsWith("EXE"));
+                    Assert.False(model.CommsError);
+                }
+                finally
+                {
+                    model.Disconnect();
+                }
+            }
+        }
+
+        [Fact]
         public void PollLoopRunStopAndResultsReadBack()
         {
             // One point every 0.1 ms, so the buffer outgrows one read of DataPointCount (1000) points.

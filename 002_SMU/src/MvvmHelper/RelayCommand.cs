@@ -42,9 +42,13 @@ namespace MvvmHelper
 			execute(parameter);
 		}
 
+		/// <summary>
+		/// Bindings hold earlier instances, so the re-query reaches them through the CommandManager.
+		/// </summary>
 		public void RaiseCanExecuteChanged()
 		{
 			canExecuteChanged?.Invoke(this, EventArgs.Empty);
+			CommandManager.InvalidateRequerySuggested();
 		}
 	}
 }

@@ -333,9 +333,9 @@ namespace SMU.ViewModel
         }
         /// <summary>
         /// Copies the identification results into the selected view's SMU model and only then
-        /// connects, so the connection sees them. SelectedInst must be a FrameworkElement whose
-        /// DataContext is an SMUViewModel, otherwise a cast gives null and the access throws. Port
-        /// takes SelectedPort, the chosen COM port name, not the network address.
+        /// connects it to SelectedPort, the chosen COM port name, not the network address; no port
+        /// chosen connects nothing. SelectedInst must be a FrameworkElement whose DataContext is an
+        /// SMUViewModel, otherwise a cast gives null and the access throws.
         /// </summary>
         void ConnectBaseInst()
         {
@@ -344,7 +344,7 @@ namespace SMU.ViewModel
             ((SelectedInst as FrameworkElement).DataContext as SMUViewModel).SMUModel.Name = FoundName;
             ((SelectedInst as FrameworkElement).DataContext as SMUViewModel).SMUModel.Fullname = FoundFullname;
             ((SelectedInst as FrameworkElement).DataContext as SMUViewModel).SMUModel.Type = FoundType;
-            ((SelectedInst as FrameworkElement).DataContext as SMUViewModel).ConnectExecute();
+            ((SelectedInst as FrameworkElement).DataContext as SMUViewModel).Connect(SelectedPort ?? "");
         }
 
 
@@ -397,11 +397,12 @@ namespace SMU.ViewModel
             }
 
             this.instrumentUserControls = new ObservableCollection<ObservableObject>();
-            // One SMUViewModel is built per model instrument, and all of them share the same data
+            // The SMU panels' own view models are listed, so opening the dialog leaves their
+            // connections alone; any other model instrument gets one built over the shared data
             // view-model.
             foreach (SMUModel inst in mainModel.Instruments)
             {
-                SMUViewModel vmt = new(inst, smuDataViewModel);
+                SMUViewModel vmt = new[] { MainWindowViewModel.Instance.SMU1, MainWindowViewModel.Instance.SMU2 }.FirstOrDefault(panel => panel.SMUModel == inst) ?? new(inst, smuDataViewModel);
                 this.instrumentUserControls.Add(vmt);
             }
             // The field is set directly, so construction raises no busy state and no change

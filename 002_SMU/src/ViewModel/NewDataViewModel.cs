@@ -66,8 +66,8 @@ namespace SMU.ViewModel
         {
             get
             {
-                // A new command object is returned on every read. A RaiseCanExecuteChanged on one
-                // instance therefore does not reach a command the view already holds.
+                // A new command object is returned on every read; RaiseCanExecuteChanged reaches
+                // the one the view holds through the CommandManager.
                 return new RelayCommand((p) =>
                 {
                     OKExecute();

@@ -551,6 +551,7 @@ namespace SMU.ViewModel
                         RaisePropertyChanged("BufferStatus");
                         RaisePropertyChanged("BufferStatusTip");
                         RaisePropertyChanged("BufferStatusWarning");
+                        RaisePropertyChanged("DataWaiting");
                         break;
                     }
                 // Any model property not listed above counts as an edit to the mode. It raises
@@ -1469,6 +1470,11 @@ namespace SMU.ViewModel
         public RelayCommand MenuCommand => new RelayCommand(p => OnMenuCommand(),
                                                             p => CanMenu());
 
+        /// <summary>The soft keys open the numeric input for the source level and the limit.</summary>
+        public RelayCommand SoftKey1Command { get { return new RelayCommand(p => OnSoftKeyCommand(true), p => CanMenu()); } }
+
+        public RelayCommand SoftKey2Command { get { return new RelayCommand(p => OnSoftKeyCommand(false), p => CanMenu()); } }
+
 
         public RelayCommand RunCommand => new RelayCommand(p => OnRunCommand(),
                                                            p => CanRun());
@@ -1684,6 +1690,14 @@ namespace SMU.ViewModel
         {
             return smuModel.IsConnected;
         }
+        private void OnSoftKeyCommand(bool isPrimary)
+        {
+            new NumericInputViewModel(this, isPrimary)
+            {
+                LabelText = isPrimary ? SoftKey1Label : SoftKey2Label,
+                OnCloseRequest = (sender) => { sender.Close(); }
+            }.Show(MainWindowViewModel.Instance.Dialogs);
+        }
 
 
         private void OnRunCommand()
@@ -1733,7 +1747,7 @@ namespace SMU.ViewModel
         /// An empty port name skips connecting entirely. Otherwise the connection is looked up by
         /// name and opened before the mode is loaded.
         /// </summary>
-        private void Connect(string portName)
+        internal void Connect(string portName)
         {
             PortName = portName;
             PortName = PortName;
@@ -2272,6 +2286,7 @@ namespace SMU.ViewModel
 
             RaisePropertyChanged("PortName");
             RaisePropertyChanged("SerialNumber");
+            RaisePropertyChanged("Firmware");
             RaisePropertyChanged("SequenceEnabled");
 
             RaisePropertyChanged("SelectedPrimaryExtra");
@@ -2342,6 +2357,9 @@ namespace SMU.ViewModel
 			RaisePropertyChanged("SelectedChannelIsHV");
 			RaisePropertyChanged("SelectedChannelIsHWTrip");
 			RaisePropertyChanged("SelectedChannelIsVDropOut");
+			RaisePropertyChanged("SelectedChannelIsPowerFlex");
+			RaisePropertyChanged("SelectedChannelIsOTP");
+			RaisePropertyChanged("SelectedChannelIsOverloadOhms");
 		}
 
 		public override void OpenAllExpanders(bool open)

@@ -203,8 +203,8 @@ namespace SMU.ViewModel.Data
         }
 
         /// <summary>
-        /// Each read of a command property returns a new RelayCommand, so a RaiseCanExecuteChanged
-        /// call reaches only that new instance.
+        /// Each read of a command property returns a new RelayCommand; a RaiseCanExecuteChanged
+        /// call reaches the one the view holds through the CommandManager.
         /// </summary>
         public RelayCommand ResetZoom1
         {

@@ -70,8 +70,8 @@ namespace SMU.ViewModel.EasySetup
 		#region Commands
 		public RelayCommand OKCommand
 		{
-			// Each read creates a new command, so RaiseCanExecuteChanged only reaches the instance
-			// it was called on.
+			// Each read creates a new command; RaiseCanExecuteChanged reaches the one the view
+			// holds through the CommandManager.
 			get { return new RelayCommand(p => OKExecute(), p => CanOKExecute()); }
 		}
 

@@ -142,8 +142,8 @@ namespace SMU.ViewModel.Sequence
         {
             this.RaisePropertyChanged("Action1");
             this.RaisePropertyChanged("Action1Enabled");
-            // Action1Command builds a new RelayCommand on each get, so this raises the event on a
-            // new instance, not on the one the view holds.
+            // Action1Command builds a new RelayCommand on each get; the re-query reaches the one
+            // the view holds through the CommandManager.
             this.Action1Command.RaiseCanExecuteChanged();
             this.RaisePropertyChanged("Action1TextStyle");
             this.RaisePropertyChanged("Action1Tip");
