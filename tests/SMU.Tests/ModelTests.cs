@@ -151,6 +151,19 @@ namespace SMU.Tests
         }
 
         [Fact]
+        public void SlewRateTypedAfterMaxIsSentAsTheTypedRate()
+        {
+            SlewRate slew = new SlewRate(MeasurementType.Voltage, Settings, true);
+            slew.Value = "max";
+            Assert.Equal(SlewRateValueType.Max, slew.ValueType);
+
+            slew.Value = "5V/ms";
+
+            Assert.Equal(SlewRateValueType.Value, slew.ValueType);
+            Assert.Equal(5000, slew.Rate, 6);
+        }
+
+        [Fact]
         public void GraphExpressionWorksOnDataPointsAndRandStaysInRange()
         {
             DateTime start = new DateTime(2016, 1, 28, 15, 52, 32);

@@ -121,7 +121,7 @@ namespace SMU.Model
 
             // Accepts "min", "max" (any case), or a number followed by a unit and a "/time"
             // suffix. On failure the raw text is kept, Rate is set to 0, and an exception carries
-            // the message. Note that the Level value type is never assigned here.
+            // the message. A typed rate sets the Value type, so it replaces an earlier Min or Max.
             set
             {
                 //Handle conversion of unicode values
@@ -287,6 +287,7 @@ namespace SMU.Model
                             }
 
                             this.invalidValue = "";
+                            this.valueType = SlewRateValueType.Value;
 
                             // For example, 5 mA/ms gives 5 × 0.001 / 0.001 = 5 A/s.
                             this.Rate = dummy * multiplier.Value / timeUnit.Multiplier;
