@@ -4,6 +4,7 @@ using System.Globalization;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
+using System.Windows.Input;
 using System.Windows.Markup;
 
 [assembly: XmlnsDefinition("http://metro.mahapps.com/winfx/xaml/controls", "MahApps.Metro.Controls")]
@@ -12,7 +13,8 @@ namespace MahApps.Metro.Controls
 {
     /// <summary>
     /// A text box for one number. Typed text that reads as a number becomes Value at once, and the
-    /// binding passes it on when the box loses focus; a Value set from outside is shown as text.
+    /// binding passes it on when Enter is pressed or the box loses focus; a Value set from outside
+    /// is shown as text.
     /// </summary>
     public class NumericUpDown : TextBox
     {
@@ -54,6 +56,15 @@ namespace MahApps.Metro.Controls
                 valueFromText = false;
             }
             base.OnTextChanged(e);
+        }
+
+        protected override void OnKeyDown(KeyEventArgs e)
+        {
+            if (e.Key == Key.Return)
+            {
+                GetBindingExpression(ValueProperty)?.UpdateSource();
+            }
+            base.OnKeyDown(e);
         }
 
         /// <summary>

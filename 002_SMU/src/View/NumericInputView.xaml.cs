@@ -35,7 +35,8 @@ namespace SMU.View
         /// </summary>
         private void NumericUpDown_KeyDown(object sender, KeyEventArgs e)
         {
-            // Moving focus away makes NumericUpDown commit its text, so Enter confirms the value.
+            // NumericUpDown commits its text on Enter itself; moving focus away commits it too
+            // where another control can take the focus.
             if (e.Key == Key.Return)
             {
                 ((UIElement)e.OriginalSource).MoveFocus(new TraversalRequest(FocusNavigationDirection.Next));

@@ -334,16 +334,23 @@ namespace SMU.ViewModel
         /// <summary>
         /// Copies the identification results into the selected view's SMU model and only then
         /// connects it to SelectedPort, the chosen COM port name, not the network address; no port
-        /// chosen connects nothing. SelectedInst must be a FrameworkElement whose DataContext is an
-        /// SMUViewModel, otherwise a cast gives null and the access throws.
+        /// chosen connects nothing. Without a ping the chosen port is identified here, as the port
+        /// list does, and a port that names no known instrument connects nothing. SelectedInst must
+        /// be a FrameworkElement whose DataContext is an SMUViewModel, otherwise a cast gives null
+        /// and the access throws.
         /// </summary>
         void ConnectBaseInst()
         {
-            ((SelectedInst as FrameworkElement).DataContext as SMUViewModel).SMUModel.InstrumentSettings = foundInstSetings;
+            PortInterfaceBase port = new() { PortName = SelectedPort, PortType = PortType.USB, InstSetings = foundInstSetings, InstName = FoundName, InstFullname = FoundFullname, InstType = FoundType };
+            if (foundInstSetings == null && (string.IsNullOrEmpty(SelectedPort) || !mainModel.IdentifyPort(port)))
+            {
+                return;
+            }
+            ((SelectedInst as FrameworkElement).DataContext as SMUViewModel).SMUModel.InstrumentSettings = port.InstSetings;
             ((SelectedInst as FrameworkElement).DataContext as SMUViewModel).SMUModel.Port = SelectedPort;
-            ((SelectedInst as FrameworkElement).DataContext as SMUViewModel).SMUModel.Name = FoundName;
-            ((SelectedInst as FrameworkElement).DataContext as SMUViewModel).SMUModel.Fullname = FoundFullname;
-            ((SelectedInst as FrameworkElement).DataContext as SMUViewModel).SMUModel.Type = FoundType;
+            ((SelectedInst as FrameworkElement).DataContext as SMUViewModel).SMUModel.Name = port.InstName;
+            ((SelectedInst as FrameworkElement).DataContext as SMUViewModel).SMUModel.Fullname = port.InstFullname;
+            ((SelectedInst as FrameworkElement).DataContext as SMUViewModel).SMUModel.Type = port.InstType;
             ((SelectedInst as FrameworkElement).DataContext as SMUViewModel).Connect(SelectedPort ?? "");
         }
 

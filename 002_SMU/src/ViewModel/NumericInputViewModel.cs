@@ -12,7 +12,8 @@ namespace SMU.ViewModel
     class NumericInputViewModel : ObservableObject, IUserDialogViewModel
     {
         /// <summary>
-        /// The set point starts at 0.0 and the step starts at 0.001.
+        /// The set point starts at the panel's present level (0.0 without a panel) and the step
+        /// starts at 0.001.
         /// </summary>
         double setpoint;
         double increment = 0.001;
@@ -35,6 +36,7 @@ namespace SMU.ViewModel
         {
             this.instrumentHolderViewModel = instrumentHolderViewModel;
             this.isPrimary = isPrimary;
+            setpoint = isPrimary ? instrumentHolderViewModel.SourceSet : instrumentHolderViewModel.LimitSet;
         }
 
         #region Close Window Command
