@@ -322,9 +322,16 @@ namespace Instrument
             iln.SequenceRepeatMax = this.SequenceRepeatMax;
             iln.SequenceConditionTimeoutMin = this.SequenceConditionTimeoutMin;
             iln.SequenceConditionTimeoutMax = this.SequenceConditionTimeoutMax;
-            // SequenceDelayMin, SequenceDelayMax, VoltageRangeAutoMin, VoltageRangeAutoMax and the
-            // six slew-rate limits are not copied. The copy takes the constructor defaults for
-            // them, not this object's values.
+            iln.SequenceDelayMin = this.SequenceDelayMin;
+            iln.SequenceDelayMax = this.SequenceDelayMax;
+            iln.VoltageRangeAutoMin = this.VoltageRangeAutoMin;
+            iln.VoltageRangeAutoMax = this.VoltageRangeAutoMax;
+            iln.SlewRateCurrentMinAmpPerMicroSeconds = this.SlewRateCurrentMinAmpPerMicroSeconds;
+            iln.SlewRateCurrentMaxAmpPerMicroSeconds = this.SlewRateCurrentMaxAmpPerMicroSeconds;
+            iln.SlewRateVoltageMinVoltPerMicroSeconds = this.SlewRateVoltageMinVoltPerMicroSeconds;
+            iln.SlewRateVoltageMaxVoltPerMicroSeconds = this.SlewRateVoltageMaxVoltPerMicroSeconds;
+            iln.SlewRatePowerMinWattPerMicroSeconds = this.SlewRatePowerMinWattPerMicroSeconds;
+            iln.SlewRatePowerMaxWattPerMicroSeconds = this.SlewRatePowerMaxWattPerMicroSeconds;
             iln.DelayMin = this.DelayMin;
             iln.DelayMax = this.DelayMax;
             iln.StepSizeMin = this.StepSizeMin;
