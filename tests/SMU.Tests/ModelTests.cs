@@ -174,6 +174,16 @@ namespace SMU.Tests
             graph.Value = "voltage / current";
             Assert.Equal(graph.DataPoints[1].ResistanceOhm.Value, graph.Function.Evaluate(1));
 
+            // * with /, and + with -, fold left to right; a signed exponent may follow an operand.
+            graph.Value = "8/2*2";
+            Assert.Equal(8, graph.Function.Evaluate(0));
+            graph.Value = "5-2+1";
+            Assert.Equal(4, graph.Function.Evaluate(0));
+            graph.Value = "2*1e-3";
+            Assert.Equal(0.002, graph.Function.Evaluate(0), 12);
+            Assert.ThrowsAny<Exception>(() => graph.Value = "()");
+            Assert.False(graph.ValueIsValid);
+
             Expression arb = new Expression(ExpressionType.Arb);
             arb.Value = "rnd * 10";
             for (int i = 0; i < 20; i++)

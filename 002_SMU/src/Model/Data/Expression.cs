@@ -296,7 +296,7 @@ namespace SMU.Model.Data
 		/// <summary>
 		/// Rejects unbalanced brackets and a formula starting with *, / or ^. A leading + or - is
 		/// allowed. Throws on failure, so the false return is not reached in practice. An empty
-		/// list would fail at parts[0].
+		/// list is reported as a syntax error.
 		/// </summary>
 		bool CheckParts(List<ExpressionPart> parts)
 		{
@@ -318,6 +318,12 @@ namespace SMU.Model.Data
 			if (brackets != 0)
 			{
 				BuildErrorInfo(parts, ParseError.UNBALANCED_BRACKETS, full.Length, throwException:true);
+				return false;
+			}
+
+			if (parts.Count == 0)
+			{
+				BuildErrorInfo(parts, ParseError.EXPRESSION_SYNTAX, 0, throwException: true);
 				return false;
 			}
 
@@ -538,8 +544,9 @@ namespace SMU.Model.Data
 				}
 			}
 
-			// The call order sets precedence: ^ first, then *, then /, then +, then -. Each pass
-			// works left to right. So "8/2*2" gives 8/(2*2)=2, and "5-2+1" gives 5-(2+1)=2.
+			// The call order sets precedence: ^ first, then * and / together, then + and -
+			// together. Each pass works left to right. So "8/2*2" gives (8/2)*2=8, and "5-2+1"
+			// gives (5-2)+1=4.
 			ConvertOperators(ref parts, Operator.POWER);
 			ConvertOperators(ref parts, Operator.MULT);
 			ConvertOperators(ref parts, Operator.DIV);
@@ -619,48 +626,51 @@ namespace SMU.Model.Data
 
 		/// <summary>
 		/// Merges an exponent literal split by the tokeniser, such as 1e, -, 3, back into one
-		/// number. Only the start of the list is checked, after an optional leading sign.
+		/// number. Every position is checked, and a leading sign is taken in only at the start.
 		/// </summary>
 		void SearchForNumbers(ref List<ExpressionPart> parts)
 		{
-			int pos = 0;
-			int cnt = 1;
-			if (parts[pos].IsOperator)
+			for (int first = 0; first < parts.Count; first++)
 			{
-				if (parts[pos].OperatorType == Operator.ADD || parts[pos].OperatorType == Operator.SUB)
+				int pos = first;
+				int cnt = first + 1;
+				if (first == 0 && parts[pos].IsOperator)
 				{
-					pos++;
-					cnt++;
-				}
-			}
-
-			// Here pos+1 and parts[cnt] need enough parts after the literal. The indices assume
-			// the sign, when present, sits at index 0.
-			if (!parts[pos].Converted && parts[pos].Part.ToUpperInvariant().EndsWith('E'))
-			{
-				if (parts[pos + 1].IsOperator)
-				{
-					if (parts[pos + 1].OperatorType == Operator.ADD || parts[pos + 1].OperatorType == Operator.SUB)
+					if (parts[pos].OperatorType == Operator.ADD || parts[pos].OperatorType == Operator.SUB)
 					{
+						pos++;
 						cnt++;
 					}
 				}
-				if (IsDigitsOnly(parts[cnt].Part))
-				{
-					string toBuild = "";
-					for (int i = 0; i <= cnt; i++)
-					{
-						toBuild += parts[i].Part;
-					}
 
-					if (double.TryParse(toBuild, out double res))
+				// The literal needs enough parts after it. A sign is taken in only when it sits
+				// at index 0.
+				if (pos + 1 < parts.Count && !parts[pos].Converted && parts[pos].Part.ToUpperInvariant().EndsWith('E'))
+				{
+					if (parts[pos + 1].IsOperator)
 					{
-						parts[0].SetFunction(new Value(res), toBuild);
-						// Parts are removed from the end back to index 1, so the earlier indices
-						// stay valid. Index 0 now holds the whole literal.
-						for (int cr = cnt; cr > 0; cr--)
+						if (parts[pos + 1].OperatorType == Operator.ADD || parts[pos + 1].OperatorType == Operator.SUB)
 						{
-							parts.RemoveAt(cr);
+							cnt++;
+						}
+					}
+					if (cnt < parts.Count && IsDigitsOnly(parts[cnt].Part))
+					{
+						string toBuild = "";
+						for (int i = first; i <= cnt; i++)
+						{
+							toBuild += parts[i].Part;
+						}
+
+						if (double.TryParse(toBuild, out double res))
+						{
+							parts[first].SetFunction(new Value(res), toBuild);
+							// Parts are removed from the end back to first + 1, so the earlier
+							// indices stay valid. Index first now holds the whole literal.
+							for (int cr = cnt; cr > first; cr--)
+							{
+								parts.RemoveAt(cr);
+							}
 						}
 					}
 				}
@@ -679,13 +689,14 @@ namespace SMU.Model.Data
 		}
 
 		/// <summary>
-		/// Folds every instance of one operator until a pass converts nothing more. Here last
+		/// Folds every instance of one operator, and of the other operator on its level, until a
+		/// pass converts nothing more. Here last
 		/// starts above any possible count, so at least one pass runs.
 		/// </summary>
 		void ConvertOperators(ref List<ExpressionPart> parts, Operator operatorType)
 		{
 			int last = parts.Count + 1;
-			int current = GetUnConvertedCount(parts, operatorType);
+			int current = parts.Count(p => !p.Converted && SameLevel(p.OperatorType, operatorType));
 			while (current < last)
 			{
 				last = current;
@@ -694,7 +705,7 @@ namespace SMU.Model.Data
 				{
 					if (!parts[i].Converted && parts[i].IsOperator)
 					{
-						if (parts[i].OperatorType == operatorType)
+						if (SameLevel(parts[i].OperatorType, operatorType))
 						{
 							switch (parts[i].OperatorType)
 							{
@@ -847,8 +858,22 @@ namespace SMU.Model.Data
 					}
 				}
 
-				current = GetUnConvertedCount(parts, operatorType);
+				current = parts.Count(p => !p.Converted && SameLevel(p.OperatorType, operatorType));
 			}
+		}
+
+		// * and / share one level, as do + and -.
+		bool SameLevel(Operator a, Operator b)
+		{
+			if (a == b)
+			{
+				return true;
+			}
+			if ((a == Operator.MULT || a == Operator.DIV) && (b == Operator.MULT || b == Operator.DIV))
+			{
+				return true;
+			}
+			return (a == Operator.ADD || a == Operator.SUB) && (b == Operator.ADD || b == Operator.SUB);
 		}
 
 		/// <summary>
