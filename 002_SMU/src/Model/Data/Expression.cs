@@ -191,7 +191,7 @@ namespace SMU.Model.Data
 			{
 				try
 				{
-					if (double.TryParse(expression, out double res))
+					if (double.TryParse(expression, System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.InvariantCulture, out double res))
 					{
 						return new Value(res);
 					}
@@ -662,7 +662,7 @@ namespace SMU.Model.Data
 							toBuild += parts[i].Part;
 						}
 
-						if (double.TryParse(toBuild, out double res))
+						if (double.TryParse(toBuild, System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.InvariantCulture, out double res))
 						{
 							parts[first].SetFunction(new Value(res), toBuild);
 							// Parts are removed from the end back to first + 1, so the earlier

@@ -159,7 +159,7 @@ namespace SMU.Model.Data
                     }
                     if (!contaisAlpha)
                     {
-                        double d = Convert.ToDouble(part);
+                        double d = Convert.ToDouble(part, System.Globalization.CultureInfo.InvariantCulture);
                         // constant value number
                         SetFunction(new Value(d), part);
                         Converted = true;
