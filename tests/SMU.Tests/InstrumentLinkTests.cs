@@ -1,6 +1,8 @@
 using System.ComponentModel;
 using System.Diagnostics;
 using System.Globalization;
+using System.Net;
+using System.Net.Sockets;
 using Instrument;
 using SimulatedSMU;
 using SMU.Model;
@@ -105,6 +107,27 @@ namespace SMU.Tests
             Assert.False(model.IsConnected);
             Assert.Equal("None", model.Model);
             Assert.DoesNotContain(model, TopLevelModel.Instance.ConnectedInstruments);
+
+            // A peer that closes in the middle of a reply ends the query with an error, not a wait
+            // that never ends.
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            try
+            {
+                var client = new EthernetClient("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port, 1000, 60000, false);
+                Assert.True(client.Open());
+                using var peer = listener.AcceptSocket();
+                var query = Task.Run(() => client.Query("*IDN?"));
+                peer.Receive(new byte[100]);
+                peer.Send(System.Text.Encoding.ASCII.GetBytes("SMU"));
+                peer.Shutdown(SocketShutdown.Both);
+                Assert.Equal(0, Task.WaitAny(new Task[] { query }, 5000));
+                Assert.True(query.IsFaulted);
+            }
+            finally
+            {
+                listener.Stop();
+            }
         }
 
         [Fact]

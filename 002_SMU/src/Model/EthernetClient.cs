@@ -395,8 +395,12 @@ namespace SMU.Model
                 while (true)
                 {
                     // Blocks until data arrives or the receive timeout throws; a closed peer
-                    // returns 0 bytes, so this would loop forever without an end marker.
+                    // returns 0 bytes, which ends the read with an exception.
                     int received = this.socket.Receive(rawBuffer);
+                    if (received == 0)
+                    {
+                        throw new SocketException((int)SocketError.ConnectionReset);
+                    }
 
                     byte[] receiveBuffer = new byte[received];
                     Array.Copy(rawBuffer, receiveBuffer, received);
@@ -476,6 +480,10 @@ namespace SMU.Model
                 {
                     // Unlike Query, the end marker is kept in the returned string.
                     int received = this.socket.Receive(rawBuffer);
+                    if (received == 0)
+                    {
+                        throw new SocketException((int)SocketError.ConnectionReset);
+                    }
 
                     byte[] receiveBuffer = new byte[received];
                     Array.Copy(rawBuffer, receiveBuffer, received);
