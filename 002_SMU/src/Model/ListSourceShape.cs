@@ -350,11 +350,11 @@ namespace SMU.Model
         public void SetVoltageRange(VoltageRange range, bool raiseEvents)
         {
             this.voltageRange = range;
-            // Between BeginInit and EndInit the Points getter may return the empty placeholder, in
-            // which case no point is updated here; only the stored range, used for later points,
-            // changes.
+            // Between BeginInit and EndInit the Points getter returns the empty placeholder, so the
+            // loop reads the field to update the existing points; the stored range is used for
+            // later points.
             BeginInit();
-            foreach (ListPoint point in Points)
+            foreach (ListPoint point in points)
             {
                 point.SetVoltageRange(range, raiseEvents);
             }
@@ -364,10 +364,10 @@ namespace SMU.Model
         public void SetPowerLimit(string value)
         {
             this.powerLimit = value;
-            // The same init wrapping applies here, so whether existing points get the new limit
-            // depends on Points returning the real collection during init.
+            // The same init wrapping applies here, so the loop reads the field to give existing
+            // points the new limit.
             BeginInit();
-            foreach (ListPoint point in Points)
+            foreach (ListPoint point in points)
             {
                 point.SetPowerLimit(value);
             }
@@ -384,7 +384,7 @@ namespace SMU.Model
             string errorString = base.SetInstrument(settings);
             this.settings = settings;
             // Each ListPoint is a SteadySource, so the cast in the loop always succeeds.
-            foreach (SteadySource steadyLevel in Points)
+            foreach (SteadySource steadyLevel in points)
             {
                 errorString += steadyLevel.SetInstrument(settings);
             }
