@@ -531,9 +531,10 @@ namespace SMU.Model {
 
         public MathMXPlusB(MeasurementType type, IMultiplier multiplier, double m, double b, GenericInstrument settings, CHNL_MODE mode, CurrentRange currentRange, VoltageRange voltageRange) : base(type, settings) {
             this.M = m;
-            // Assigned to the field, not the B property, so no PropertyChanged handler is attached
-            // to this initial b; only a later assignment through B subscribes.
+            // Assigned to the field, not the B property, so no B change is raised; the handler is
+            // attached directly here instead.
             this.b = new SteadySource(type, multiplier, b, currentRange, voltageRange, settings, "B", mode, false, true, true, "", SourceType.Math, true);
+            this.b.PropertyChanged += this.B_PropertyChanged;
         }
 
         private void B_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e) {
