@@ -96,7 +96,8 @@ namespace SMU.Model
                 // sends no notification.
                 if (value == false)
                 {
-                    Infinite = false;
+                    infinite = false;
+                    RaisePropertyChanged("Infinite");
                     RaisePropertyChanged("InfiniteAllowed");
                 }
             }
