@@ -133,6 +133,13 @@ namespace SMU.Model
                     Current = Math.Round(CurrentValue * multiplier.Value, 6);
                     RaisePropertyChanged("Value", true, true, true);
                 }
+                else
+                {
+                    invalidValue = value;
+                    Current = 0;
+                    RaisePropertyChanged("Value", true, true, true);
+                    throw new Exception("Incorrect number found, please use values in the range " + Limits);
+                }
             }
         }
 
