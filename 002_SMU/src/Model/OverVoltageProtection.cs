@@ -137,6 +137,13 @@ namespace SMU.Model
                     Voltage = VoltageValue * multiplier.Value;
                     RaisePropertyChanged("Value", true, true, true);
                 }
+                else
+                {
+                    invalidValue = value;
+                    Voltage = 0;
+                    RaisePropertyChanged("Value", true, true, true);
+                    throw new Exception("No number found, please use values in the range " + Limits);
+                }
             }
         }
 
