@@ -1181,7 +1181,7 @@ return Channels[idx].IsOn;
 					offState = new ZeroOffState();
 					break;
 				default:
-					offState = null;
+					offState = channel.OffState;
 					break;
 				}
 				channel.OffState = offState;
@@ -1490,12 +1490,24 @@ return Channels[idx].SetLevel2;
 					CommsError = true;
 				}
 			}
-			if (text != "")
+			try
 			{
-				SendCommand(text);
+				if (text != "")
+				{
+					SendCommand(text);
+				}
+				// The readback from the instrument, not the requested value, becomes the stored limit.
+				Channels[chanNum - 1].SetLimit = QueryLimit(chanNum);
 			}
-			// The readback from the instrument, not the requested value, becomes the stored limit.
-			Channels[chanNum - 1].SetLimit = QueryLimit(chanNum);
+			catch (SocketException sock)
+			{
+				HandleSocketException(sock, "SetLimit");
+			}
+			catch (Exception ex)
+			{
+				DebugQueue.Instance.Add(DebugQueue.DiagDebugType.Communications, DebugQueue.DiagSource.PollLoop, "SetLimit", "General Exception: " + ex.Message);
+				CommsError = true;
+			}
 		}
 
 		/// <summary>
@@ -1975,11 +1987,13 @@ return Channels[idx].IsOTP;
 				}
 				catch (SocketException sock)
 				{
+					result = Array.Empty<byte>();
 					HandleSocketException(sock, "SendBinaryQuery");
 				}
 				catch (Exception ex2)
 				{
 					DebugQueue.Instance.Add(DebugQueue.DiagDebugType.Communications, DebugQueue.DiagSource.PollLoop, "SendBinaryQuery", "General Exception: " + ex2.Message + "\r\n" + ex2.StackTrace);
+					result = Array.Empty<byte>();
 					CommsError = true;
 					DiscardInBuffer();
 				}
