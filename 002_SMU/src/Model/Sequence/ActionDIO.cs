@@ -121,6 +121,7 @@ namespace SMU.Model.Sequence
                     // New pins are copies, so changing this step does not change the shared setup.
                     Pin p = pin.Duplicate();
                     p.PinChanged += OnPinChanged;
+                    p.PropertyChanged += CurrentPin_PropertyChanged;
                     pins.Add(p);
                 }
             }
