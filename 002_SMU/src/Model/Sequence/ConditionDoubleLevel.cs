@@ -377,13 +377,14 @@ namespace SMU.Model.Sequence
 
         public override bool IsValidValue(object value)
         {
+            IUnits savedUnits = units;
             try
             {
                 string invalidValue = "";
                 string valueString = (string)value;
                 double valueOut = 0;
-                // Passes units by ref, so checking text with a different unit changes this
-                // condition's unit even when the check fails.
+                // Passes units by ref for the check, and the condition's unit is put back
+                // afterwards.
                 if (StringToValue(valueString, ref units, ref valueOut, ref invalidValue))
                 {
                     if (InRange(valueOut))
@@ -393,6 +394,7 @@ namespace SMU.Model.Sequence
                 }
             }
             catch { }
+            finally { units = savedUnits; }
             return false;
         }
         /// <summary>
@@ -401,6 +403,7 @@ namespace SMU.Model.Sequence
         /// </summary>
         public bool IsValidValue1(object value)
         {
+            IUnits savedUnits = units;
             try
             {
                 string invalidValue = "";
@@ -415,6 +418,7 @@ namespace SMU.Model.Sequence
                 }
             }
             catch { }
+            finally { units = savedUnits; }
             return false;
         }
         /// <summary>
@@ -422,6 +426,7 @@ namespace SMU.Model.Sequence
         /// </summary>
         public bool IsValidValue2(object value)
         {
+            IUnits savedUnits = units;
             try
             {
                 string invalidValue = "";
@@ -436,6 +441,7 @@ namespace SMU.Model.Sequence
                 }
             }
             catch { }
+            finally { units = savedUnits; }
             return false;
         }
     }
