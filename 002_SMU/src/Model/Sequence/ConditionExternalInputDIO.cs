@@ -178,16 +178,21 @@ namespace SMU.Model.Sequence
       }
 
       /// <summary>
-      /// Builds from the config and then copies states by index. This assumes the pin list still
-      /// lines up with the config's input pins; if this condition holds more pins than the config
-      /// has inputs, the index goes out of range.
+      /// Builds from the config and then copies states by pin number. Held pins that are no longer
+      /// inputs in the config are not carried over.
       /// </summary>
       public override ICondition Duplicate()
       {
           var c = new ConditionExternalInputDIO(dioConfig);
-          for (int i = 0; i < Pins.Count; i++)
+          foreach (var cpin in c.Pins)
           {
-              c.Pins[i].State = Pins[i].State;
+              foreach (var pin in Pins)
+              {
+                  if (pin.Number == cpin.Number)
+                  {
+                      cpin.State = pin.State;
+                  }
+              }
           }
           return c;
       }
