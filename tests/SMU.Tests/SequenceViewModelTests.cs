@@ -70,6 +70,11 @@ namespace SMU.Tests
             vm.LevelValue = "250mV";
             Assert.Equal(0.25, condition.Number, 9);
             Assert.Throws<Exception>(() => vm.LevelValue = "5");
+
+            // A timeout is checked in seconds once its unit is applied.
+            var timeout = new ConditionTimeout(1, new Instrument.GenericInstrument());
+            Assert.True(timeout.IsValidValue("500 ms"));
+            Assert.False(timeout.IsValidValue("500 s"));
         }
 
         [Fact]

@@ -199,8 +199,8 @@ namespace SMU.Model.Sequence
         }
 
         /// <summary>
-        /// Uses the same parsing as the Value setter, but checks the range on the raw number before
-        /// the unit is applied. So "5 ms" is checked as 5, not 0.005. A non-string value throws on
+        /// Uses the same parsing as the Value setter, and checks the range on the number after
+        /// the unit is applied. So "5 ms" is checked as 0.005. A non-string value throws on
         /// the cast, is caught, and gives false.
         /// </summary>
         public override bool IsValidValue(object value)
@@ -221,15 +221,12 @@ namespace SMU.Model.Sequence
                 double num;
                 if (double.TryParse(numStr, out num))
                 {
-                    if (!InRange(num))
-                        return false;
-
                     if (unit == "ms" || unit == "msec")
-                        return true;
+                        return InRange(num * new MilliSecond().Multiplier);
                     else if (unit == "µs" || unit == "us" || unit == "µsec" || unit == "usec")
-                        return true;
+                        return InRange(num * new MicroSecond().Multiplier);
                     else if (unit == "s" || unit == "sec")
-                        return true;
+                        return InRange(num * new Second().Multiplier);
                     else
                         return false;
                 }
