@@ -144,9 +144,8 @@ namespace SMU.Model.Sequence
         }
 
         /// <summary>
-        /// The new pins are not hooked to DIOConfig_PinChanged, and UpdateAllowedPins is not run.
-        /// The copy's InputPins and OutputPins still hold the five disabled default pins from its
-        /// constructor.
+        /// The new pins are hooked to DIOConfig_PinChanged, and UpdateAllowedPins is run so the
+        /// copy's InputPins and OutputPins match its pins.
         /// </summary>
         public DIOConfig Duplicate()
         {
@@ -154,8 +153,11 @@ namespace SMU.Model.Sequence
             dio.Pins = new List<Pin>();
             foreach (var item in Pins)
             {
-                dio.Pins.Add(new Pin(item.Number, item.Status, item.State, item.Index, item.FirstStep, item.Enabled));
+                var newPin = new Pin(item.Number, item.Status, item.State, item.Index, item.FirstStep, item.Enabled);
+                newPin.PinChanged += new EventHandler(dio.DIOConfig_PinChanged);
+                dio.Pins.Add(newPin);
             }
+            dio.UpdateAllowedPins();
             dio.Action = Action;
             return dio;
         }
