@@ -105,8 +105,10 @@ namespace SMU.Model.Sequence
                 // Unhooking the old collection stops edits to a replaced list from still raising
                 // change notifications on this sequence.
                 if (steps!=null) steps.CollectionChanged -= new NotifyCollectionChangedEventHandler(Steps_CollectionChanged);
+                if (steps!=null) foreach (SequenceStep item in steps) item.PropertyChanged -= new PropertyChangedEventHandler(Step_PropertyChanged);
                 steps = value;
                 steps.CollectionChanged += new NotifyCollectionChangedEventHandler(Steps_CollectionChanged);
+                foreach (SequenceStep item in steps) item.PropertyChanged += new PropertyChangedEventHandler(Step_PropertyChanged);
                 RaisePropertyChanged(nameof(Steps));
             }
         }
