@@ -596,15 +596,15 @@ namespace SMU.Model
             if (dual)
             {
                 int points = TotalPoints.Count / 2;
-                // The dual log ratio uses points, not points - 1, and the first output is Start
-                // times the ratio to the first power, so the first half begins one step above
-                // Start and ends at End. Example: start 1, end 16, 8 points gives 4 per half with
-                // ratio 2, so 2, 4, 8, 16, then 16, 8, 4, 2.
-                double count = System.Math.Pow(End.Level / Start.Level, 1.0 / points);
+                // The dual log ratio uses points - 1 intervals, and the first output is Start
+                // times the ratio to the power zero, so the first half begins at Start and ends
+                // at End. Example: start 1, end 8, 8 points gives 4 per half with ratio 2, so
+                // 1, 2, 4, 8, then 8, 4, 2, 1.
+                double count = System.Math.Pow(End.Level / Start.Level, 1.0 / (points - 1));
                 int i = 0;
                 for (; i < points; i++)
                 {
-                    double output = System.Math.Pow(count, i + 1) * Start.Level;
+                    double output = System.Math.Pow(count, i) * Start.Level;
                     Points.Add(new DataPoint(i + 1, output));
                     AddGraphPoint(i + 1, TotalPoints.Count, output);
                 }
