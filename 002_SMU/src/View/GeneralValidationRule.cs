@@ -812,8 +812,8 @@ namespace SMU.View
 
                     if(mult != null && LimitUnit != null) {
                         this.Valid = true;
+                        this.LimitValue = val * mult.Value;
                     }
-                    this.LimitValue = val * mult.Value;
                 }
             }
         }
@@ -913,14 +913,14 @@ namespace SMU.View
                         case "Watt":
                             return "Incorrect Units (Value:Amps,Limit:Watts)";
                         case "Ohm":
-                            double valueVolt = value / LimitValue;
+                            double valueVolt = value * LimitValue;
                             if (value * valueVolt < 26.25)
                             {
                                 return "Pass";
                             }
                             else
                             {
-                                return $"{value}A^2 / {LimitValue}Ohm > Power Limit {26.25}W";
+                                return $"{value}A^2 * {LimitValue}Ohm > Power Limit {26.25}W";
                             }
                     }
                     break;
