@@ -188,7 +188,7 @@ namespace SMU.View
                 Title = "Save Graph as PNG",
                 Filter = "PNG Files (*.png)|*.png",
                 FileName = fileName,
-                CheckFileExists = true,
+                CheckFileExists = false,
             };
 
             // Nothing is written unless the dialog reports a confirmed choice, so cancelling
@@ -212,7 +212,7 @@ namespace SMU.View
                 Title = "Save Graph as PDF",
                 Filter = "PDF Files (*.pdf)|*.pdf",
                 FileName = fileName,
-                CheckFileExists = true,
+                CheckFileExists = false,
             };
 
             if (saveFileDialog.Show(MainWindowViewModel.Instance.Dialogs))
@@ -237,7 +237,7 @@ namespace SMU.View
                 Title = "Save Graph as SVG",
                 Filter = "SVG Files (*.svg)|*.svg",
                 FileName = fileName,
-                CheckFileExists = true,
+                CheckFileExists = false,
             };
 
             if (saveFileDialog.Show(MainWindowViewModel.Instance.Dialogs))
