@@ -32,7 +32,7 @@ namespace SMU.View
             var dataLines = tbDataIn.Text.Split("\n");
             foreach (var line in dataLines)
             {
-                if (line != "")
+                if (line.TrimEnd('\r') != "")
                 {
                     var dataPair = line.Split("|");
                     var path = dataPair[0].Split(">").ToList();
