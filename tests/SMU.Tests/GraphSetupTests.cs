@@ -52,6 +52,20 @@ namespace SMU.Tests
 
         private static readonly SMUDataPoints TwoSteps = Points((1, 0, 1, 1.0, 0.1), (2, 1, 1, 2.0, 0.2), (3, 2, 2, 3.0, 0.3), (4, 3, 2, 4.0, 0.4));
 
+        /// <summary>
+        /// Steps 2, 1, 2, 1 in repeats 1, 1, 2, 2.
+        /// </summary>
+        private static SMUDataPoints TwoRepeats()
+        {
+            var points = new SMUDataPoints(Start, null, MeasurementType.Voltage);
+            for (uint n = 1; n <= 4; n++)
+            {
+                points.Points.Add(new SMUDataPoint(n, Start.AddSeconds(n), n, (ushort)(n % 2 + 1), (n + 1) / 2, 0.1 * n, n, CHNL_MODE.CHNL_MODE_SV,
+                    false, false, false, false, false, false));
+            }
+            return points;
+        }
+
         [Fact]
         public void OneDatasetPlotsFlaggedSetsWithASeriesPerStepAndFillsTheTables()
         {
@@ -82,6 +96,7 @@ namespace SMU.Tests
             Assert.Equal(4, y1.DataSets.Single().Rows.Count);
             Assert.Equal(4, y1.Indexes.MaxIndex);
             Assert.Equal("A", y2.DataSets.Single().Name);
+
         }
 
         [Fact]
@@ -120,6 +135,15 @@ namespace SMU.Tests
 
             Assert.Equal("X Voltage (V) vs Y Current (A)", pm.Series.Single().Title);
             Assert.Equal(new[] { new DataPoint(2, 5), new DataPoint(3, 6), new DataPoint(4, 7) }, SeriesPoints(pm, 0));
+
+            // Without step grouping, a change of repeat still starts a new series.
+            var r = DataSet(2, "R", TwoRepeats(), false, false);
+            setup.XDataSet = r;
+            setup.Y1DataSet = r;
+            setup.RepeatGroup = GraphGroup.NewSeries;
+            pm = new PlotModel();
+            setup.BuildGraph(pm, 1);
+            Assert.Equal(2, pm.Series.Count);
         }
 
         [Fact]

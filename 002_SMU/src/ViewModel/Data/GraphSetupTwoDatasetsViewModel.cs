@@ -341,7 +341,7 @@ namespace SMU.ViewModel.Data
                     bool newSeriesTemp = false;
 
                     //check if we are grouping by step or repeat
-                    if (point.Step != lastStep)
+                    if (stepGroup != GraphGroup.None && point.Step != lastStep)
                     {
                         switch (stepGroup)
                         {
