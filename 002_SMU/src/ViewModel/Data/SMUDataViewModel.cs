@@ -1486,7 +1486,7 @@ namespace SMU.ViewModel.Data
             SaveFileDialogViewModel fd = new SaveFileDialogViewModel
             {
                 Filter = "Comma separaterd (.CSV)|*.CSV|Text File (.TXT)|*.TXT|Tab separated (.TSV)|*.TSV",
-                FileName = string.Format(SelectedDataSet.Points.Filename, DateTime.Now)
+                FileName = FormatSaveFileName(SelectedDataSet.Points.Filename)
             };
 
             if (fd.Show(MainWindowViewModel.Instance.Dialogs))
@@ -1526,6 +1526,18 @@ namespace SMU.ViewModel.Data
         public bool CanDataSetSave()
         {
             return (SelectedDataSet != null);
+        }
+
+        private static string FormatSaveFileName(string name)
+        {
+            try
+            {
+                return string.Format(name, DateTime.Now);
+            }
+            catch (FormatException)
+            {
+                return name;
+            }
         }
 
         public void AddDataSet(SMU.Model.SMUDataPoints smudataPoints, bool show, string filename)
@@ -1571,6 +1583,8 @@ namespace SMU.ViewModel.Data
             string[] ccols = new string[] { "Index", "Time Stamp", "Elapsed Time", "Step", "Repeat", "Voltage", "Current", "Mode" };
             string name = Path.GetFileNameWithoutExtension(filename);
 
+            try
+            {
             using (Microsoft.VisualBasic.FileIO.TextFieldParser tfp = new Microsoft.VisualBasic.FileIO.TextFieldParser(filename))
             {
                 try
@@ -1804,6 +1818,15 @@ namespace SMU.ViewModel.Data
                         Image = MessageBoxImage.Error
                     }.Show(MainWindowViewModel.Instance.Dialogs);
                 }
+            }
+            }
+            catch (Exception)
+            {
+                _ = new MessageBoxViewModel("An error occured while loading the file.", "Loading Data File")
+                {
+                    Buttons = (MessageBoxButton.OK),
+                    Image = MessageBoxImage.Error
+                }.Show(MainWindowViewModel.Instance.Dialogs);
             }
         }
         #endregion
