@@ -106,8 +106,10 @@ namespace SMU.ViewModel.EasySetup
                 // Exact type match; assignments of any other type are ignored.
                 if (value.GetType() == typeof(SMU.Model.EasySetup.EasySetupLCMeter))
                 {
-                    easySetup = (SMU.Model.EasySetup.EasySetupLCMeter)value;
+                    EasySetup = (SMU.Model.EasySetup.EasySetupLCMeter)value;
                     RaisePropertyChanged("EasySetupInterface");
+                    RaisePropertyChanged("LevelValue");
+                    RaisePropertyChanged("LimitValue");
                 }
             }
         }
