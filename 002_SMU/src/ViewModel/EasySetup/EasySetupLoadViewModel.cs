@@ -137,10 +137,10 @@ namespace SMU.ViewModel.EasySetup
 			set
 			{
 				// Only an exact EasySetupLoad is accepted; any other type, including a subclass,
-				// is silently ignored. This path does not move the change subscription.
+				// is silently ignored. The change subscription moves to the new model.
 				if (value.GetType() == typeof(SMU.Model.EasySetup.EasySetupLoad))
 				{
-					easySetup = (SMU.Model.EasySetup.EasySetupLoad)value;
+					EasySetup = (SMU.Model.EasySetup.EasySetupLoad)value;
 					RaisePropertyChanged(nameof(EasySetupInterface));
 				}
 			}
