@@ -137,10 +137,10 @@ namespace SMU.ViewModel.EasySetup
 			set
 			{
 				// Accepts only an exact EasySetupOhmmeter and ignores other types; the change
-				// subscription is left as it was.
+				// subscription moves to the new model.
 				if (value.GetType() == typeof(SMU.Model.EasySetup.EasySetupOhmmeter))
 				{
-					easySetup = (SMU.Model.EasySetup.EasySetupOhmmeter)value;
+					EasySetup = (SMU.Model.EasySetup.EasySetupOhmmeter)value;
 					RaisePropertyChanged(nameof(EasySetupInterface));
 				}
 			}
