@@ -29,14 +29,15 @@ namespace SMU.ViewModel
         private PlotModel plotModel;
 
         /// <summary>
-        /// Per-point handlers are attached only as points are added. Points already in the list
-        /// when this is constructed get no ListPoint_Changed handler.
+        /// Per-point handlers are attached as points are added. Points already in the list
+        /// when this is constructed get their ListPoint_Changed handler here.
         /// </summary>
         public ListSourceShapeViewModel(ListSourceShape shape)
         {
             Shape = shape;
-            // This handler belongs to the current Points collection. ClearPoints swaps in a new
-            // collection, which this subscription does not follow.
+            foreach (ListPoint item in Shape.Points) item.PropertyChanged += ListPoint_Changed;
+            // This handler belongs to the current Points collection. ClearPoints moves it to the
+            // new collection it swaps in.
             Shape.Points.CollectionChanged += Points_CollectionChanged;
         }
 
@@ -389,10 +390,10 @@ namespace SMU.ViewModel
                         }
                     }
                     if (toParse == "") toParse = rows[0];
-                    // Empty entries are dropped, so columns here can shift against the full parse
-                    // when cells are blank. The chosen index is then applied to the
+                    // Empty entries are kept, apart from trailing ones, so columns here line up
+                    // with the full parse. The chosen index is then applied to the
                     // TextFieldParser fields.
-                    headerColumns = toParse.Split(separator, StringSplitOptions.RemoveEmptyEntries);
+                    headerColumns = toParse.TrimEnd(separator.ToCharArray()).Split(separator, StringSplitOptions.None);
                     if (headerColumns.Length > 1)
                     {
                         new SelectCSVColumnViewModel(headerColumns, header, separator)
@@ -448,9 +449,11 @@ namespace SMU.ViewModel
                         break;
                 }
                 // BeginInit and EndInit bracket the bulk add. If an exception is thrown, EndInit
-                // is not reached and the wait cursor is not restored.
+                // still runs and the wait cursor is restored.
                 Shape.BeginInit();
                 if (!testing) Mouse.OverrideCursor = Cursors.Wait;
+                try
+                {
                 using (TextFieldParser parser = new TextFieldParser(filename))
                 {
                     parser.TextFieldType = FieldType.Delimited;
@@ -482,9 +485,13 @@ namespace SMU.ViewModel
                         }
                     }
                 }
-                Shape.EndInit();
+                }
+                finally
+                {
+                    Shape.EndInit();
+                    if (!testing) Mouse.OverrideCursor = null;
+                }
                 RaisePropertyChanged("PlotModel");
-                if (!testing) Mouse.OverrideCursor = null;
             }
             catch
             {
@@ -608,12 +615,14 @@ namespace SMU.ViewModel
             return Shape.Points.Count > 0;
         }
         /// <summary>
-        /// Replaces the collection rather than emptying it, so the CollectionChanged handler hooked
-        /// in the constructor stays on the old collection.
+        /// Replaces the collection rather than emptying it, and moves the CollectionChanged handler
+        /// hooked in the constructor to the new collection.
         /// </summary>
         public void ClearPoints()
         {
+            Shape.Points.CollectionChanged -= Points_CollectionChanged;
             Shape.Points = new ObservableCollection<ListPoint>();
+            Shape.Points.CollectionChanged += Points_CollectionChanged;
             RaisePropertyChanged("PlotModel");
         }
         #endregion
