@@ -84,14 +84,14 @@ namespace SMU.ViewModel
 				case nameof(Mode.AutoMinVoltageRange):
 					RaisePropertyChanged(nameof(AutoMinVoltageRange), false, true);
 					break;
-				// A whole-settings change refreshes every entry field except DelayValue, which is
-				// refreshed only by its own case.
+				// A whole-settings change refreshes every entry field.
 				case nameof(Mode.Settings):
 					RaisePropertyChanged(nameof(VDropoutValue), false, true);
 					RaisePropertyChanged(nameof(OCPValue), false, true);
 					RaisePropertyChanged(nameof(OVPValue), false, true);
 					RaisePropertyChanged(nameof(OPPValue), false, true);
 					RaisePropertyChanged(nameof(SlewRateValue), false, true);
+					RaisePropertyChanged(nameof(DelayValue), false, true);
 					break;
 				case nameof(Mode.VDropoutValue):
 					RaisePropertyChanged(nameof(VDropoutValue), false, true);
