@@ -247,9 +247,8 @@ namespace SMU.ViewModel
         }
 
         /// <summary>
-        /// Setting this replaces the field directly and skips the subscribe and unsubscribe in
-        /// Shape, so change events keep coming from the previous model. Any value that is not
-        /// exactly a PulsedSweepSourceShape is ignored.
+        /// Setting this goes through Shape, so change events come from the new model. Any value
+        /// that is not exactly a PulsedSweepSourceShape is ignored.
         /// </summary>
         public ISourceShape ExtShape
         {
@@ -261,8 +260,7 @@ namespace SMU.ViewModel
             {
                 if (value.GetType() == typeof(PulsedSweepSourceShape))
                 {
-                    shape = value as PulsedSweepSourceShape;
-                    RaisePropertyChanged("Shape");
+                    Shape = value as PulsedSweepSourceShape;
                 }
             }
         }
@@ -308,6 +306,8 @@ namespace SMU.ViewModel
                     // wait is skipped.
                     Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() => { })).Wait();
                 }
+
+                sweepShapeVM.SetPowerLimit(powerLimit);
 
                 // Only the voltage range call raises events, so the child sees one round of change
                 // notification after both ranges are set.
@@ -436,7 +436,7 @@ namespace SMU.ViewModel
         }
 
         /// <summary>
-        /// The power limit is stored, but the SweepShapeVM setter does not apply it to a newly
+        /// The power limit is stored so the SweepShapeVM setter can apply it to a newly
         /// selected child.
         /// </summary>
         public void SetPowerLimit(string value)
