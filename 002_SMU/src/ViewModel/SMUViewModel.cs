@@ -416,6 +416,11 @@ namespace SMU.ViewModel
                 // readings reflect what was just sent.
                 SMUModel.CheckInstrument(); //trigger live update
                 RaisePropertyChanged("SelectedLiveMode");
+                // SendBinary's failure codes are below 1.
+                if (e.UserState is int result && result < 1)
+                {
+                    new MessageBoxViewModel("Error sending mode or sequence to SMU.", "Apply Error") { Buttons = MessageBoxButton.OK, Image = MessageBoxImage.Error }.Show(MainWindowViewModel.Instance.Dialogs);
+                }
             }
             else if (e.ProgressPercentage == 0)
             {
@@ -456,9 +461,9 @@ namespace SMU.ViewModel
                 // starts. Edits made during the transfer will therefore show as new changes.
                 b.ReportProgress(0);
 
-                SMUModel.SendBinary(b);
+                int result = SMUModel.SendBinary(b);
 
-                b.ReportProgress(100);
+                b.ReportProgress(100, result);
             }
         }
 
