@@ -235,7 +235,7 @@ namespace SMU.ViewModel.Sequence
         }
 
         /// <summary>
-        /// Moves a step in the view list only; the model's step list is not reordered here.
+        /// Moves a step in the view list and the model's step list together.
         /// </summary>
         public void StepDragDrop(int stepIndex, int newPositionIndex, bool showMessages = true)
         {
@@ -243,6 +243,7 @@ namespace SMU.ViewModel.Sequence
             {
                 SequenceStepViewModel item = Steps[stepIndex];
                 Steps.RemoveAt(stepIndex);
+                Sequence.Steps.Remove(item.Step);
 
                 // Removing the item first shifts later positions down by one, so a target after
                 // the source is reduced, e.g. moving index 1 to 4 inserts at 3.
@@ -266,6 +267,7 @@ namespace SMU.ViewModel.Sequence
                     DioMessage = string.Format("Step number {0} changed to step number 1, please check its content.", item.StepNumber);
                 }
 
+                Sequence.Steps.Insert(newPositionIndex, item.Step);
                 Steps.Insert(newPositionIndex, item);
                 Step = item;
 
