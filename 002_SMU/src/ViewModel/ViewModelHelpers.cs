@@ -100,7 +100,7 @@ namespace SMU.ViewModel
                 Title = "Save graph as ...",
                 Filter = "png image (.png)|*.png|Comma separated (.CSV)|*.CSV|Text File (.TXT)|*.TXT|Tab separated (.TSV)|*.TSV",
                 FileName = $"{DateTime.Now.ToString("yyyyMMdd_HHmmss")}_PlotImage.png",
-                CheckFileExists = true
+                CheckFileExists = false
             };
 
             if (dlg.Show(MainWindowViewModel.Instance.Dialogs))
@@ -112,6 +112,7 @@ namespace SMU.ViewModel
                     case ".png":
                         // PNG export runs on a separate STA thread, as WPF rendering requires, and
                         // Join blocks the caller until it finishes.
+                        Exception pngError = null;
                         Thread thread = new Thread(() =>
                         {
                             var padding = pPlotModel.Padding;
@@ -119,34 +120,52 @@ namespace SMU.ViewModel
                             var plotAreaBorderColor = pPlotModel.PlotAreaBorderColor;
                             var isLegendVisible = pPlotModel.IsLegendVisible;
                             var oldTitle = pPlotModel.Title;
-                            pPlotModel.TextColor = OxyColors.Black;
-                            pPlotModel.PlotAreaBorderColor = OxyColors.Black;
-                            foreach (var xAxis in pPlotModel.Axes)
+                            try
                             {
-                                xAxis.TicklineColor = OxyColors.Black;
-                                xAxis.AxislineColor = OxyColors.Black;
+                                pPlotModel.TextColor = OxyColors.Black;
+                                pPlotModel.PlotAreaBorderColor = OxyColors.Black;
+                                foreach (var xAxis in pPlotModel.Axes)
+                                {
+                                    xAxis.TicklineColor = OxyColors.Black;
+                                    xAxis.AxislineColor = OxyColors.Black;
+                                }
+                                pPlotModel.IsLegendVisible = true;
+                                // Exports at 600 by 400 pixels, 96 DPI, on a white background.
+                                PngExporter.Export(pPlotModel, dlg.FileName, 600, 400, OxyColors.White, 96);
                             }
-                            pPlotModel.IsLegendVisible = true;
-                            // Exports at 600 by 400 pixels, 96 DPI, on a white background.
-                            PngExporter.Export(pPlotModel, dlg.FileName, 600, 400, OxyColors.White, 96);
-                            pPlotModel.TextColor = textColor;
-                            // Title and padding are restored here though this branch never changes
-                            // them; nothing restores styling if Export throws.
-                            pPlotModel.Title = oldTitle;
-                            pPlotModel.Padding = padding;
-                            pPlotModel.TextColor = textColor;
-                            pPlotModel.PlotAreaBorderColor = plotAreaBorderColor;
-                            foreach (var xAxis in pPlotModel.Axes)
+                            catch (Exception ex)
                             {
-                                xAxis.TicklineColor = plotAreaBorderColor;
-                                xAxis.AxislineColor = plotAreaBorderColor;
+                                pngError = ex;
                             }
-                            pPlotModel.IsLegendVisible = isLegendVisible;
+                            finally
+                            {
+                                pPlotModel.TextColor = textColor;
+                                // Title and padding are restored here though this branch never changes
+                                // them; styling is restored even if Export throws.
+                                pPlotModel.Title = oldTitle;
+                                pPlotModel.Padding = padding;
+                                pPlotModel.TextColor = textColor;
+                                pPlotModel.PlotAreaBorderColor = plotAreaBorderColor;
+                                foreach (var xAxis in pPlotModel.Axes)
+                                {
+                                    xAxis.TicklineColor = plotAreaBorderColor;
+                                    xAxis.AxislineColor = plotAreaBorderColor;
+                                }
+                                pPlotModel.IsLegendVisible = isLegendVisible;
+                            }
 
                         });
                         thread.SetApartmentState(ApartmentState.STA);
                         thread.Start();
                         thread.Join();
+                        if (pngError != null)
+                        {
+                            DebugQueue.Instance.Add(DebugQueue.DiagDebugType.Error, DebugQueue.DiagSource.App, $"Save graph", $"Save failed : {pngError.Message}");
+                            new MessageBoxViewModel(
+                                $"Error saving graph:\n{pngError.Message}", "Failed to Save"
+                                )
+                            { Buttons = MessageBoxButton.OK, Image = MessageBoxImage.Error }.Show(MainWindowViewModel.Instance.Dialogs);
+                        }
                         break;
                     case ".csv":
                         WriteData(pPlotModel, dlg.FileName, ",");
@@ -171,9 +190,11 @@ namespace SMU.ViewModel
         /// </summary>
         public static void WriteData(PlotModel pPlotModel, string filename, string delimiter)
         {
+            Exception writeError = null;
             Thread thread = new Thread(() =>
             {
-
+                try
+                {
                 using (FileStream fs = new FileStream(filename, FileMode.Create))
                 {
 
@@ -257,10 +278,23 @@ namespace SMU.ViewModel
                         }
                     }
                 }
+                }
+                catch (Exception ex)
+                {
+                    writeError = ex;
+                }
             });
             thread.SetApartmentState(ApartmentState.STA);
             thread.Start();
             thread.Join();
+            if (writeError != null)
+            {
+                DebugQueue.Instance.Add(DebugQueue.DiagDebugType.Error, DebugQueue.DiagSource.App, $"Save graph", $"Save failed : {writeError.Message}");
+                new MessageBoxViewModel(
+                    $"Error saving graph data:\n{writeError.Message}", "Failed to Save"
+                    )
+                { Buttons = MessageBoxButton.OK, Image = MessageBoxImage.Error }.Show(MainWindowViewModel.Instance.Dialogs);
+            }
 
 
         }
