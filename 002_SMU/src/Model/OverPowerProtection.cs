@@ -122,6 +122,13 @@ namespace SMU.Model
                     Power = Math.Round(PowerValue * multiplier.Value, 6);
                     RaisePropertyChanged("Value", true, true, true);
                 }
+                else
+                {
+                    invalidValue = value;
+                    Power = 0;
+                    RaisePropertyChanged("Value", true, true, true);
+                    throw new Exception("Incorrect number found, please use values in the range " + Limits);
+                }
             }
         }
 
