@@ -275,14 +275,21 @@ namespace SMU.Model.Sequence
         }
 
         /// <summary>
-        /// The copy keeps the pin states chosen on this trigger.
+        /// The copy keeps the pin states chosen on this trigger, matched by pin number. Held pins
+        /// that are no longer inputs in the config are not carried over.
         /// </summary>
         public override ISequenceTrigger Duplicate()
         {
             SequenceTriggerDIO trigger = new SequenceTriggerDIO(dioConfig);
-            for (int i = 0; i < Pins.Count; i++)
+            foreach (var tpin in trigger.Pins)
             {
-                trigger.Pins[i].State = Pins[i].State;
+                foreach (var pin in Pins)
+                {
+                    if (pin.Number == tpin.Number)
+                    {
+                        tpin.State = pin.State;
+                    }
+                }
             }
             return trigger;
         }
