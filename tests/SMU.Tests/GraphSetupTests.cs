@@ -97,6 +97,14 @@ namespace SMU.Tests
             Assert.Equal(4, y1.Indexes.MaxIndex);
             Assert.Equal("A", y2.DataSets.Single().Name);
 
+            // Without step grouping, a change of repeat still starts a new series.
+            setup = new GraphSetupOneDatasetViewModel(new ObservableCollection<DataViewModel> { DataSet(1, "R", TwoRepeats(), true, false) }, 1)
+            {
+                RepeatGroup = GraphGroup.NewSeries, YAxis2 = YAxisOptions.None
+            };
+            pm = new PlotModel();
+            setup.BuildGraph(pm, 1);
+            Assert.Equal(new[] { "R Repeat 1 Voltage (V)", "R Repeat 2 Voltage (V)" }, pm.Series.Select(s => s.Title));
         }
 
         [Fact]

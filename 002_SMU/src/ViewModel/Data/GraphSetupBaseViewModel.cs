@@ -310,7 +310,7 @@ namespace SMU.ViewModel.Data
                     bool split = false;
                     bool newSeriesTemp = false;
 
-                    if (step != lastStep)
+                    if (stepGroup != GraphGroup.None && step != lastStep)
                     {
                         split = stepGroup == GraphGroup.Split;
                         newSeriesTemp = stepGroup == GraphGroup.NewSeries;
