@@ -236,6 +236,7 @@ namespace SMU.ViewModel
                     var result = Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.ApplicationIdle, (Action)(() => { }));
                     result.Wait();
                 }
+                sweepShapeVM.SetPowerLimit(powerLimit);
                 // The ranges are reapplied with raiseEvents false, so the switch itself does not
                 // report a change.
                 sweepShapeVM.SetCurrentRange(currentRange, false);
