@@ -1101,15 +1101,15 @@ return Channels[idx].IsOn;
 		{
 			if (Channels[chanNum - 1].OffState.GetType() != typeof(OffStateMeasOff))
 			{
-				string text = "";
+				string channelText = "";
 				if (InstrumentSettings.SendChannel)
 				{
-					text = $"{chanNum}";
+					channelText = $"{chanNum}";
 				}
 				LookUp lookUp = Channels[chanNum - 1].LookUp;
 				// ModeCmdHeader carries a "[c]" placeholder. It gets the channel number only when
 				// the instrument addresses channels; otherwise it is removed.
-				string command = lookUp.ModeCmdHeader.Replace("[c]", text) + "MEASure:PRIMary?";
+				string command = lookUp.ModeCmdHeader.Replace("[c]", channelText) + "MEASure:PRIMary?";
 				string stringValue = SendQueryLocked(command).Trim();
 				Channels[chanNum - 1].PrimaryUnit = lookUp.GetUnit(stringValue);
 				Channels[chanNum - 1].PrimaryMeasurement = GetMeasurement(stringValue);
@@ -1136,10 +1136,9 @@ return Channels[idx].IsOn;
 		{
 			try
 			{
-				string text = "";
-				string text2 = "SYSTEM:MODE:HV:STATe?\n";
-				text = SendQueryLocked(text2).Trim();
-				Channels[chanNum - 1].IsHV = text == "1";
+				string command = "SYSTEM:MODE:HV:STATe?\n";
+				string reply = SendQueryLocked(command).Trim();
+				Channels[chanNum - 1].IsHV = reply == "1";
 			}
 			catch (SocketException ex)
 			{
@@ -1156,17 +1155,16 @@ return Channels[idx].IsOn;
 		{
 			try
 			{
-				string text = "";
+				string channelText = "";
 				if (InstrumentSettings.SendChannel)
 				{
-					text = $"{chanNum}";
+					channelText = $"{chanNum}";
 				}
-				string command = Channels[chanNum - 1].LookUp.ModeCmdHeader.Replace("[c]", text) + "OUTput:OFF:MODE?";
-				string text3 = "";
-				text3 = SendQueryLocked(command).Trim();
+				string command = Channels[chanNum - 1].LookUp.ModeCmdHeader.Replace("[c]", channelText) + "OUTput:OFF:MODE?";
+				string reply = SendQueryLocked(command).Trim();
 				Channel channel = Channels[chanNum - 1];
 				IOffState offState;
-				switch (text3)
+				switch (reply)
 				{
 				case "OPEN":
 					offState = new OpenOffState();
@@ -1201,18 +1199,17 @@ return Channels[idx].IsOn;
 		{
 			try
 			{
-				string text = "";
+				string channelText = "";
 				if (InstrumentSettings.SendChannel)
 				{
-					text = $"{chanNum}";
+					channelText = $"{chanNum}";
 				}
 				LookUp lookUp = Channels[chanNum - 1].LookUp;
 				if (lookUp.HasOutput)
 				{
-					string command = lookUp.ModeCmdHeader.Replace("[c]", text) + lookUp.ModeCmd + "?";
-					string text3 = "";
-					text3 = SendQueryLocked(command).Trim();
-					Channels[chanNum - 1].LevelMode = lookUp.GetLevel(text3).Mode;
+					string command = lookUp.ModeCmdHeader.Replace("[c]", channelText) + lookUp.ModeCmd + "?";
+					string reply = SendQueryLocked(command).Trim();
+					Channels[chanNum - 1].LevelMode = lookUp.GetLevel(reply).Mode;
 				}
 				else
 				{
@@ -1350,15 +1347,15 @@ return Channels[idx].SetLevel2;
 					{
 						return 0.0;
 					}
-					string text = "";
+					string channelText = "";
 					if (InstrumentSettings.SendChannel)
 					{
-						text = $"{chanNum}";
+						channelText = $"{chanNum}";
 					}
-					string command = lookUp.ModeCmdHeader.Replace("[c]", text) + level.LevelCmd + "?";
-					string text3 = SendQueryLocked(command).Trim();
-					DebugQueue.Instance.Add(DebugQueue.DiagDebugType.Communications, DebugQueue.DiagSource.PollLoop, "GetLevel", comsClient.PortName + " : " + text3);
-					if (!double.TryParse(text3, NumberStyles.Any, CultureInfo.InvariantCulture, out var result))
+					string command = lookUp.ModeCmdHeader.Replace("[c]", channelText) + level.LevelCmd + "?";
+					string reply = SendQueryLocked(command).Trim();
+					DebugQueue.Instance.Add(DebugQueue.DiagDebugType.Communications, DebugQueue.DiagSource.PollLoop, "GetLevel", comsClient.PortName + " : " + reply);
+					if (!double.TryParse(reply, NumberStyles.Any, CultureInfo.InvariantCulture, out var result))
 					{
 						result = 0.0;
 					}
@@ -1367,10 +1364,10 @@ return Channels[idx].SetLevel2;
 					// Unparsable replies store 0.
 					if (level.Level2Cmd != "")
 					{
-						command = lookUp.ModeCmdHeader.Replace("[c]", text) + level.Level2Cmd + "?";
-						text3 = SendQueryLocked(command).Trim();
-						DebugQueue.Instance.Add(DebugQueue.DiagDebugType.Communications, DebugQueue.DiagSource.PollLoop, "GetLevel2", comsClient.PortName + " : " + text3);
-						if (!double.TryParse(text3, NumberStyles.Any, CultureInfo.InvariantCulture, out var result2))
+						command = lookUp.ModeCmdHeader.Replace("[c]", channelText) + level.Level2Cmd + "?";
+						reply = SendQueryLocked(command).Trim();
+						DebugQueue.Instance.Add(DebugQueue.DiagDebugType.Communications, DebugQueue.DiagSource.PollLoop, "GetLevel2", comsClient.PortName + " : " + reply);
+						if (!double.TryParse(reply, NumberStyles.Any, CultureInfo.InvariantCulture, out var result2))
 						{
 							result2 = 0.0;
 						}
@@ -1429,19 +1426,19 @@ return Channels[idx].SetLevel2;
 
 		internal void QuerySecondaryMeasurement(int chanNum)
 		{
-			string text = "";
+			string channelText = "";
 			if (Channels[chanNum - 1].OffState.GetType() != typeof(OffStateMeasOff))
 			{
 				if (InstrumentSettings.SendChannel)
 				{
-					text = $"{chanNum}";
+					channelText = $"{chanNum}";
 				}
 				LookUp lookUp = Channels[chanNum - 1].LookUp;
 				if (lookUp != null && lookUp.HasSecondary)
 				{
-					string command = lookUp.ModeCmdHeader.Replace("[c]", text) + "MEASure:SECondary?";
-					string index = SendQueryLocked(command).Trim();
-					Channels[chanNum - 1].SecondaryUnit = lookUp.GetUnit(index);
+					string command = lookUp.ModeCmdHeader.Replace("[c]", channelText) + "MEASure:SECondary?";
+					string reply = SendQueryLocked(command).Trim();
+					Channels[chanNum - 1].SecondaryUnit = lookUp.GetUnit(reply);
 				}
 			}
 		}
@@ -1593,15 +1590,15 @@ return Channels[idx].SetLimit;
 				{
 					return 0.0;
 				}
-				string text = "";
+				string channelText = "";
 				if (InstrumentSettings.SendChannel)
 				{
-					text = $"{chanNum}";
+					channelText = $"{chanNum}";
 				}
-				string command = lookUp.ModeCmdHeader.Replace("[c]", text) + lookUp.LimitCmd + "?";
-				string text3 = SendQueryLocked(command).Trim();
-				DebugQueue.Instance.Add(DebugQueue.DiagDebugType.Communications, DebugQueue.DiagSource.PollLoop, "QueryLimit", comsClient.PortName + " : " + text3);
-				if (!double.TryParse(text3, NumberStyles.Any, CultureInfo.InvariantCulture, out var result))
+				string command = lookUp.ModeCmdHeader.Replace("[c]", channelText) + lookUp.LimitCmd + "?";
+				string reply = SendQueryLocked(command).Trim();
+				DebugQueue.Instance.Add(DebugQueue.DiagDebugType.Communications, DebugQueue.DiagSource.PollLoop, "QueryLimit", comsClient.PortName + " : " + reply);
+				if (!double.TryParse(reply, NumberStyles.Any, CultureInfo.InvariantCulture, out var result))
 				{
 					result = 0.0;
 				}
@@ -1638,18 +1635,18 @@ return Channels[idx].SetLimit;
 			LookUp lookUp = Channels[chanNum - 1].LookUp;
 			if (!IsBadConnection(chanNum))
 			{
-				string text = "";
+				string channelText = "";
 				if (InstrumentSettings.SendChannel)
 				{
-					text = $"{chanNum}";
+					channelText = $"{chanNum}";
 				}
-				string text2 = lookUp.ModeCmdHeader.Replace("[c]", text);
-				string command = text2 + "CALC:MATH:TYPE?";
-				string text4 = SendQueryLocked(command).Trim();
-				DebugQueue.Instance.Add(DebugQueue.DiagDebugType.Communications, DebugQueue.DiagSource.PollLoop, "QueryMathType", comsClient.PortName + " : " + text4);
+				string header = lookUp.ModeCmdHeader.Replace("[c]", channelText);
+				string command = header + "CALC:MATH:TYPE?";
+				string reply = SendQueryLocked(command).Trim();
+				DebugQueue.Instance.Add(DebugQueue.DiagDebugType.Communications, DebugQueue.DiagSource.PollLoop, "QueryMathType", comsClient.PortName + " : " + reply);
 				// Unrecognised math types, including an empty reply, fall back to MathNone. The
 				// short and long SCPI spellings are both accepted.
-				switch (text4)
+				switch (reply)
 				{
 				default:
 					Channels[chanNum - 1].Math = new MathNone(Channels[chanNum - 1].PrimaryMeasurement, instSetings);
@@ -1657,10 +1654,10 @@ return Channels[idx].SetLimit;
 				case "DEViation":
 				case "DEV":
 				{
-					command = text2 + "CALC:MATH:REF?";
-					text4 = SendQueryLocked(command).Trim();
-					DebugQueue.Instance.Add(DebugQueue.DiagDebugType.Communications, DebugQueue.DiagSource.PollLoop, "QueryMathReference", comsClient.PortName + " : " + text4);
-					if (!double.TryParse(text4, NumberStyles.Any, CultureInfo.InvariantCulture, out var result))
+					command = header + "CALC:MATH:REF?";
+					reply = SendQueryLocked(command).Trim();
+					DebugQueue.Instance.Add(DebugQueue.DiagDebugType.Communications, DebugQueue.DiagSource.PollLoop, "QueryMathReference", comsClient.PortName + " : " + reply);
+					if (!double.TryParse(reply, NumberStyles.Any, CultureInfo.InvariantCulture, out var result))
 					{
 						result = 0.0;
 					}
@@ -1670,10 +1667,10 @@ return Channels[idx].SetLimit;
 				case "DEVP":
 				case "DEVPct":
 				{
-					command = text2 + "CALC:MATH:REF?";
-					text4 = SendQueryLocked(command).Trim();
-					DebugQueue.Instance.Add(DebugQueue.DiagDebugType.Communications, DebugQueue.DiagSource.PollLoop, "QueryMathReference", comsClient.PortName + " : " + text4);
-					if (!double.TryParse(text4, NumberStyles.Any, CultureInfo.InvariantCulture, out var result2))
+					command = header + "CALC:MATH:REF?";
+					reply = SendQueryLocked(command).Trim();
+					DebugQueue.Instance.Add(DebugQueue.DiagDebugType.Communications, DebugQueue.DiagSource.PollLoop, "QueryMathReference", comsClient.PortName + " : " + reply);
+					if (!double.TryParse(reply, NumberStyles.Any, CultureInfo.InvariantCulture, out var result2))
 					{
 						result2 = 0.0;
 					}
@@ -1683,10 +1680,10 @@ return Channels[idx].SetLimit;
 				case "RATP":
 				case "RATPct":
 				{
-					command = text2 + "CALC:MATH:REF?";
-					text4 = SendQueryLocked(command).Trim();
-					DebugQueue.Instance.Add(DebugQueue.DiagDebugType.Communications, DebugQueue.DiagSource.PollLoop, "QueryMathReference", comsClient.PortName + " : " + text4);
-					if (!double.TryParse(text4, NumberStyles.Any, CultureInfo.InvariantCulture, out var result3))
+					command = header + "CALC:MATH:REF?";
+					reply = SendQueryLocked(command).Trim();
+					DebugQueue.Instance.Add(DebugQueue.DiagDebugType.Communications, DebugQueue.DiagSource.PollLoop, "QueryMathReference", comsClient.PortName + " : " + reply);
+					if (!double.TryParse(reply, NumberStyles.Any, CultureInfo.InvariantCulture, out var result3))
 					{
 						result3 = 0.0;
 					}
@@ -1695,17 +1692,17 @@ return Channels[idx].SetLimit;
 				}
 				case "MXPB":
 				{
-					command = text2 + "CALC:MATH:MXPB:MTER?";
-					text4 = SendQueryLocked(command).Trim();
-					DebugQueue.Instance.Add(DebugQueue.DiagDebugType.Communications, DebugQueue.DiagSource.PollLoop, "QueryMathMTerm", comsClient.PortName + " : " + text4);
-					if (!double.TryParse(text4, NumberStyles.Any, CultureInfo.InvariantCulture, out var result4))
+					command = header + "CALC:MATH:MXPB:MTER?";
+					reply = SendQueryLocked(command).Trim();
+					DebugQueue.Instance.Add(DebugQueue.DiagDebugType.Communications, DebugQueue.DiagSource.PollLoop, "QueryMathMTerm", comsClient.PortName + " : " + reply);
+					if (!double.TryParse(reply, NumberStyles.Any, CultureInfo.InvariantCulture, out var result4))
 					{
 						result4 = 0.0;
 					}
-					command = text2 + "CALC:MATH:MXPB:BTER?";
-					text4 = SendQueryLocked(command).Trim();
-					DebugQueue.Instance.Add(DebugQueue.DiagDebugType.Communications, DebugQueue.DiagSource.PollLoop, "QueryMathBTerm", comsClient.PortName + " : " + text4);
-					if (!double.TryParse(text4, NumberStyles.Any, CultureInfo.InvariantCulture, out var result5))
+					command = header + "CALC:MATH:MXPB:BTER?";
+					reply = SendQueryLocked(command).Trim();
+					DebugQueue.Instance.Add(DebugQueue.DiagDebugType.Communications, DebugQueue.DiagSource.PollLoop, "QueryMathBTerm", comsClient.PortName + " : " + reply);
+					if (!double.TryParse(reply, NumberStyles.Any, CultureInfo.InvariantCulture, out var result5))
 					{
 						result5 = 0.0;
 					}
