@@ -1928,9 +1928,9 @@ return Channels[idx].IsOTP;
 		/// </summary>
 		public byte[] SendBinaryQuery(string command, int readTimeout = -1)
 		{
-			int num = 0;
-			byte[] array = new byte[1];
-			byte[] array2 = new byte[20];
+			int received = 0;
+			byte[] oneByte = new byte[1];
+			byte[] lengthDigits = new byte[20];
 			byte[] result = Array.Empty<byte>();
 			lock (comsLock)
 			{
@@ -1943,10 +1943,10 @@ return Channels[idx].IsOTP;
 					bool headerFound = false;
 					// Skips up to 1001 leading bytes looking for the '#' (35) that opens the
 					// block. If none arrives, the timeout below is raised and caught further down.
-					for (int num2 = 0; num2 <= 1000; num2++)
+					for (int skipped = 0; skipped <= 1000; skipped++)
 					{
-						comsClient.Read(array, 0, 1, readTimeout);
-						if (array[0] == 35)
+						comsClient.Read(oneByte, 0, 1, readTimeout);
+						if (oneByte[0] == 35)
 						{
 							headerFound = true;
 							break;
@@ -1956,26 +1956,26 @@ return Channels[idx].IsOTP;
 					{
 						throw new TimeoutException("Timeout waiting for a response to " + command + ".");
 					}
-					comsClient.Read(array, 0, 1, readTimeout);
+					comsClient.Read(oneByte, 0, 1, readTimeout);
 					// The digit count is a single ASCII digit, so at most 9 length digits follow.
 					// This fits the 20-byte buffer.
-					int count = Convert.ToInt32(Encoding.UTF8.GetString(array, 0, 1));
-					comsClient.Read(array2, 0, count, readTimeout);
-					// For example, header "#3512" gives count 3, and num3 then parses "512" as the
+					int count = Convert.ToInt32(Encoding.UTF8.GetString(oneByte, 0, 1));
+					comsClient.Read(lengthDigits, 0, count, readTimeout);
+					// For example, header "#3512" gives count 3, and length then parses "512" as the
 					// payload length.
-					int num3 = Convert.ToInt32(Encoding.UTF8.GetString(array2, 0, count));
-					num = 0;
-					result = new byte[num3];
-					// One read may return only part of the block, so reading goes on until all num3
+					int length = Convert.ToInt32(Encoding.UTF8.GetString(lengthDigits, 0, count));
+					received = 0;
+					result = new byte[length];
+					// One read may return only part of the block, so reading goes on until all length
 					// bytes are in.
-					while (num < num3)
+					while (received < length)
 					{
-						int read = comsClient.Read(result, num, num3 - num, readTimeout);
+						int read = comsClient.Read(result, received, length - received, readTimeout);
 						if (read <= 0)
 						{
 							throw new TimeoutException("Connection closed while reading the response to " + command + ".");
 						}
-						num += read;
+						received += read;
 					}
 					// Clears anything left after the payload so the *ESR? reply read next is not
 					// mixed with trailing block bytes.
@@ -2011,28 +2011,27 @@ return Channels[idx].IsOTP;
 				try
 				{
 					worker?.ReportProgress(0);
-					byte[] array;
-					int num = 0;
+					byte[] data;
 					ListGroup lists;
-					string text;
+					string command;
 					if (Mode.GetType() == typeof(Sequence.Sequence))
 					{
 						lists = new ListGroup(sequence: true);
-						array = SequenceFileBuilder.BuildFile((Sequence.Sequence)Mode, ref lists);
-						text = $"MEMory:DATA:SEQuence:BINary {array.Length},";
+						data = SequenceFileBuilder.BuildFile((Sequence.Sequence)Mode, ref lists);
+						command = $"MEMory:DATA:SEQuence:BINary {data.Length},";
 					}
 					else
 					{
 						lists = new ListGroup(sequence: false);
-						array = ModeFileBuilder.BuildSetupArray(ModeFileBuilder.BuildSetup(Mode, ref lists));
-						text = $"MEMory:DATA:SETup:BINary {array.Length},";
+						data = ModeFileBuilder.BuildSetupArray(ModeFileBuilder.BuildSetup(Mode, ref lists));
+						command = $"MEMory:DATA:SETup:BINary {data.Length},";
 					}
 					// The progress total is one step for the setup or sequence plus one per list.
-					int num2 = 1 + lists.Count;
+					int steps = 1 + lists.Count;
 					ProgressReporter progressReporter = null;
 					if (worker != null)
 					{
-						progressReporter = new ProgressReporter(worker, num2);
+						progressReporter = new ProgressReporter(worker, steps);
 					}
 					if (!CheckOKToSend(lists))
 					{
@@ -2051,20 +2050,19 @@ return Channels[idx].IsOTP;
 					{
 						// The last 4 bytes of a built sequence file hold its checksum. It is only
 						// logged here.
-						int num3 = BitConverter.ToInt32(array, array.Length - 4);
-						Console.WriteLine($"Version {11}, Checksum {num3}");
-						if (!ChunkedBinaryTransferNoLock(array, list: false, 0, overwrite: true, progressReporter))
+						int checksum = BitConverter.ToInt32(data, data.Length - 4);
+						Console.WriteLine($"Version {SMUConstants.SEQUENCE_FILE_VERSION}, Checksum {checksum}");
+						if (!ChunkedBinaryTransferNoLock(data, list: false, 0, overwrite: true, progressReporter))
 						{
 							return -7;
 						}
 					}
 					else
 					{
-						DebugQueue.Instance.Add(DebugQueue.DiagDebugType.Communications, DebugQueue.DiagSource.PollLoop, "SendOriginal", "Tx " + text);
-						_messagesInDebug.Enqueue("--> " + text.Trim());
-						comsClient.Write(text);
-						comsClient.Write(array, 0, array.Length);
-						num++;
+						DebugQueue.Instance.Add(DebugQueue.DiagDebugType.Communications, DebugQueue.DiagSource.PollLoop, "SendOriginal", "Tx " + command);
+						_messagesInDebug.Enqueue("--> " + command.Trim());
+						comsClient.Write(command);
+						comsClient.Write(data, 0, data.Length);
 						progressReporter?.Increment();
 					}
 					Thread.Sleep(100);
@@ -2072,7 +2070,7 @@ return Channels[idx].IsOTP;
 					{
 						return -4;
 					}
-					ESRUpdateNoLock(text + " ...");
+					ESRUpdateNoLock(command + " ...");
 					// For a plain setup with lists, the output is pointed at LIST0.CSV after the
 					// setup is loaded.
 					if (Mode.GetType() != typeof(Sequence.Sequence) && lists.Count > 0)
@@ -2080,10 +2078,10 @@ return Channels[idx].IsOTP;
 						LookUp lookup = instSetings.GetLookup(Helpers.GetModeReturned(Mode.Mode));
 						if (lookup != null && lookup.HasOutput)
 						{
-							text = lookup.ModeCmdHeader.Replace("[c]", "") + "LIST:NAMe LIST0.CSV\n";
-							DebugQueue.Instance.Add(DebugQueue.DiagDebugType.Communications, DebugQueue.DiagSource.PollLoop, "SendOriginal", "Tx " + text);
-							_messagesInDebug.Enqueue("--> " + text.Trim());
-							comsClient.Write(text);
+							command = lookup.ModeCmdHeader.Replace("[c]", "") + "LIST:NAMe LIST0.CSV\n";
+							DebugQueue.Instance.Add(DebugQueue.DiagDebugType.Communications, DebugQueue.DiagSource.PollLoop, "SendOriginal", "Tx " + command);
+							_messagesInDebug.Enqueue("--> " + command.Trim());
+							comsClient.Write(command);
 							if (!WaitForOPC())
 							{
 								return -3;
@@ -2133,18 +2131,18 @@ return Channels[idx].IsOTP;
 		/// </summary>
 		private bool ChunkedBinaryTransferNoLock(byte[] data, bool list, int filenumber, bool overwrite, ProgressReporter progress, int length = -1)
 		{
-			int num = 1200;
-			progress?.SetSectionTotal(2 + data.Length / num + 1);
+			int chunkSize = 1200;
+			progress?.SetSectionTotal(2 + data.Length / chunkSize + 1);
 			if (length == -1)
 			{
 				length = data.Length;
 			}
-			int num2 = 0;
+			int listFlag = 0;
 			if (list)
 			{
-				num2 = 1;
+				listFlag = 1;
 			}
-			string command = $"MEMory:DATA:STARt {filenumber},{num2},{length}\n";
+			string command = $"MEMory:DATA:STARt {filenumber},{listFlag},{length}\n";
 			comsClient.Write(command);
 			// NoDelay is on only while the chunks are streamed and is turned off again before
 			// COMPlete.
@@ -2153,16 +2151,16 @@ return Channels[idx].IsOTP;
 			int i = 0;
 			while (i < data.Length)
 			{
-				int num3 = num;
-				if (data.Length - i < num)
+				int chunkLength = chunkSize;
+				if (data.Length - i < chunkSize)
 				{
-					num3 = data.Length - i;
+					chunkLength = data.Length - i;
 				}
-				command = $"MEMory:DATA:TRANsfer {i},{num3},";
+				command = $"MEMory:DATA:TRANsfer {i},{chunkLength},";
 				comsClient.Write(command);
-				comsClient.Write(data, i, num3);
+				comsClient.Write(data, i, chunkLength);
 				progress?.IncrementSection();
-				i += num3;
+				i += chunkLength;
 				// A 50 ms pause between chunks, over LAN only.
 				if (COMSClient.ConnectionType == PortType.Ethernet)
 				{
@@ -2190,19 +2188,19 @@ return Channels[idx].IsOTP;
 		{
 			if (comsClient.ConnectionType == PortType.Ethernet && lists.Count > 0)
 			{
-				int num = 0;
+				int points = 0;
 				foreach (Sequence.LIST item in lists.Items)
 				{
-					num += item.values.Length;
+					points += item.values.Length;
 				}
-				if (num > 100000)
+				if (points > SMUConstants.MAX_LIST_POINTS_LAN_CAN_TRANSMIT)
 				{
-					string text = "It is only possible to transmit 100000 list points via LAN.\r\n";
-					text += "Please use memory stick or USB to send this setup.\r\n";
-					text += $"Points to send {num}";
+					string message = "It is only possible to transmit 100000 list points via LAN.\r\n";
+					message += "Please use memory stick or USB to send this setup.\r\n";
+					message += $"Points to send {points}";
 					if (ShowMessages)
 					{
-						MessageBox.Show(text, "Can't send setup/sequence", MessageBoxButton.OK, MessageBoxImage.Hand);
+						MessageBox.Show(message, "Can't send setup/sequence", MessageBoxButton.OK, MessageBoxImage.Hand);
 					}
 					return false;
 				}
@@ -2274,9 +2272,9 @@ return Channels[idx].IsOTP;
 			byte[] result = Array.Empty<byte>();
 			try
 			{
-				string text = "MEMory:DATA:SEQuence:BINary?\n";
-				DebugQueue.Instance.Add(DebugQueue.DiagDebugType.Communications, DebugQueue.DiagSource.PollLoop, "LoadSequenceFromSMU", "Tx " + text);
-				result = SendBinaryQuery(text, 15000);
+				string command = "MEMory:DATA:SEQuence:BINary?\n";
+				DebugQueue.Instance.Add(DebugQueue.DiagDebugType.Communications, DebugQueue.DiagSource.PollLoop, "LoadSequenceFromSMU", "Tx " + command);
+				result = SendBinaryQuery(command, SMUConstants.LARGE_DATA_TIMEOUT);
 			}
 			catch (SocketException ex)
 			{
@@ -2295,9 +2293,9 @@ return Channels[idx].IsOTP;
 			byte[] result = Array.Empty<byte>();
 			try
 			{
-				string text = "MEMory:DATA:SETup:BINary?\n";
-				DebugQueue.Instance.Add(DebugQueue.DiagDebugType.Communications, DebugQueue.DiagSource.PollLoop, "LoadFromSMU", "Tx " + text);
-				result = SendBinaryQuery(text, 15000);
+				string command = "MEMory:DATA:SETup:BINary?\n";
+				DebugQueue.Instance.Add(DebugQueue.DiagDebugType.Communications, DebugQueue.DiagSource.PollLoop, "LoadFromSMU", "Tx " + command);
+				result = SendBinaryQuery(command, SMUConstants.LARGE_DATA_TIMEOUT);
 			}
 			catch (SocketException ex)
 			{
