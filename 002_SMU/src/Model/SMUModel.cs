@@ -828,9 +828,9 @@ namespace SMU.Model
 		{
 			try
 			{
-				string text = InstrumentSettings.ModeQueryCommand + "\n";
-				DebugQueue.Instance.Add(DebugQueue.DiagDebugType.Communications, DebugQueue.DiagSource.PollLoop, "QueryLiveMode", "Tx " + text);
-				modeName = SendQueryLocked(text).Trim();
+				string command = InstrumentSettings.ModeQueryCommand + "\n";
+				DebugQueue.Instance.Add(DebugQueue.DiagDebugType.Communications, DebugQueue.DiagSource.PollLoop, "QueryLiveMode", "Tx " + command);
+				modeName = SendQueryLocked(command).Trim();
 				Dictionary<string, CHNL_MODE> modesDictionary = TopLevelModel.Instance.GetModesDictionary(true);
 				Channels[chanNum - 1].LiveMode = modesDictionary[modeName];
 			}
@@ -2407,9 +2407,9 @@ return Channels[idx].IsOTP;
 		/// </summary>
 		internal void QueryIsSequence()
 		{
-			string text = "STATus:OPERation:CONDition?\n";
-			DebugQueue.Instance.Add(DebugQueue.DiagDebugType.Communications, DebugQueue.DiagSource.PollLoop, "UpdateLiveInfo", "Tx " + text);
-			if (int.TryParse(SendQueryLocked(text), out var result))
+			string command = "STATus:OPERation:CONDition?\n";
+			DebugQueue.Instance.Add(DebugQueue.DiagDebugType.Communications, DebugQueue.DiagSource.PollLoop, "UpdateLiveInfo", "Tx " + command);
+			if (int.TryParse(SendQueryLocked(command), out var result))
 			{
 				Sequence = (result & 0x400) > 0;
 			}
@@ -2649,17 +2649,17 @@ return Channels[idx].IsOTP;
 		/// </summary>
 		public void BufferStatus(ref int totalPoints, ref DateTime startDate)
 		{
-			string text = "MEMory:DATA:BUFFer:INFO?\n";
-			string text2 = SendQueryLocked(text, 0, -1, false);
-			DebugQueue.Instance.Add(DebugQueue.DiagDebugType.Communications, DebugQueue.DiagSource.PollLoop, "PollLoop", $"{comsClient.PortName} {text.Trim()} : {text2.Trim()}");
-			if (text2.Length > 3)
+			string command = "MEMory:DATA:BUFFer:INFO?\n";
+			string reply = SendQueryLocked(command, 0, -1, false);
+			DebugQueue.Instance.Add(DebugQueue.DiagDebugType.Communications, DebugQueue.DiagSource.PollLoop, "PollLoop", $"{comsClient.PortName} {command.Trim()} : {reply.Trim()}");
+			if (reply.Length > 3)
 			{
-				string[] array = text2.Split(',');
-				if (array[0].ToLower() != "no data")
+				string[] fields = reply.Split(',');
+				if (fields[0].ToLower() != "no data")
 				{
-					startDate = Helpers.ParseDateTimeString(array[0].Trim());
+					startDate = Helpers.ParseDateTimeString(fields[0].Trim());
 				}
-				totalPoints = Convert.ToInt32(array[1]);
+				totalPoints = Convert.ToInt32(fields[1]);
 			}
 			else
 			{
@@ -2683,24 +2683,24 @@ return Channels[idx].IsOTP;
 		/// </summary>
 		private ESRStatus ESRUpdateNoLock(string lastCommand)
 		{
-			string text = "*ESR?";
-			string text2 = SendQueryNoLock(text, 0, -1, false);
-			DebugQueue.Instance.Add(DebugQueue.DiagDebugType.Communications, DebugQueue.DiagSource.PollLoop, "ESRUpdate", $"{comsClient.PortName} {text} : {text2} : Last Command {lastCommand}");
+			string command = "*ESR?";
+			string reply = SendQueryNoLock(command, 0, -1, false);
+			DebugQueue.Instance.Add(DebugQueue.DiagDebugType.Communications, DebugQueue.DiagSource.PollLoop, "ESRUpdate", $"{comsClient.PortName} {command} : {reply} : Last Command {lastCommand}");
 			// The pattern can match a decimal such as "1.5". int.TryParse then fails and the ESR
 			// fields are left unchanged.
-			text2 = Regex.Match(text2, "[+-]?([0-9]*[.])?[0-9]+").Value;
-			ESRStatus eSRStatus = null;
-			if (int.TryParse(text2, out var result))
+			reply = Regex.Match(reply, "[+-]?([0-9]*[.])?[0-9]+").Value;
+			ESRStatus status = null;
+			if (int.TryParse(reply, out var result))
 			{
 				ErrorStatus = result;
-				eSRStatus = new ESRStatus(result);
-				CmdExecutionError = eSRStatus.CmdExecutionError;
-				CmdError = eSRStatus.CmdError;
-				if (CmdExecutionError && text != "")
+				status = new ESRStatus(result);
+				CmdExecutionError = status.CmdExecutionError;
+				CmdError = status.CmdError;
+				if (CmdExecutionError && command != "")
 				{
 					AddMessageToESR("EXE " + lastCommand);
 				}
-				if (CmdError && text != "")
+				if (CmdError && command != "")
 				{
 					AddMessageToESR("CME " + lastCommand);
 				}
@@ -2711,7 +2711,7 @@ return Channels[idx].IsOTP;
 			{
 				ReadErrorQueue();
 			}
-			return eSRStatus;
+			return status;
 		}
 
 		/// <summary>
@@ -2721,32 +2721,32 @@ return Channels[idx].IsOTP;
 		/// </summary>
 		private void ReadErrorQueue()
 		{
-			string text = "SYSTem:ERRor?";
-			string text2 = "";
-			List<string> list = new List<string>();
-			while (IsError(text2))
+			string command = "SYSTem:ERRor?";
+			string reply = "";
+			List<string> errors = new List<string>();
+			while (IsError(reply))
 			{
-				text2 = SendQueryNoLock(text, 0, -1, false).Trim();
-				DebugQueue.Instance.Add(DebugQueue.DiagDebugType.Communications, DebugQueue.DiagSource.PollLoop, "ReadErrorQueue", $"{comsClient.PortName} {text} : {text2}");
-				if (IsError(text2))
+				reply = SendQueryNoLock(command, 0, -1, false).Trim();
+				DebugQueue.Instance.Add(DebugQueue.DiagDebugType.Communications, DebugQueue.DiagSource.PollLoop, "ReadErrorQueue", $"{comsClient.PortName} {command} : {reply}");
+				if (IsError(reply))
 				{
-					list.Add(text2);
+					errors.Add(reply);
 				}
 			}
-			if (list.Count <= 0)
+			if (errors.Count <= 0)
 			{
 				return;
 			}
 			// Entries are queued to the message list in the reverse of the order they were read.
-			list.Reverse();
-			foreach (string item in list)
+			errors.Reverse();
+			foreach (string item in errors)
 			{
 				if (item.Contains(','))
 				{
 					// Keeps only the text field. For example, -113,"Undefined header" is queued as
 					// Undefined header.
-					string text3 = item.Split(',')[1].Replace("\"", "");
-					AddMessageToESR(text3);
+					string message = item.Split(',')[1].Replace("\"", "");
+					AddMessageToESR(message);
 				}
 				else
 				{
@@ -2771,13 +2771,13 @@ return Channels[idx].IsOTP;
 		/// </summary>
 		public void GetStatusOperation()
 		{
-			string text = "STATus:OPERation:CONDition?";
-			string text2 = SendQueryLocked(text);
-			DebugQueue.Instance.Add(DebugQueue.DiagDebugType.Communications, DebugQueue.DiagSource.PollLoop, "PollLoop", $"{comsClient.PortName} {text} : {text2}");
+			string command = "STATus:OPERation:CONDition?";
+			string reply = SendQueryLocked(command);
+			DebugQueue.Instance.Add(DebugQueue.DiagDebugType.Communications, DebugQueue.DiagSource.PollLoop, "PollLoop", $"{comsClient.PortName} {command} : {reply}");
 			// Keeps only the first number in the reply, so "+1024\n" becomes "+1024". A reply with
 			// no number leaves all state unchanged.
-			text2 = Regex.Match(text2, "[+-]?([0-9]*[.])?[0-9]+").Value;
-			if (int.TryParse(text2, out var result))
+			reply = Regex.Match(reply, "[+-]?([0-9]*[.])?[0-9]+").Value;
+			if (int.TryParse(reply, out var result))
 			{
 				Sequence = (result & 0x400) > 0;
 				RaisePropertyChanged("Sequence");
@@ -2787,11 +2787,11 @@ return Channels[idx].IsOTP;
 				}
 				else
 				{
-					text = "OUTPut:STATe?";
-					text2 = SendQueryLocked(text);
-					DebugQueue.Instance.Add(DebugQueue.DiagDebugType.Communications, DebugQueue.DiagSource.PollLoop, "PollLoop", $"{comsClient.PortName} {text} : {text2}");
-					text2 = Regex.Match(text2, "[+-]?([0-9]*[.])?[0-9]+").Value;
-					if (int.TryParse(text2, out var result2) && IsRunning != (result2 == 1))
+					command = "OUTPut:STATe?";
+					reply = SendQueryLocked(command);
+					DebugQueue.Instance.Add(DebugQueue.DiagDebugType.Communications, DebugQueue.DiagSource.PollLoop, "PollLoop", $"{comsClient.PortName} {command} : {reply}");
+					reply = Regex.Match(reply, "[+-]?([0-9]*[.])?[0-9]+").Value;
+					if (int.TryParse(reply, out var result2) && IsRunning != (result2 == 1))
 					{
 						IsRunning = result2 == 1;
 					}
@@ -2817,14 +2817,14 @@ return Channels[idx].IsOTP;
 			{
 				command = InstrumentSettings.GetLSR;
 			}
-			string text = SendQueryLocked(command, 0, -1, false);
-			DebugQueue.Instance.Add(DebugQueue.DiagDebugType.Communications, DebugQueue.DiagSource.PollLoop, "PollLoop", comsClient.PortName + " LSR : " + text);
-			text = Regex.Match(text, "[+-]?([0-9]*[.])?[0-9]+").Value;
+			string reply = SendQueryLocked(command, 0, -1, false);
+			DebugQueue.Instance.Add(DebugQueue.DiagDebugType.Communications, DebugQueue.DiagSource.PollLoop, "PollLoop", comsClient.PortName + " LSR : " + reply);
+			reply = Regex.Match(reply, "[+-]?([0-9]*[.])?[0-9]+").Value;
 			// LSR bits: 0x1 CV, 0x2 CC, 0x4 OPP, 0x8 OVP, 0x10 OCP, 0x40 HW trip, 0x80 CLV, 0x100
 			// LV trip, 0x200 V dropout, 0x400 PowerFlex, 0x800 overload ohms, 0x1000 OTP. Bit 0x20
 			// is not read. Each setter can raise an Is...Changed notification, which
 			// Channel_PropertyChanged turns into an ESR message.
-			if (int.TryParse(text, out var result))
+			if (int.TryParse(reply, out var result))
 			{
 				channel.IsCV = (result & 1) > 0;
 				channel.IsCC = (result & 2) > 0;
