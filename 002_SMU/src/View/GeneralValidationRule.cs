@@ -852,7 +852,7 @@ namespace SMU.View
                             // For example, 10V with a 2A limit gives 20 W and passes, while 15V
                             // with 2A gives 30 W and fails. Above 21V, the limit must also be 0.5A
                             // or less.
-                            if (LimitValue * value < 26.25)
+                            if (LimitValue * value < SMUConstants.PowerLimit)
                             {
                                 if((mode == CHNL_MODE.SEQUENCE || mode == CHNL_MODE.CHNL_MODE_MHR) && value > 21 && LimitValue > 0.5)
                                 {
@@ -867,7 +867,7 @@ namespace SMU.View
                             }
                             else
                             {
-                                return $"{value}V * {LimitValue}A > Power Limit {26.25}W";
+                                return $"{value}V * {LimitValue}A > Power Limit {SMUConstants.PowerLimit}W";
                             }
                         case "Watt":
                             return "Incorrect Units (Value:Volts,Limit:Watts)";
@@ -875,13 +875,13 @@ namespace SMU.View
                             // Uses the current implied by the resistive limit, so power is V²/R.
                             // For example, 5V on 1 Ohm gives 25 W and passes.
                             double valueAmps = value / LimitValue;
-                            if (value * valueAmps < 26.25)
+                            if (value * valueAmps < SMUConstants.PowerLimit)
                             {
                                 return "Pass";
                             }
                             else
                             {
-                                return $"{value}V^2 / {LimitValue}Ohm > Power Limit {26.25}W";
+                                return $"{value}V^2 / {LimitValue}Ohm > Power Limit {SMUConstants.PowerLimit}W";
                             }
                     }
                     break;
@@ -891,7 +891,7 @@ namespace SMU.View
                         case "Volt":
                             // Mirror of the volt case: above 0.5A, the voltage limit must be 21V
                             // or less.
-                            if (LimitValue * value < 26.25)
+                            if (LimitValue * value < SMUConstants.PowerLimit)
                             {
                                 if ((mode == CHNL_MODE.SEQUENCE || mode == CHNL_MODE.CHNL_MODE_MHR) && value > 0.5 && LimitValue > 21)
                                 {
@@ -906,7 +906,7 @@ namespace SMU.View
                             }
                             else
                             {
-                                return $"{LimitValue}V * {value}A > Power Limit {26.25}W";
+                                return $"{LimitValue}V * {value}A > Power Limit {SMUConstants.PowerLimit}W";
                             }
                         case "Amp":
                             return "Value and limit units are both Amps";
@@ -914,19 +914,19 @@ namespace SMU.View
                             return "Incorrect Units (Value:Amps,Limit:Watts)";
                         case "Ohm":
                             double valueVolt = value * LimitValue;
-                            if (value * valueVolt < 26.25)
+                            if (value * valueVolt < SMUConstants.PowerLimit)
                             {
                                 return "Pass";
                             }
                             else
                             {
-                                return $"{value}A^2 * {LimitValue}Ohm > Power Limit {26.25}W";
+                                return $"{value}A^2 * {LimitValue}Ohm > Power Limit {SMUConstants.PowerLimit}W";
                             }
                     }
                     break;
                 // A watt value is compared against 26.25 W directly, whatever unit the limit has.
                 case "Watt":
-                    if (value < 26.25)
+                    if (value < SMUConstants.PowerLimit)
                     {
                         return "Pass";
                     }
@@ -940,22 +940,22 @@ namespace SMU.View
                         case "Volt":
                             // Power is V²/R for a voltage limit and I²·R for a current limit. For
                             // example, 5V on 0.5 Ohm gives 50 W and fails.
-                            if (LimitValue * LimitValue / value < 26.25)
+                            if (LimitValue * LimitValue / value < SMUConstants.PowerLimit)
                             {
                                 return "Pass";
                             }
                             else
                             {
-                                return $"{LimitValue}V^2 / {value}Ohm > Power Limit {26.25}W";
+                                return $"{LimitValue}V^2 / {value}Ohm > Power Limit {SMUConstants.PowerLimit}W";
                             }
                         case "Amp":
-                            if (LimitValue * LimitValue * value < 26.25)
+                            if (LimitValue * LimitValue * value < SMUConstants.PowerLimit)
                             {
                                 return "Pass";
                             }
                             else
                             {
-                                return $"{LimitValue}I^2 * {value}Ohm > Power Limit {26.25}W";
+                                return $"{LimitValue}I^2 * {value}Ohm > Power Limit {SMUConstants.PowerLimit}W";
                             }
                         case "Watt":
                             return "Incorrect Units (Value:Ohms,Limit:Watts)";

@@ -362,7 +362,7 @@ namespace SMU.ViewModel.Sequence
         /// </summary>
         public bool CanAdd()
         {
-            return Steps.Count < 25;
+            return Steps.Count < SMUConstants.MAX_SEQUENCE_MODE_STEPS;
         }
         public void Add()
         {
@@ -387,7 +387,7 @@ namespace SMU.ViewModel.Sequence
         }
         public bool CanDuplicate()
         {
-            return Steps.Count < 25 && Step != null;
+            return Steps.Count < SMUConstants.MAX_SEQUENCE_MODE_STEPS && Step != null;
         }
         public void Duplicate()
         {
@@ -406,7 +406,7 @@ namespace SMU.ViewModel.Sequence
         }
         public bool CanInsert()
         {
-            return Steps.Count < 25 && Step != null;
+            return Steps.Count < SMUConstants.MAX_SEQUENCE_MODE_STEPS && Step != null;
         }
         public void Insert()
         {
