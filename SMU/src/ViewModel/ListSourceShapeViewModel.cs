@@ -454,37 +454,37 @@ namespace SMU.ViewModel
                 if (!testing) Mouse.OverrideCursor = Cursors.Wait;
                 try
                 {
-                using (TextFieldParser parser = new TextFieldParser(filename))
-                {
-                    parser.TextFieldType = FieldType.Delimited;
-                    parser.SetDelimiters(new string[] { separator });
-                    while (!parser.EndOfData)
+                    using (TextFieldParser parser = new TextFieldParser(filename))
                     {
-                        string[] fields = parser.ReadFields();
-                        if (fields.Length > index)
+                        parser.TextFieldType = FieldType.Delimited;
+                        parser.SetDelimiters(new string[] { separator });
+                        while (!parser.EndOfData)
                         {
-                            if (separator == ",")
+                            string[] fields = parser.ReadFields();
+                            if (fields.Length > index)
                             {
-                                double val;
-                                // Comma files are parsed with the invariant culture, since a comma
-                                // cannot also be the decimal mark. Tab files use the current
-                                // culture, so a locale comma decimal still parses.
-                                if (double.TryParse(fields[index], NumberStyles.Any, CultureInfo.InvariantCulture, out val))
+                                if (separator == ",")
                                 {
-                                    Shape.AddPoint(val);
+                                    double val;
+                                    // Comma files are parsed with the invariant culture, since a comma
+                                    // cannot also be the decimal mark. Tab files use the current
+                                    // culture, so a locale comma decimal still parses.
+                                    if (double.TryParse(fields[index], NumberStyles.Any, CultureInfo.InvariantCulture, out val))
+                                    {
+                                        Shape.AddPoint(val);
+                                    }
                                 }
-                            }
-                            else
-                            {
-                                double val;
-                                if (double.TryParse(fields[index], out val))
+                                else
                                 {
-                                    Shape.AddPoint(val);
+                                    double val;
+                                    if (double.TryParse(fields[index], out val))
+                                    {
+                                        Shape.AddPoint(val);
+                                    }
                                 }
                             }
                         }
                     }
-                }
                 }
                 finally
                 {

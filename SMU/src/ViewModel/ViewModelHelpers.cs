@@ -195,89 +195,89 @@ namespace SMU.ViewModel
             {
                 try
                 {
-                using (FileStream fs = new FileStream(filename, FileMode.Create))
-                {
-
-                    // ASCII encoding turns characters outside 7-bit ASCII, such as in series
-                    // titles or the path, into '?'.
-                    using (StreamWriter sw = new StreamWriter(fs, Encoding.ASCII))
+                    using (FileStream fs = new FileStream(filename, FileMode.Create))
                     {
-                        sw.WriteLine($"#{filename}");
-                        var csvstring = "";
-                        int nMaxPoints = 0;
 
-                        // The header names every series, but only LineSeries backed by
-                        // List<TimePlotItem> or List<DataPoint> add rows, so other series types
-                        // leave header columns without data.
-                        foreach (var series in pPlotModel.Series)
+                        // ASCII encoding turns characters outside 7-bit ASCII, such as in series
+                        // titles or the path, into '?'.
+                        using (StreamWriter sw = new StreamWriter(fs, Encoding.ASCII))
                         {
-                            if (csvstring != "") csvstring += delimiter;
-                            csvstring += $"{series.Title}.X{delimiter}{series.Title}.Y";
-                            if (series.GetType() == typeof(OxyPlot.Series.LineSeries))
-                            {
-                                var ls = (OxyPlot.Series.LineSeries)series;
-                                // An exact type match is required; a null ItemsSource throws here,
-                                // and other collection types count as zero points.
-                                if (ls.ItemsSource.GetType() == typeof(List<TimePlotItem>))
-                                {
-                                    var n = ((List<TimePlotItem>)ls.ItemsSource).Count;
-                                    if (nMaxPoints < n) nMaxPoints = n;
-                                }
-                                else if (ls.ItemsSource.GetType() == typeof(List<DataPoint>))
-                                {
-                                    var n = ((List<DataPoint>)ls.ItemsSource).Count;
-                                    if (nMaxPoints < n) nMaxPoints = n;
-                                }
-                            }
-                        }
+                            sw.WriteLine($"#{filename}");
+                            var csvstring = "";
+                            int nMaxPoints = 0;
 
-                        sw.WriteLine(csvstring);
-                        for (int i = 0; i < nMaxPoints; i++)
-                        {
-                            var s = "";
+                            // The header names every series, but only LineSeries backed by
+                            // List<TimePlotItem> or List<DataPoint> add rows, so other series types
+                            // leave header columns without data.
                             foreach (var series in pPlotModel.Series)
                             {
+                                if (csvstring != "") csvstring += delimiter;
+                                csvstring += $"{series.Title}.X{delimiter}{series.Title}.Y";
                                 if (series.GetType() == typeof(OxyPlot.Series.LineSeries))
                                 {
                                     var ls = (OxyPlot.Series.LineSeries)series;
-                                    int n = 0;
+                                    // An exact type match is required; a null ItemsSource throws here,
+                                    // and other collection types count as zero points.
                                     if (ls.ItemsSource.GetType() == typeof(List<TimePlotItem>))
                                     {
-                                        n = ((List<TimePlotItem>)ls.ItemsSource).Count;
+                                        var n = ((List<TimePlotItem>)ls.ItemsSource).Count;
                                         if (nMaxPoints < n) nMaxPoints = n;
                                     }
                                     else if (ls.ItemsSource.GetType() == typeof(List<DataPoint>))
                                     {
-                                        n = ((List<DataPoint>)ls.ItemsSource).Count;
+                                        var n = ((List<DataPoint>)ls.ItemsSource).Count;
                                         if (nMaxPoints < n) nMaxPoints = n;
                                     }
+                                }
+                            }
 
-                                    // A series with fewer points than the row index writes two
-                                    // delimiters to keep later columns aligned.
-                                    if (i < n)
+                            sw.WriteLine(csvstring);
+                            for (int i = 0; i < nMaxPoints; i++)
+                            {
+                                var s = "";
+                                foreach (var series in pPlotModel.Series)
+                                {
+                                    if (series.GetType() == typeof(OxyPlot.Series.LineSeries))
                                     {
+                                        var ls = (OxyPlot.Series.LineSeries)series;
+                                        int n = 0;
                                         if (ls.ItemsSource.GetType() == typeof(List<TimePlotItem>))
                                         {
-                                            var p = ((List<TimePlotItem>)ls.ItemsSource)[i];
-                                            // Time stamps are written to a ten-thousandth of a
-                                            // second; each pair ends with a trailing delimiter.
-                                            s += $"{p.X:yyyy-MM-dd HH:mm:ss.ffff}{delimiter}{Model.Helpers.FileString(p.Y, delimiter)}{delimiter}";
+                                            n = ((List<TimePlotItem>)ls.ItemsSource).Count;
+                                            if (nMaxPoints < n) nMaxPoints = n;
                                         }
                                         else if (ls.ItemsSource.GetType() == typeof(List<DataPoint>))
                                         {
-                                            var p = ((List<DataPoint>)ls.ItemsSource)[i];
-                                            s += $"{Model.Helpers.FileString(p.X, delimiter)}{delimiter}{Model.Helpers.FileString(p.Y, delimiter)}{delimiter}";
+                                            n = ((List<DataPoint>)ls.ItemsSource).Count;
+                                            if (nMaxPoints < n) nMaxPoints = n;
                                         }
 
+                                        // A series with fewer points than the row index writes two
+                                        // delimiters to keep later columns aligned.
+                                        if (i < n)
+                                        {
+                                            if (ls.ItemsSource.GetType() == typeof(List<TimePlotItem>))
+                                            {
+                                                var p = ((List<TimePlotItem>)ls.ItemsSource)[i];
+                                                // Time stamps are written to a ten-thousandth of a
+                                                // second; each pair ends with a trailing delimiter.
+                                                s += $"{p.X:yyyy-MM-dd HH:mm:ss.ffff}{delimiter}{Model.Helpers.FileString(p.Y, delimiter)}{delimiter}";
+                                            }
+                                            else if (ls.ItemsSource.GetType() == typeof(List<DataPoint>))
+                                            {
+                                                var p = ((List<DataPoint>)ls.ItemsSource)[i];
+                                                s += $"{Model.Helpers.FileString(p.X, delimiter)}{delimiter}{Model.Helpers.FileString(p.Y, delimiter)}{delimiter}";
+                                            }
 
+
+                                        }
+                                        else s += $"{delimiter}{delimiter}";
                                     }
-                                    else s += $"{delimiter}{delimiter}";
                                 }
+                                sw.WriteLine(s);
                             }
-                            sw.WriteLine(s);
                         }
                     }
-                }
                 }
                 catch (Exception ex)
                 {

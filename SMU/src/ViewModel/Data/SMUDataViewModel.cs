@@ -1585,240 +1585,240 @@ namespace SMU.ViewModel.Data
 
             try
             {
-            using (Microsoft.VisualBasic.FileIO.TextFieldParser tfp = new Microsoft.VisualBasic.FileIO.TextFieldParser(filename))
-            {
-                try
+                using (Microsoft.VisualBasic.FileIO.TextFieldParser tfp = new Microsoft.VisualBasic.FileIO.TextFieldParser(filename))
                 {
-                    SMU.Model.MathNone mnone = new SMU.Model.MathNone(SMU.Model.MeasurementType.Voltage, new Instrument.GenericInstrument());
-                    SMU.Model.MeasurementType mtype = SMU.Model.MeasurementType.Voltage;
-
-                    smudataPoints = new SMU.Model.SMUDataPoints(DateTime.Now, mnone, mtype);
-                    smudataPoints.Filename = Path.GetFileNameWithoutExtension(filename);
-                    tfp.TextFieldType = Microsoft.VisualBasic.FileIO.FieldType.Delimited;
-                    tfp.SetDelimiters(delimiter);
-                    bool init = true;
-                    bool start = false;
-                    // Empty rows are skipped. The only non-data row recognised before the header
-                    // is "#StartTime".
-                    while (!tfp.EndOfData)
+                    try
                     {
-                        string[] fields = tfp.ReadFields();
-                        if (fields.Length == 0)
+                        SMU.Model.MathNone mnone = new SMU.Model.MathNone(SMU.Model.MeasurementType.Voltage, new Instrument.GenericInstrument());
+                        SMU.Model.MeasurementType mtype = SMU.Model.MeasurementType.Voltage;
+
+                        smudataPoints = new SMU.Model.SMUDataPoints(DateTime.Now, mnone, mtype);
+                        smudataPoints.Filename = Path.GetFileNameWithoutExtension(filename);
+                        tfp.TextFieldType = Microsoft.VisualBasic.FileIO.FieldType.Delimited;
+                        tfp.SetDelimiters(delimiter);
+                        bool init = true;
+                        bool start = false;
+                        // Empty rows are skipped. The only non-data row recognised before the header
+                        // is "#StartTime".
+                        while (!tfp.EndOfData)
                         {
-                            continue;
+                            string[] fields = tfp.ReadFields();
+                            if (fields.Length == 0)
+                            {
+                                continue;
+                            }
+                            // A "#StartTime" row sets the recording start explicitly and stops the
+                            // first data row from overriding it.
+                            if (fields[0] == "#StartTime")
+                            {
+                                DateTime dt = ParseDateTimeString(fields[1]);
+                                smudataPoints.StartTime = dt;
+                                start = true;
+                            }
+                            else
+                            {
+                                // The header row is found by "Index" in the first field. Rows before
+                                // it are skipped, because init stays true until this row is seen.
+                                if (fields[0].Contains("Index"))
+                                {
+                                    init = false;
+                                    // find the indexes for the columns we care about
+                                    for (int i = 0; i < fields.Length; i++)
+                                    {
+                                        string ccol = fields[i];
+                                        // The tests below run in order and the first match wins, so a
+                                        // header is claimed by the earliest keyword it contains. For
+                                        // example, "Elapsed Time" is tested before "Step", and "Mode"
+                                        // before "CV" and "CC". Moving a branch can send a header to a
+                                        // different column.
+                                        if (ccol.ToUpperInvariant().Contains("INDEX"))
+                                        {
+                                            ixIndex = i;
+                                        }
+                                        else if (ccol.ToUpperInvariant().Contains("TIME STAMP") || ccol.ToUpperInvariant().Contains("DATE"))
+                                        {
+                                            ixDate = i;
+                                        }
+                                        else if (ccol.ToUpperInvariant().Contains("SYSTEM TIME"))
+                                        {
+                                            ixSystem = i;
+                                        }
+                                        else if (ccol.ToUpperInvariant().Contains("ELAPSED TIME") || ccol.ToUpperInvariant().Contains("MEASURED TIME"))
+                                        {
+                                            ixTime = i;
+                                        }
+                                        else if (ccol.ToUpperInvariant().Contains("STEP"))
+                                        {
+                                            ixStep = i;
+                                        }
+                                        else if (ccol.ToUpperInvariant().Contains("REPEAT") || ccol.ToUpperInvariant().Contains("ITERATION"))
+                                        {
+                                            ixRepeat = i;
+                                        }
+                                        else if (ccol.ToUpperInvariant().Contains("VOLTAGE") || ccol.ToUpperInvariant().Contains("M1"))
+                                        {
+                                            ixVoltage = i;
+                                        }
+                                        else if (ccol.ToUpperInvariant().Contains("CURRENT") || ccol.ToUpperInvariant().Contains("M2"))
+                                        {
+                                            ixCurrent = i;
+                                        }
+                                        else if (ccol.ToUpperInvariant().Contains("MODE"))
+                                        {
+                                            ixMode = i;
+                                        }
+                                        else if (ccol.ToUpperInvariant().Contains("CV"))
+                                        {
+                                            ixCV = i;
+                                        }
+                                        else if (ccol.ToUpperInvariant().Contains("CC"))
+                                        {
+                                            ixCC = i;
+                                        }
+                                    }
+                                    // The order of this array must match ccols above, so that a
+                                    // missing index names the right column in the message. The "System
+                                    // Time", "CV" and "CC" columns are left out because they are
+                                    // optional.
+                                    var X = new[] { ixIndex, ixDate, ixTime, ixStep, ixRepeat, ixVoltage, ixCurrent, ixMode };
+                                    var list = "";
+                                    for (int i = 0; i < X.Length; i++)
+                                    {
+                                        if (X[i] < 0)
+                                        {
+                                            if (list != "")
+                                                list += ", ";
+                                            list += ccols[i];
+                                        }
+                                    }
+                                    if (list != "")
+                                    {
+                                        new MessageBoxViewModel(
+                                            string.Format("Couldn't find the following columns in the file:\r\n{0}\r\nFile not loaded.", list),
+                                            "Loading Data File")
+                                        {
+                                            Buttons = (MessageBoxButton.OK),
+                                            Image = MessageBoxImage.Error
+                                        }.Show(MainWindowViewModel.Instance.Dialogs);
+                                        return;
+                                    }
+                                    continue;
+                                }
+                                // Data rows are read only after the header row. The column indexes
+                                // found there are used to index each row, so a row with fewer fields
+                                // than those indexes throws, and the catch below then abandons the
+                                // whole file.
+                                if (init == false)
+                                {
+                                    // The index must parse as an unsigned number, or the load fails.
+                                    uint index = System.Convert.ToUInt32(fields[ixIndex]);
+                                    // initial expected value in format of "28/01/2016, 15:52:32"
+                                    DateTime date;
+                                    if (ixSystem == -1)
+                                    {
+                                        date = ParseDateTimeString(fields[ixDate]);
+                                    }
+                                    else
+                                    {
+                                        // When a separate "System Time" column exists, it is joined to
+                                        // the date field with a space before parsing.
+                                        date = ParseDateTimeString(fields[ixDate] + " " + fields[ixSystem]);
+                                    }
+                                    // A "#StartTime" row seen earlier takes precedence. Otherwise the
+                                    // first data row's timestamp becomes the start time.
+                                    if (start == false)
+                                    {
+                                        smudataPoints.StartTime = date;
+                                        start = true;
+                                    }
+
+                                    double TimeS;
+                                    ushort Step;
+                                    uint Repeat;
+                                    double M1;
+                                    double M2;
+                                    // Comma files are parsed with the invariant culture, because a
+                                    // comma decimal separator would clash with the delimiter. Tab and
+                                    // other files use the current culture, so "1,5" in a TSV reads as
+                                    // 1.5 under a comma-decimal culture.
+                                    if (delimiter == ",")
+                                    {
+                                        TimeS = Convert.ToDouble(fields[ixTime], CultureInfo.InvariantCulture);
+                                        // Step is a ushort, so a value above 65535 or a negative value
+                                        // throws, and the whole load fails.
+                                        Step = Convert.ToUInt16(fields[ixStep]);
+                                        Repeat = Convert.ToUInt32(fields[ixRepeat]);
+                                        M1 = Convert.ToDouble(fields[ixVoltage], CultureInfo.InvariantCulture);
+                                        M2 = Convert.ToDouble(fields[ixCurrent], CultureInfo.InvariantCulture);
+                                    }
+                                    else
+                                    {
+                                        //for tab seperated and others, use culture of data
+                                        TimeS = Convert.ToDouble(fields[ixTime]);
+                                        Step = Convert.ToUInt16(fields[ixStep]);
+                                        Repeat = Convert.ToUInt32(fields[ixRepeat]);
+                                        M1 = Convert.ToDouble(fields[ixVoltage]);
+                                        M2 = Convert.ToDouble(fields[ixCurrent]);
+                                    }
+                                    bool CV = false;
+                                    // CV and CC are optional. When the column is present, any text
+                                    // containing "ON" in any case counts as set.
+                                    if (ixCV != -1 && fields[ixCV].ToUpperInvariant().Contains("ON"))
+                                        CV = true;
+                                    bool CC = false;
+                                    if (ixCC != -1 && fields[ixCC].ToUpperInvariant().Contains("ON"))
+                                        CC = true;
+                                    SMU.Model.CHNL_MODE mode = SMU.Model.CHNL_MODE.CHNL_MODE_SV;
+                                    // Any mode text not listed here, including a different letter
+                                    // case, falls back to SV.
+                                    mode = fields[ixMode] switch
+                                    {
+                                        "SV" => SMU.Model.CHNL_MODE.CHNL_MODE_SV,
+                                        "SC" => SMU.Model.CHNL_MODE.CHNL_MODE_SC,
+                                        "LC" => SMU.Model.CHNL_MODE.CHNL_MODE_LC,
+                                        "LR" => SMU.Model.CHNL_MODE.CHNL_MODE_LR,
+                                        "LP" => SMU.Model.CHNL_MODE.CHNL_MODE_LP,
+                                        "MV" => SMU.Model.CHNL_MODE.CHNL_MODE_MV,
+                                        "MC" => SMU.Model.CHNL_MODE.CHNL_MODE_MC,
+                                        "MR" => SMU.Model.CHNL_MODE.CHNL_MODE_MR,
+                                        "MHR" => SMU.Model.CHNL_MODE.CHNL_MODE_MHR,
+                                        _ => (SMU.Model.CHNL_MODE.CHNL_MODE_SV)
+                                    };
+                                    // The arguments follow the constructor's order, which takes
+                                    // current (M2) before voltage (M1).
+                                    SMU.Model.SMUDataPoint smudataPoint = new SMU.Model.SMUDataPoint(
+                                        index, date, TimeS, Step, Repeat,
+                                        M2, M1, mode, CV, CC, false, false, false, false, null);
+                                    smudataPoints.Points.Add(smudataPoint);
+                                }
+                            }
                         }
-                        // A "#StartTime" row sets the recording start explicitly and stops the
-                        // first data row from overriding it.
-                        if (fields[0] == "#StartTime")
+
+                        // AddDataSet changes DataSets, which is bound to the UI, so it is marshalled
+                        // to the dispatcher when LoadFile runs on the worker thread from
+                        // DataSetLoadExecute.
+                        if (LoadInUIThread)
                         {
-                            DateTime dt = ParseDateTimeString(fields[1]);
-                            smudataPoints.StartTime = dt;
-                            start = true;
+                            Application.Current.Dispatcher.Invoke(() =>
+                            {
+                                AddDataSet(smudataPoints, true, name);
+                            });
                         }
                         else
                         {
-                            // The header row is found by "Index" in the first field. Rows before
-                            // it are skipped, because init stays true until this row is seen.
-                            if (fields[0].Contains("Index"))
-                            {
-                                init = false;
-                                // find the indexes for the columns we care about
-                                for (int i = 0; i < fields.Length; i++)
-                                {
-                                    string ccol = fields[i];
-                                    // The tests below run in order and the first match wins, so a
-                                    // header is claimed by the earliest keyword it contains. For
-                                    // example, "Elapsed Time" is tested before "Step", and "Mode"
-                                    // before "CV" and "CC". Moving a branch can send a header to a
-                                    // different column.
-                                    if (ccol.ToUpperInvariant().Contains("INDEX"))
-                                    {
-                                        ixIndex = i;
-                                    }
-                                    else if (ccol.ToUpperInvariant().Contains("TIME STAMP") || ccol.ToUpperInvariant().Contains("DATE"))
-                                    {
-                                        ixDate = i;
-                                    }
-                                    else if (ccol.ToUpperInvariant().Contains("SYSTEM TIME"))
-                                    {
-                                        ixSystem = i;
-                                    }
-                                    else if (ccol.ToUpperInvariant().Contains("ELAPSED TIME") || ccol.ToUpperInvariant().Contains("MEASURED TIME"))
-                                    {
-                                        ixTime = i;
-                                    }
-                                    else if (ccol.ToUpperInvariant().Contains("STEP"))
-                                    {
-                                        ixStep = i;
-                                    }
-                                    else if (ccol.ToUpperInvariant().Contains("REPEAT") || ccol.ToUpperInvariant().Contains("ITERATION"))
-                                    {
-                                        ixRepeat = i;
-                                    }
-                                    else if (ccol.ToUpperInvariant().Contains("VOLTAGE") || ccol.ToUpperInvariant().Contains("M1"))
-                                    {
-                                        ixVoltage = i;
-                                    }
-                                    else if (ccol.ToUpperInvariant().Contains("CURRENT") || ccol.ToUpperInvariant().Contains("M2"))
-                                    {
-                                        ixCurrent = i;
-                                    }
-                                    else if (ccol.ToUpperInvariant().Contains("MODE"))
-                                    {
-                                        ixMode = i;
-                                    }
-                                    else if (ccol.ToUpperInvariant().Contains("CV"))
-                                    {
-                                        ixCV = i;
-                                    }
-                                    else if (ccol.ToUpperInvariant().Contains("CC"))
-                                    {
-                                        ixCC = i;
-                                    }
-                                }
-                                // The order of this array must match ccols above, so that a
-                                // missing index names the right column in the message. The "System
-                                // Time", "CV" and "CC" columns are left out because they are
-                                // optional.
-                                var X = new[] { ixIndex, ixDate, ixTime, ixStep, ixRepeat, ixVoltage, ixCurrent, ixMode };
-                                var list = "";
-                                for (int i = 0; i < X.Length; i++)
-                                {
-                                    if (X[i] < 0)
-                                    {
-                                        if (list != "")
-                                            list += ", ";
-                                        list += ccols[i];
-                                    }
-                                }
-                                if (list != "")
-                                {
-                                    new MessageBoxViewModel(
-                                        string.Format("Couldn't find the following columns in the file:\r\n{0}\r\nFile not loaded.", list),
-                                        "Loading Data File")
-                                    {
-                                        Buttons = (MessageBoxButton.OK),
-                                        Image = MessageBoxImage.Error
-                                    }.Show(MainWindowViewModel.Instance.Dialogs);
-                                    return;
-                                }
-                                continue;
-                            }
-                            // Data rows are read only after the header row. The column indexes
-                            // found there are used to index each row, so a row with fewer fields
-                            // than those indexes throws, and the catch below then abandons the
-                            // whole file.
-                            if (init == false)
-                            {
-                                // The index must parse as an unsigned number, or the load fails.
-                                uint index = System.Convert.ToUInt32(fields[ixIndex]);
-                                // initial expected value in format of "28/01/2016, 15:52:32"
-                                DateTime date;
-                                if (ixSystem == -1)
-                                {
-                                    date = ParseDateTimeString(fields[ixDate]);
-                                }
-                                else
-                                {
-                                    // When a separate "System Time" column exists, it is joined to
-                                    // the date field with a space before parsing.
-                                    date = ParseDateTimeString(fields[ixDate] + " " + fields[ixSystem]);
-                                }
-                                // A "#StartTime" row seen earlier takes precedence. Otherwise the
-                                // first data row's timestamp becomes the start time.
-                                if (start == false)
-                                {
-                                    smudataPoints.StartTime = date;
-                                    start = true;
-                                }
-
-                                double TimeS;
-                                ushort Step;
-                                uint Repeat;
-                                double M1;
-                                double M2;
-                                // Comma files are parsed with the invariant culture, because a
-                                // comma decimal separator would clash with the delimiter. Tab and
-                                // other files use the current culture, so "1,5" in a TSV reads as
-                                // 1.5 under a comma-decimal culture.
-                                if (delimiter == ",")
-                                {
-                                    TimeS = Convert.ToDouble(fields[ixTime], CultureInfo.InvariantCulture);
-                                    // Step is a ushort, so a value above 65535 or a negative value
-                                    // throws, and the whole load fails.
-                                    Step = Convert.ToUInt16(fields[ixStep]);
-                                    Repeat = Convert.ToUInt32(fields[ixRepeat]);
-                                    M1 = Convert.ToDouble(fields[ixVoltage], CultureInfo.InvariantCulture);
-                                    M2 = Convert.ToDouble(fields[ixCurrent], CultureInfo.InvariantCulture);
-                                }
-                                else
-                                {
-                                    //for tab seperated and others, use culture of data
-                                    TimeS = Convert.ToDouble(fields[ixTime]);
-                                    Step = Convert.ToUInt16(fields[ixStep]);
-                                    Repeat = Convert.ToUInt32(fields[ixRepeat]);
-                                    M1 = Convert.ToDouble(fields[ixVoltage]);
-                                    M2 = Convert.ToDouble(fields[ixCurrent]);
-                                }
-                                bool CV = false;
-                                // CV and CC are optional. When the column is present, any text
-                                // containing "ON" in any case counts as set.
-                                if (ixCV != -1 && fields[ixCV].ToUpperInvariant().Contains("ON"))
-                                    CV = true;
-                                bool CC = false;
-                                if (ixCC != -1 && fields[ixCC].ToUpperInvariant().Contains("ON"))
-                                    CC = true;
-                                SMU.Model.CHNL_MODE mode = SMU.Model.CHNL_MODE.CHNL_MODE_SV;
-                                // Any mode text not listed here, including a different letter
-                                // case, falls back to SV.
-                                mode = fields[ixMode] switch
-                                {
-                                    "SV" => SMU.Model.CHNL_MODE.CHNL_MODE_SV,
-                                    "SC" => SMU.Model.CHNL_MODE.CHNL_MODE_SC,
-                                    "LC" => SMU.Model.CHNL_MODE.CHNL_MODE_LC,
-                                    "LR" => SMU.Model.CHNL_MODE.CHNL_MODE_LR,
-                                    "LP" => SMU.Model.CHNL_MODE.CHNL_MODE_LP,
-                                    "MV" => SMU.Model.CHNL_MODE.CHNL_MODE_MV,
-                                    "MC" => SMU.Model.CHNL_MODE.CHNL_MODE_MC,
-                                    "MR" => SMU.Model.CHNL_MODE.CHNL_MODE_MR,
-                                    "MHR" => SMU.Model.CHNL_MODE.CHNL_MODE_MHR,
-                                    _ => (SMU.Model.CHNL_MODE.CHNL_MODE_SV)
-                                };
-                                // The arguments follow the constructor's order, which takes
-                                // current (M2) before voltage (M1).
-                                SMU.Model.SMUDataPoint smudataPoint = new SMU.Model.SMUDataPoint(
-                                    index, date, TimeS, Step, Repeat,
-                                    M2, M1, mode, CV, CC, false, false, false, false, null);
-                                smudataPoints.Points.Add(smudataPoint);
-                            }
-                        }
-                    }
-
-                    // AddDataSet changes DataSets, which is bound to the UI, so it is marshalled
-                    // to the dispatcher when LoadFile runs on the worker thread from
-                    // DataSetLoadExecute.
-                    if (LoadInUIThread)
-                    {
-                        Application.Current.Dispatcher.Invoke(() =>
-                        {
                             AddDataSet(smudataPoints, true, name);
-                        });
-                    }
-                    else
-                    {
-                        AddDataSet(smudataPoints, true, name);
-                    }
+                        }
 
-                }
-                catch
-                {
-                    _ = new MessageBoxViewModel("An error occured while loading the file.", "Loading Data File")
+                    }
+                    catch
                     {
-                        Buttons = (MessageBoxButton.OK),
-                        Image = MessageBoxImage.Error
-                    }.Show(MainWindowViewModel.Instance.Dialogs);
+                        _ = new MessageBoxViewModel("An error occured while loading the file.", "Loading Data File")
+                        {
+                            Buttons = (MessageBoxButton.OK),
+                            Image = MessageBoxImage.Error
+                        }.Show(MainWindowViewModel.Instance.Dialogs);
+                    }
                 }
-            }
             }
             catch (Exception)
             {
