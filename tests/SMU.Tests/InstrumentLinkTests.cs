@@ -64,7 +64,7 @@ namespace SMU.Tests
         }
 
         [Fact]
-        public void ConnectIdentifiesReadsTheLiveStateAndDisconnects()
+        public async Task ConnectIdentifiesReadsTheLiveStateAndDisconnects()
         {
             using SimulatedSmuServer server = new SimulatedSmuServer(new SimulatedInstrument("SMU4201"));
             EthernetPortInterface port = new EthernetPortInterface() { PortName = "127.0.0.1", PortNumber = server.Start(0) };
@@ -121,8 +121,7 @@ namespace SMU.Tests
                 peer.Receive(new byte[100]);
                 peer.Send(System.Text.Encoding.ASCII.GetBytes("SMU"));
                 peer.Shutdown(SocketShutdown.Both);
-                Assert.Equal(0, Task.WaitAny(new Task[] { query }, 5000));
-                Assert.True(query.IsFaulted);
+                await Assert.ThrowsAsync<SocketException>(() => query.WaitAsync(TimeSpan.FromSeconds(5)));
             }
             finally
             {
