@@ -1355,11 +1355,11 @@ return Channels[idx].SetLevel2;
 					string command = lookUp.ModeCmdHeader.Replace("[c]", channelText) + level.LevelCmd + "?";
 					string reply = SendQueryLocked(command).Trim();
 					DebugQueue.Instance.Add(DebugQueue.DiagDebugType.Communications, DebugQueue.DiagSource.PollLoop, "GetLevel", comsClient.PortName + " : " + reply);
-					if (!double.TryParse(reply, NumberStyles.Any, CultureInfo.InvariantCulture, out var result))
+					if (!double.TryParse(reply, NumberStyles.Any, CultureInfo.InvariantCulture, out var level1))
 					{
-						result = 0.0;
+						level1 = 0.0;
 					}
-					Channels[chanNum - 1].SetLevel1 = result;
+					Channels[chanNum - 1].SetLevel1 = level1;
 					// A second level is queried only when the level lookup defines Level2Cmd.
 					// Unparsable replies store 0.
 					if (level.Level2Cmd != "")
@@ -1367,13 +1367,13 @@ return Channels[idx].SetLevel2;
 						command = lookUp.ModeCmdHeader.Replace("[c]", channelText) + level.Level2Cmd + "?";
 						reply = SendQueryLocked(command).Trim();
 						DebugQueue.Instance.Add(DebugQueue.DiagDebugType.Communications, DebugQueue.DiagSource.PollLoop, "GetLevel2", comsClient.PortName + " : " + reply);
-						if (!double.TryParse(reply, NumberStyles.Any, CultureInfo.InvariantCulture, out var result2))
+						if (!double.TryParse(reply, NumberStyles.Any, CultureInfo.InvariantCulture, out var level2))
 						{
-							result2 = 0.0;
+							level2 = 0.0;
 						}
-						Channels[chanNum - 1].SetLevel2 = result2;
+						Channels[chanNum - 1].SetLevel2 = level2;
 					}
-					return result;
+					return level1;
 				}
 			}
 			catch (SocketException ex)
@@ -1657,11 +1657,11 @@ return Channels[idx].SetLimit;
 					command = header + "CALC:MATH:REF?";
 					reply = SendQueryLocked(command).Trim();
 					DebugQueue.Instance.Add(DebugQueue.DiagDebugType.Communications, DebugQueue.DiagSource.PollLoop, "QueryMathReference", comsClient.PortName + " : " + reply);
-					if (!double.TryParse(reply, NumberStyles.Any, CultureInfo.InvariantCulture, out var result))
+					if (!double.TryParse(reply, NumberStyles.Any, CultureInfo.InvariantCulture, out var reference))
 					{
-						result = 0.0;
+						reference = 0.0;
 					}
-					Channels[chanNum - 1].Math = new MathDeviation(Channels[chanNum - 1].PrimaryMeasurement, new MultiplierNone(), result, instSetings, Channels[chanNum - 1].LiveMode, new CurrentRangeAuto(Channels[chanNum - 1].LiveMode), new VoltageRangeAuto(instSetings));
+					Channels[chanNum - 1].Math = new MathDeviation(Channels[chanNum - 1].PrimaryMeasurement, new MultiplierNone(), reference, instSetings, Channels[chanNum - 1].LiveMode, new CurrentRangeAuto(Channels[chanNum - 1].LiveMode), new VoltageRangeAuto(instSetings));
 					break;
 				}
 				case "DEVP":
@@ -1670,11 +1670,11 @@ return Channels[idx].SetLimit;
 					command = header + "CALC:MATH:REF?";
 					reply = SendQueryLocked(command).Trim();
 					DebugQueue.Instance.Add(DebugQueue.DiagDebugType.Communications, DebugQueue.DiagSource.PollLoop, "QueryMathReference", comsClient.PortName + " : " + reply);
-					if (!double.TryParse(reply, NumberStyles.Any, CultureInfo.InvariantCulture, out var result2))
+					if (!double.TryParse(reply, NumberStyles.Any, CultureInfo.InvariantCulture, out var reference))
 					{
-						result2 = 0.0;
+						reference = 0.0;
 					}
-					Channels[chanNum - 1].Math = new MathPercentDeviation(Channels[chanNum - 1].PrimaryMeasurement, new MultiplierNone(), result2, instSetings, Channels[chanNum - 1].LiveMode, new CurrentRangeAuto(Channels[chanNum - 1].LiveMode), new VoltageRangeAuto(instSetings));
+					Channels[chanNum - 1].Math = new MathPercentDeviation(Channels[chanNum - 1].PrimaryMeasurement, new MultiplierNone(), reference, instSetings, Channels[chanNum - 1].LiveMode, new CurrentRangeAuto(Channels[chanNum - 1].LiveMode), new VoltageRangeAuto(instSetings));
 					break;
 				}
 				case "RATP":
@@ -1683,11 +1683,11 @@ return Channels[idx].SetLimit;
 					command = header + "CALC:MATH:REF?";
 					reply = SendQueryLocked(command).Trim();
 					DebugQueue.Instance.Add(DebugQueue.DiagDebugType.Communications, DebugQueue.DiagSource.PollLoop, "QueryMathReference", comsClient.PortName + " : " + reply);
-					if (!double.TryParse(reply, NumberStyles.Any, CultureInfo.InvariantCulture, out var result3))
+					if (!double.TryParse(reply, NumberStyles.Any, CultureInfo.InvariantCulture, out var reference))
 					{
-						result3 = 0.0;
+						reference = 0.0;
 					}
-					Channels[chanNum - 1].Math = new MathPercentRatio(Channels[chanNum - 1].PrimaryMeasurement, new MultiplierNone(), result3, instSetings, Channels[chanNum - 1].LiveMode, new CurrentRangeAuto(Channels[chanNum - 1].LiveMode), new VoltageRangeAuto(instSetings));
+					Channels[chanNum - 1].Math = new MathPercentRatio(Channels[chanNum - 1].PrimaryMeasurement, new MultiplierNone(), reference, instSetings, Channels[chanNum - 1].LiveMode, new CurrentRangeAuto(Channels[chanNum - 1].LiveMode), new VoltageRangeAuto(instSetings));
 					break;
 				}
 				case "MXPB":
@@ -1695,18 +1695,18 @@ return Channels[idx].SetLimit;
 					command = header + "CALC:MATH:MXPB:MTER?";
 					reply = SendQueryLocked(command).Trim();
 					DebugQueue.Instance.Add(DebugQueue.DiagDebugType.Communications, DebugQueue.DiagSource.PollLoop, "QueryMathMTerm", comsClient.PortName + " : " + reply);
-					if (!double.TryParse(reply, NumberStyles.Any, CultureInfo.InvariantCulture, out var result4))
+					if (!double.TryParse(reply, NumberStyles.Any, CultureInfo.InvariantCulture, out var mTerm))
 					{
-						result4 = 0.0;
+						mTerm = 0.0;
 					}
 					command = header + "CALC:MATH:MXPB:BTER?";
 					reply = SendQueryLocked(command).Trim();
 					DebugQueue.Instance.Add(DebugQueue.DiagDebugType.Communications, DebugQueue.DiagSource.PollLoop, "QueryMathBTerm", comsClient.PortName + " : " + reply);
-					if (!double.TryParse(reply, NumberStyles.Any, CultureInfo.InvariantCulture, out var result5))
+					if (!double.TryParse(reply, NumberStyles.Any, CultureInfo.InvariantCulture, out var bTerm))
 					{
-						result5 = 0.0;
+						bTerm = 0.0;
 					}
-					Channels[chanNum - 1].Math = new MathMXPlusB(Channels[chanNum - 1].PrimaryMeasurement, new MultiplierNone(), result4, result5, instSetings, Channels[chanNum - 1].LiveMode, new CurrentRangeAuto(Channels[chanNum - 1].LiveMode), new VoltageRangeAuto(instSetings));
+					Channels[chanNum - 1].Math = new MathMXPlusB(Channels[chanNum - 1].PrimaryMeasurement, new MultiplierNone(), mTerm, bTerm, instSetings, Channels[chanNum - 1].LiveMode, new CurrentRangeAuto(Channels[chanNum - 1].LiveMode), new VoltageRangeAuto(instSetings));
 					break;
 				}
 				}
@@ -2777,13 +2777,13 @@ return Channels[idx].IsOTP;
 			// Keeps only the first number in the reply, so "+1024\n" becomes "+1024". A reply with
 			// no number leaves all state unchanged.
 			reply = Regex.Match(reply, "[+-]?([0-9]*[.])?[0-9]+").Value;
-			if (int.TryParse(reply, out var result))
+			if (int.TryParse(reply, out var condition))
 			{
-				Sequence = (result & 0x400) > 0;
+				Sequence = (condition & 0x400) > 0;
 				RaisePropertyChanged("Sequence");
 				if (Sequence)
 				{
-					IsRunning = (result & 0x800) > 0;
+					IsRunning = (condition & 0x800) > 0;
 				}
 				else
 				{
@@ -2791,14 +2791,14 @@ return Channels[idx].IsOTP;
 					reply = SendQueryLocked(command);
 					DebugQueue.Instance.Add(DebugQueue.DiagDebugType.Communications, DebugQueue.DiagSource.PollLoop, "PollLoop", $"{comsClient.PortName} {command} : {reply}");
 					reply = Regex.Match(reply, "[+-]?([0-9]*[.])?[0-9]+").Value;
-					if (int.TryParse(reply, out var result2) && IsRunning != (result2 == 1))
+					if (int.TryParse(reply, out var outputState) && IsRunning != (outputState == 1))
 					{
-						IsRunning = result2 == 1;
+						IsRunning = outputState == 1;
 					}
 				}
-				// New data is announced only while not running. For example, result 0x1400
+				// New data is announced only while not running. For example, condition 0x1400
 				// (sequence loaded, data ready, not running) raises NewData.
-				if ((result & 0x1000) > 0 && !IsRunning)
+				if ((condition & 0x1000) > 0 && !IsRunning)
 				{
 					RaiseNewDataEvent();
 				}
