@@ -151,12 +151,12 @@ namespace SMU.Model
 				instFullname = value;
 				// Splits *IDN? as maker,model,serial,firmware. Replies with fewer than four fields
 				// leave the previous values.
-				string[] array = value.Split(',');
-				if (array.Length >= 4)
+				string[] fields = value.Split(',');
+				if (fields.Length >= 4)
 				{
-					model = array[1];
-					serialNumber = array[2];
-					firmware = array[3];
+					model = fields[1];
+					serialNumber = fields[2];
+					firmware = fields[3];
 				}
 			}
 		}
@@ -699,7 +699,7 @@ namespace SMU.Model
 				return;
 			}
 			Channel channel = (Channel)sender;
-			bool flag = false;
+			bool updateSelected = false;
 			switch (e.PropertyName)
 			{
 			case "IsCVChanged":
@@ -707,80 +707,80 @@ namespace SMU.Model
 				{
 					AddMessageToESR("Entered CV mode.");
 				}
-				flag = true;
+				updateSelected = true;
 				break;
 			case "IsCLVChanged":
 				if (channel.IsCLV)
 				{
 					AddMessageToESR("Entered CLV mode.");
 				}
-				flag = true;
+				updateSelected = true;
 				break;
 			case "IsLVTripChanged":
 				if (channel.IsLVTrip)
 				{
 					AddMessageToESR("LVTRIP trip detected.");
 				}
-				flag = true;
+				updateSelected = true;
 				break;
 			case "IsCCChanged":
 				if (channel.IsCC)
 				{
 					AddMessageToESR("Entered CC mode.");
 				}
-				flag = true;
+				updateSelected = true;
 				break;
 			case "IsOVPChanged":
 				if (channel.IsOVP)
 				{
 					AddMessageToESR("OVP trip detected.");
 				}
-				flag = true;
+				updateSelected = true;
 				break;
 			case "IsOCPChanged":
 				if (channel.IsOCP)
 				{
 					AddMessageToESR("OCP trip detected.");
 				}
-				flag = true;
+				updateSelected = true;
 				break;
 			case "IsOPPChanged":
 				if (channel.IsOPP)
 				{
 					AddMessageToESR("OPP trip detected.");
 				}
-				flag = true;
+				updateSelected = true;
 				break;
 			case "IsOTPChanged":
 				if (channel.IsOTP)
 				{
 					AddMessageToESR("OTP trip detected.");
 				}
-				flag = true;
+				updateSelected = true;
 				break;
 			case "IsHWTripChanged":
 				if (channel.IsHWTrip)
 				{
 					AddMessageToESR("HW trip detected.");
 				}
-				flag = true;
+				updateSelected = true;
 				break;
 			case "IsVDropOutChanged":
 				if (channel.IsVDropOut)
 				{
 					AddMessageToESR("V Dropout active.");
 				}
-				flag = true;
+				updateSelected = true;
 				break;
 			case "IsPowerFlexChanged":
 				if (channel.IsPowerFlex)
 				{
 					AddMessageToESR("PFX limit active.");
 				}
-				flag = true;
+				updateSelected = true;
 				break;
 			case "IsOverloadOhmsChanged":
-				flag = true;
+				updateSelected = true;
 				break;
 			case "IsHVChanged":
 				if (channel.IsHV)
@@ -793,7 +793,7 @@ namespace SMU.Model
 				}
 				break;
 			}
-			if (flag)
+			if (updateSelected)
 			{
 				RaisePropertyChanged("UpdateSelected");
 			}
@@ -896,21 +896,21 @@ namespace SMU.Model
 				{
 					return;
 				}
-				string text;
-				int num = 0;
+				string command;
+				int state = 0;
 				if (value)
 				{
-					num = 1;
+					state = 1;
 				}
 				if (InstrumentSettings.SendChannel)
 				{
-					text = string.Format(InstrumentSettings.ToggleChannelCommand, chanNum, num);
+					command = string.Format(InstrumentSettings.ToggleChannelCommand, chanNum, state);
 				}
 				else
 				{
-					text = string.Format(InstrumentSettings.ToggleChannelCommand, num);
+					command = string.Format(InstrumentSettings.ToggleChannelCommand, state);
 				}
-				SendCommand(text);
+				SendCommand(command);
 				QueryChannelIsOn(chanNum);
 			}
 			catch (SocketException ex)
@@ -937,28 +937,28 @@ return Channels[idx].IsOn;
 
 		internal bool QueryChannelIsOn(int chanNum)
 		{
-			bool flag = false;
+			bool isOn = false;
 			try
 			{
 				if (IsBadConnection(chanNum))
 				{
 					return false;
 				}
-				string text;
+				string command;
 				if (InstrumentSettings.SendChannel)
 				{
-					text = string.Format(InstrumentSettings.ToggleChannelCommand, chanNum, " ");
+					command = string.Format(InstrumentSettings.ToggleChannelCommand, chanNum, " ");
 				}
 				else
 				{
-					text = string.Format(InstrumentSettings.ToggleChannelCommand, " ");
+					command = string.Format(InstrumentSettings.ToggleChannelCommand, " ");
 				}
 				// The value slot is filled with a space so trimming leaves the bare command. For
 				// example "OUTP1 1" becomes "OUTP1?" when formatted with " ".
-				text = text.Trim() + "?";
+				command = command.Trim() + "?";
 				// Any reply containing the character '1' counts as on.
-				flag = SendQueryLocked(text).Contains("1");
-				Channels[chanNum - 1].IsOn = flag;
+				isOn = SendQueryLocked(command).Contains("1");
+				Channels[chanNum - 1].IsOn = isOn;
 			}
 			catch (SocketException ex)
 			{
@@ -969,7 +969,7 @@ return Channels[idx].IsOn;
 				DebugQueue.Instance.Add(DebugQueue.DiagDebugType.Communications, DebugQueue.DiagSource.PollLoop, "queryChannelIsOn", "General Exception: " + ex2.Message);
 				CommsError = true;
 			}
-			return flag;
+			return isOn;
 		}
 
 		internal bool HasOpAll()
@@ -983,12 +983,12 @@ return Channels[idx].IsOn;
 			{
 				if (InstrumentSettings.HasOpall)
 				{
-					int num = 0;
+					int state = 0;
 					if (value)
 					{
-						num = 1;
+						state = 1;
 					}
-					string command = string.Format(InstrumentSettings.OpAllCommand, num);
+					string command = string.Format(InstrumentSettings.OpAllCommand, state);
 					SendCommand(command);
 					// After OPALL, every channel's on state is read back rather than assumed.
 					for (int i = 1; i <= Channels.Count; i++)
@@ -1012,12 +1012,12 @@ return Channels[idx].IsOn;
 		{
 			try
 			{
-				int num = 0;
+				int state = 0;
 				if (run)
 				{
-					num = 1;
+					state = 1;
 				}
-				string command = $"OUTPut:STATe {num}";
+				string command = $"OUTPut:STATe {state}";
 				SendCommand(command);
 			}
 			catch (SocketException ex)
