@@ -1459,7 +1459,7 @@ return Channels[idx].SetLevel2;
 		/// </summary>
 		internal void SetLimit(int chanNum, double value)
 		{
-			string text = "";
+			string command = "";
 			lock (comsLock)
 			{
 				try
@@ -1470,11 +1470,11 @@ return Channels[idx].SetLevel2;
 					}
 					if (InstrumentSettings.SendChannel)
 					{
-						text = string.Format(InstrumentSettings.SoftKeyTwo.Command, chanNum, value);
+						command = string.Format(InstrumentSettings.SoftKeyTwo.Command, chanNum, value);
 					}
 					else
 					{
-						text = string.Format(InstrumentSettings.SoftKeyTwo.Command, value);
+						command = string.Format(InstrumentSettings.SoftKeyTwo.Command, value);
 					}
 				}
 				catch (SocketException sock)
@@ -1489,9 +1489,9 @@ return Channels[idx].SetLevel2;
 			}
 			try
 			{
-				if (text != "")
+				if (command != "")
 				{
-					SendCommand(text);
+					SendCommand(command);
 				}
 				// The readback from the instrument, not the requested value, becomes the stored limit.
 				Channels[chanNum - 1].SetLimit = QueryLimit(chanNum);
@@ -1887,12 +1887,12 @@ return Channels[idx].IsOTP;
 
 		private string SendQuery(string command, int delay_ms = 0, int readTimeout = -1, bool checkESR = true)
 		{
-			string text = SendQueryNoLock(command, delay_ms, readTimeout);
+			string reply = SendQueryNoLock(command, delay_ms, readTimeout);
 			if (checkESR)
 			{
 				ESRUpdateNoLock(command);
 			}
-			return text;
+			return reply;
 		}
 
 		/// <summary>
@@ -1908,17 +1908,17 @@ return Channels[idx].IsOTP;
 				_messagesInDebug.Enqueue("--> " + command.Trim());
 			}
 
-			string text = comsClient.Query(command, readTimeout);
+			string reply = comsClient.Query(command, readTimeout);
 			if (addToComsQueue)
 			{
-				_messagesInDebug.Enqueue("<-- " + text.Trim());
-				DebugQueue.Instance.Add(DebugQueue.DiagDebugType.Communications, DebugQueue.DiagSource.PollLoop, "ReadTo", "Rx " + text);
+				_messagesInDebug.Enqueue("<-- " + reply.Trim());
+				DebugQueue.Instance.Add(DebugQueue.DiagDebugType.Communications, DebugQueue.DiagSource.PollLoop, "ReadTo", "Rx " + reply);
 			}
-			if (text == null)
+			if (reply == null)
 			{
-				text = string.Empty;
+				reply = string.Empty;
 			}
-			return text;
+			return reply;
 		}
 
 		/// <summary>
@@ -2323,13 +2323,13 @@ return Channels[idx].IsOTP;
 
 		private string ReadTo(string endMarker, int readTimeout = -1, bool addToComsQueue = true)
 		{
-			string text = comsClient.ReadTo(endMarker, readTimeout);
+			string reply = comsClient.ReadTo(endMarker, readTimeout);
 			if (addToComsQueue)
 			{
-				_messagesInDebug.Enqueue("<-- " + text.Trim());
-				DebugQueue.Instance.Add(DebugQueue.DiagDebugType.Communications, DebugQueue.DiagSource.PollLoop, "ReadTo", "Rx " + text);
+				_messagesInDebug.Enqueue("<-- " + reply.Trim());
+				DebugQueue.Instance.Add(DebugQueue.DiagDebugType.Communications, DebugQueue.DiagSource.PollLoop, "ReadTo", "Rx " + reply);
 			}
-			return text;
+			return reply;
 		}
 
 		private void DiscardInBuffer()
@@ -2368,10 +2368,10 @@ return Channels[idx].IsOTP;
 					{
 						comsClient.Open();
 					}
-					string text = "*IDN?";
-					DebugQueue.Instance.Add(DebugQueue.DiagDebugType.Communications, DebugQueue.DiagSource.PollLoop, "SetPortAndConnect", "Tx " + text);
-					Fullname = comsClient.Query(text);
-					ESRUpdateNoLock(text);
+					string command = "*IDN?";
+					DebugQueue.Instance.Add(DebugQueue.DiagDebugType.Communications, DebugQueue.DiagSource.PollLoop, "SetPortAndConnect", "Tx " + command);
+					Fullname = comsClient.Query(command);
+					ESRUpdateNoLock(command);
 				}
 				DebugQueue.Instance.AddIDN(DebugQueue.DiagDebugType.Communications, DebugQueue.DiagSource.PollLoop, "Connect", Fullname + ", " + comsClient.ConnectionInfo);
 				RaisePropertyChanged("SerialNumber");
