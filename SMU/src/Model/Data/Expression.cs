@@ -696,7 +696,7 @@ namespace SMU.Model.Data
 		void ConvertOperators(ref List<ExpressionPart> parts, Operator operatorType)
 		{
 			int last = parts.Count + 1;
-			int current = parts.Count(p => !p.Converted && SameLevel(p.OperatorType, operatorType));
+			int current = GetUnConvertedCount(parts, operatorType);
 			while (current < last)
 			{
 				last = current;
@@ -858,7 +858,7 @@ namespace SMU.Model.Data
 					}
 				}
 
-				current = parts.Count(p => !p.Converted && SameLevel(p.OperatorType, operatorType));
+				current = GetUnConvertedCount(parts, operatorType);
 			}
 		}
 
@@ -921,7 +921,7 @@ namespace SMU.Model.Data
 			int cnt = 0;
 			foreach (var i in parts)
 			{
-				if (!i.Converted && i.OperatorType == operatorType)
+				if (!i.Converted && SameLevel(i.OperatorType, operatorType))
 				{
 					cnt++;
 				}
