@@ -151,6 +151,38 @@ namespace SMU.Tests
         }
 
         [Fact]
+        public void RefusedEntriesThrowKeepTheTextAndShowAsInvalid()
+        {
+            // Built as the source modes build their steady and pulse shapes.
+            SteadySourceShape steady = new SteadySourceShape(MeasurementType.Voltage, new MultiplierNone(), 1, new CurrentRangeAuto(CHNL_MODE.CHNL_MODE_SV),
+                new VoltageRangeAuto(Settings), new MeasurementCount(true, 100000) { Value = "100" }, CHNL_MODE.CHNL_MODE_SV, true, true, Settings, "");
+            steady.Timing.Value = "2ms";
+            MeasurementCount pulseCount = new MeasurementCount(false, 100000) { Value = "5" };
+            SlewRate slew = new SlewRate(MeasurementType.Voltage, Settings, true) { Value = "5V/ms" };
+
+            void Refused(ModelBase model, Func<string> shown, Action<string> enter, string text)
+            {
+                Assert.Throws<Exception>(() => enter(text));
+                Assert.Equal(text, shown());
+                Assert.False(model.IsValidValue(shown()));
+            }
+
+            Refused(steady.Level, () => steady.Level.Value, v => steady.Level.Value = v, "9999V");
+            Assert.False(steady.Level.ValueIsValid);
+            Assert.Equal(1, steady.Level.Level);
+            Refused(steady.Timing, () => steady.Timing.Value, v => steady.Timing.Value = v, "1.2.3ms");
+            Assert.NotEqual(0.002, steady.Timing.Number);
+            Refused(slew, () => slew.Value, v => slew.Value = v, "7V");
+            Assert.NotEqual(5000, slew.Rate);
+            slew.Value = "5V/ms";
+            Refused(slew, () => slew.Value, v => slew.Value = v, "1.2.3V/ms");
+            Assert.NotEqual(5000, slew.Rate);
+            Refused(pulseCount, () => pulseCount.Value, v => pulseCount.Value = v, "Inf");
+            Assert.False(pulseCount.Infinite);
+            Assert.NotEqual(5, pulseCount.Number);
+        }
+
+        [Fact]
         public void SlewRateTypedAfterMaxIsSentAsTheTypedRate()
         {
             SlewRate slew = new SlewRate(MeasurementType.Voltage, Settings, true);

@@ -170,8 +170,6 @@ namespace SMU.Model {
 
                 string numberStr = valueASCII.Substring(0, index).Trim();
                 string unit = valueASCII.Substring(index).Trim();
-                // If the number does not parse, nothing is stored or thrown; only Value is
-                // refreshed.
                 if (double.TryParse(numberStr, out double num)) {
                     if (unit == "PLC") {
                         this.invalidValue = "";
@@ -205,6 +203,11 @@ namespace SMU.Model {
                         // Stored in seconds; for example "250 us" becomes 0.00025.
                         this.Number = num * timeUnit.Multiplier;
                     }
+                } else {
+                    this.invalidValue = value;
+                    this.Number = 0;
+                    this.RaisePropertyChanged(nameof(Value), true, true, true);
+                    throw new System.Exception("Invalid number found, please use values in the range " + this.Limits);
                 }
 
                 this.RaisePropertyChanged(nameof(Value), true, true, true);

@@ -183,12 +183,18 @@ namespace SMU.Model
                 // IsValidValue.
                 if (val.ToUpperInvariant() == "INF" || val.ToUpperInvariant() == "INFINITE")
                 {
-                    // Infinite text is ignored when infinite is not allowed, and the previous
-                    // value and any invalid text are kept.
+                    // Infinite text is refused where infinite is not allowed.
                     if (InfiniteAllowed)
                     {
                         invalidValue = "";
                         Infinite = true;
+                    }
+                    else
+                    {
+                        invalidValue = value;
+                        Number = -1;
+                        RaisePropertyChanged("Value", true, true, true);
+                        throw new Exception("Infinite not allowed, please enter: " + Limits);
                     }
                 }
                 else

@@ -280,10 +280,10 @@ namespace SMU.Model
                             }
                             else
                             {
-                                // If the time part is missing, the method returns early. The rate
-                                // and invalidValue stay as they were, and the final Value
-                                // notification is skipped.
-                                return; // No time units found, stop processing here
+                                this.invalidValue = value;
+                                this.Rate = 0;
+                                this.RaisePropertyChanged("Value", true, true, true);
+                                throw new Exception("No time units found, please use .../s, .../ms, .../µs (or .../us)");
                             }
 
                             this.invalidValue = "";
@@ -291,6 +291,13 @@ namespace SMU.Model
 
                             // For example, 5 mA/ms gives 5 × 0.001 / 0.001 = 5 A/s.
                             this.Rate = dummy * multiplier.Value / timeUnit.Multiplier;
+                        }
+                        else
+                        {
+                            this.invalidValue = value;
+                            this.Rate = 0;
+                            this.RaisePropertyChanged("Value", true, true, true);
+                            throw new Exception("Invalid number found, please use values in the range " + this.Limits);
                         }
                     }
                 }

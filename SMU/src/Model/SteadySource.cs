@@ -522,9 +522,14 @@ namespace SMU.Model
 						throw new Exception($"Incorrect units found, please use M{Units.Unit}, k{Units.Unit}, {Units.Unit}, m{Units.Unit}, µ{Units.Unit} (or u{Units.Unit}) or n{Units.Unit}");
 					}
 
-					// The error text is cleared before Level is assigned, so a successful parse
-					// always shows as valid. This holds even when InRange rejects the value and
-					// Level keeps its old value.
+					// A value out of range is refused like an unparsable one: the typed text is
+					// kept and Level keeps its old value.
+					if (acceptAllValues == false && InRange(number * multiplier.Value) == false)
+					{
+						invalidValue = value;
+						RaisePropertyChanged("Value", raise: true, raiseHasChanged: true, raiseValidationRequired: true);
+						throw new Exception("Value out of range, please use values in the range " + Limits);
+					}
 					invalidValue = "";
 					Level = number * multiplier.Value;
 				}
