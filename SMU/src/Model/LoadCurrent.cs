@@ -49,7 +49,7 @@ namespace SMU.Model
             switch (e.PropertyName)
             {
                 case "Value":
-                    RaisePropertyChanged("Value",false,true);
+                    RaisePropertyChanged("VDropoutValue",false,true);
                     break;
                 case "ValidationRequired":
                     RaisePropertyChanged("ValidationRequired",!initialise,!initialise);

@@ -45,7 +45,7 @@ namespace SMU.Model
             SlewRate = new SlewRate(MeasurementType.Current, settings, true);
 
             // V Dropout is a voltage source starting at 0 with no multiplier. Its handler forwards
-            // value changes as "Value", not as "VDropoutValue".
+            // value changes as "VDropoutValue".
             VDropout = new SteadySource(MeasurementType.Voltage, new MultiplierNone(), 0d, CurrentRange, VoltageRange, settings,
                                   "V Dropout", Mode, false, false, true);
 
@@ -98,9 +98,7 @@ namespace SMU.Model
             {
                 // propogate events
                 case "Value":
-                    // A dropout value change is raised as the mode's generic "Value", not as
-                    // "VDropoutValue".
-                    RaisePropertyChanged("Value");
+                    RaisePropertyChanged("VDropoutValue");
                     break;
 
                 case "ValidationRequired":
