@@ -260,6 +260,23 @@ namespace SMU.Tests
         }
 
         [Fact]
+        public void AnInstrumentThatGoesAwayLeavesThePollPassingAndTheLinkFreeToDisconnect()
+        {
+            SimulatedSmuServer server = new SimulatedSmuServer(new SimulatedInstrument("SMU4201"));
+            SMUModel model = Connect(new EthernetPortInterface() { PortName = "127.0.0.1", PortNumber = server.Start(0) });
+            int ticks = 0;
+            model.PropertyChanged += (s, e) => ticks += e.PropertyName == "Tick" ? 1 : 0;
+            Assert.True(WaitFor(() => ticks > 0));
+
+            // The reopen fails, so from then on every query is answered with no reply at all.
+            server.Stop();
+            int before = ticks;
+            Assert.True(WaitFor(() => ticks > before + 2));
+            Assert.True(Task.Run(model.Disconnect).Wait(5000));
+            Assert.False(model.IsConnected);
+        }
+
+        [Fact]
         public void SetupAndChunkedSequenceImagesComeBackUnchangedOverLan()
         {
             using SimulatedSmuServer server = new SimulatedSmuServer(new SimulatedInstrument("SMU4201"));

@@ -1249,11 +1249,11 @@ return Channels[idx].IsOn;
 				string command;
 				if (InstrumentSettings.SendChannel)
 				{
-					command = string.Format(InstrumentSettings.SoftKeyOne.Command, chanNum, value);
+					command = string.Format(CultureInfo.InvariantCulture, InstrumentSettings.SoftKeyOne.Command, chanNum, value);
 				}
 				else
 				{
-					command = string.Format(InstrumentSettings.SoftKeyOne.Command, value);
+					command = string.Format(CultureInfo.InvariantCulture, InstrumentSettings.SoftKeyOne.Command, value);
 				}
 				SendCommand(command);
 				Channels[chanNum - 1].SetLevel1 = QueryLevel(chanNum);
@@ -1470,11 +1470,11 @@ return Channels[idx].SetLevel2;
 					}
 					if (InstrumentSettings.SendChannel)
 					{
-						command = string.Format(InstrumentSettings.SoftKeyTwo.Command, chanNum, value);
+						command = string.Format(CultureInfo.InvariantCulture, InstrumentSettings.SoftKeyTwo.Command, chanNum, value);
 					}
 					else
 					{
-						command = string.Format(InstrumentSettings.SoftKeyTwo.Command, value);
+						command = string.Format(CultureInfo.InvariantCulture, InstrumentSettings.SoftKeyTwo.Command, value);
 					}
 				}
 				catch (SocketException sock)
@@ -1908,15 +1908,11 @@ return Channels[idx].IsOTP;
 				_messagesInDebug.Enqueue("--> " + command.Trim());
 			}
 
-			string reply = comsClient.Query(command, readTimeout);
+			string reply = comsClient.Query(command, readTimeout) ?? string.Empty;
 			if (addToComsQueue)
 			{
 				_messagesInDebug.Enqueue("<-- " + reply.Trim());
 				DebugQueue.Instance.Add(DebugQueue.DiagDebugType.Communications, DebugQueue.DiagSource.PollLoop, "ReadTo", "Rx " + reply);
-			}
-			if (reply == null)
-			{
-				reply = string.Empty;
 			}
 			return reply;
 		}
@@ -2716,8 +2712,8 @@ return Channels[idx].IsOTP;
 
 		/// <summary>
 		/// Caller must hold comsLock. Drains SYSTem:ERRor? until the exact reply 0,"No Error". The
-		/// empty starting value counts as an error, so at least one query is always sent. Any other
-		/// text, including an empty reply, keeps the loop going.
+		/// empty starting value counts as an error, so at least one query is always sent. An empty
+		/// reply to a sent query (a silent instrument) ends the drain; any other text keeps it going.
 		/// </summary>
 		private void ReadErrorQueue()
 		{
@@ -2728,6 +2724,10 @@ return Channels[idx].IsOTP;
 			{
 				reply = SendQueryNoLock(command, 0, -1, false).Trim();
 				DebugQueue.Instance.Add(DebugQueue.DiagDebugType.Communications, DebugQueue.DiagSource.PollLoop, "ReadErrorQueue", $"{comsClient.PortName} {command} : {reply}");
+				if (reply == "")
+				{
+					break;
+				}
 				if (IsError(reply))
 				{
 					errors.Add(reply);
