@@ -260,7 +260,7 @@ namespace SMU.Tests
         }
 
         [Fact]
-        public void AnInstrumentThatGoesAwayLeavesThePollPassingAndTheLinkFreeToDisconnect()
+        public async Task AnInstrumentThatGoesAwayLeavesThePollPassingAndTheLinkFreeToDisconnect()
         {
             SimulatedSmuServer server = new SimulatedSmuServer(new SimulatedInstrument("SMU4201"));
             SMUModel model = Connect(new EthernetPortInterface() { PortName = "127.0.0.1", PortNumber = server.Start(0) });
@@ -272,7 +272,7 @@ namespace SMU.Tests
             server.Stop();
             int before = ticks;
             Assert.True(WaitFor(() => ticks > before + 2));
-            Assert.True(Task.Run(model.Disconnect).Wait(5000));
+            await Task.Run(model.Disconnect).WaitAsync(TimeSpan.FromSeconds(5));
             Assert.False(model.IsConnected);
         }
 
