@@ -262,7 +262,7 @@ namespace SMU.Tests
         [Fact]
         public async Task AnInstrumentThatGoesAwayLeavesThePollPassingAndTheLinkFreeToDisconnect()
         {
-            SimulatedSmuServer server = new SimulatedSmuServer(new SimulatedInstrument("SMU4201"));
+            using SimulatedSmuServer server = new SimulatedSmuServer(new SimulatedInstrument("SMU4201"));
             SMUModel model = Connect(new EthernetPortInterface() { PortName = "127.0.0.1", PortNumber = server.Start(0) });
             int ticks = 0;
             model.PropertyChanged += (s, e) => ticks += e.PropertyName == "Tick" ? 1 : 0;
