@@ -108,5 +108,30 @@ namespace SMU.Tests
 
             Assert.Equal(new[] { PinState.High, PinState.Low }, copy.Pins.Select(p => p.State));
         }
+
+        [Fact]
+        public void PinAndJumpTargetEditsReachTheStepAsAChange()
+        {
+            var dio = new DIOConfig();
+            dio.Pins[1].Status = PinStatus.Input;
+            var trigger = new SequenceTriggerDIO(dio);
+            var condition = new ConditionExternalInputDIO(dio);
+            var jump = new ActionJumpToStep(1, 3);
+            trigger.ResetHasChanged();
+            condition.ResetHasChanged();
+            jump.ResetHasChanged();
+
+            // The step marks itself changed when a part raises "HasChanged".
+            var changed = new List<object>();
+            foreach (ModelBase part in new ModelBase[] { trigger, condition, jump })
+            {
+                part.PropertyChanged += (sender, e) => { if (e.PropertyName == "HasChanged") changed.Add(sender); };
+            }
+            trigger.Pins[0].State = PinState.High;
+            condition.Pins[0].State = PinState.Low;
+            jump.Step = 3;
+
+            Assert.Equal(new object[] { trigger, condition, jump }, changed.Distinct());
+        }
     }
 }

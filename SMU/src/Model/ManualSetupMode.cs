@@ -894,7 +894,7 @@ public abstract class ManualSetupMode : ModelBase, IManualSetupMode
 
     public static ManualSetupMode FromString(string name, bool sequence, Instrument.GenericInstrument settings)
     {
-        // An unrecognised name returns null. The MV and MC modes take no sequence flag.
+        // An unrecognised name returns null.
         return name switch
         {
             "SV Mode" => new SourceVoltage(settings, sequence), 
@@ -902,8 +902,8 @@ public abstract class ManualSetupMode : ModelBase, IManualSetupMode
             "LC Mode" => new LoadCurrent(settings, sequence), 
             "LR Mode" => new LoadResistance(settings, sequence), 
             "LP Mode" => new LoadPower(settings, sequence), 
-            "MV Mode" => new MeasureVoltage(settings), 
-            "MC Mode" => new MeasureCurrent(settings), 
+            "MV Mode" => new MeasureVoltage(settings, sequence), 
+            "MC Mode" => new MeasureCurrent(settings, sequence), 
             "MR Mode" => new MeasureResistance(settings, sequence), 
             "MHR Mode" => new MeasureHighResistance(settings, sequence), 
             _ => null, 

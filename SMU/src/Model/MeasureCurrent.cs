@@ -24,7 +24,7 @@ namespace SMU.Model
         /// <summary>
         /// Initializes a new instance of the <see cref="MeasureCurrent" /> class.
         /// </summary>
-        public MeasureCurrent(GenericInstrument settings) : base(MeasurementType.Current, settings)
+        public MeasureCurrent(GenericInstrument settings, bool sequence = false) : base(MeasurementType.Current, settings)
         {
             // Description is set to the static name "MC Mode".
             Description = Name;
@@ -32,9 +32,10 @@ namespace SMU.Model
             // The default terminals and off state are passed in explicitly here, unlike
             // LoadResistance, which hard-codes them inside BuildAllowedLists.
             BuildAllowedLists(new TwoWire(), new HiZOffState(), settings);
-            // MeasCount is assigned after BuildAllowedLists and defaults to an infinite count. The
-            // constructor allows infinite and caps the count at 100000.
-            MeasCount = new MeasurementCount(true, 100000) { Value = "Infinite" };
+            // MeasCount is assigned after BuildAllowedLists and defaults to an infinite count, or
+            // to 100 inside a sequence so the step can finish. The constructor allows infinite and
+            // caps the count at 100000.
+            MeasCount = new MeasurementCount(true, 100000) { Value = sequence ? "100" : "Infinite" };
             // This needs AllSorting, which BuildAllowedLists fills, so it must come after that
             // call.
             Sorting = FindSorting(typeof(SortingNone));

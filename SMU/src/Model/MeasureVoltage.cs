@@ -11,11 +11,12 @@ namespace SMU.Model
 	{
 		private MeasurementCount measCount;
 		private MeasurePeriod measure;
-		public MeasureVoltage(Instrument.GenericInstrument settings) : base(MeasurementType.Voltage, settings)
+		public MeasureVoltage(Instrument.GenericInstrument settings, bool sequence = false) : base(MeasurementType.Voltage, settings)
 		{
 			Description = Name;
 			BuildAllowedLists(settings);
-			MeasCount = new MeasurementCount(true, 100000) { Value = "Infinite" };
+			// Inside a sequence the count starts at 100 readings, so the step can finish.
+			MeasCount = new MeasurementCount(true, 100000) { Value = sequence ? "100" : "Infinite" };
 			Sorting = FindSorting(typeof(SortingNone));
 		}
 

@@ -42,7 +42,7 @@ namespace SMU.Model.Sequence
             {
                 step = value;
                 RaiseChangeEvent();
-                RaisePropertyChanged("Step");
+                RaisePropertyChanged("Step", true);
             }
         }
         public override double Min => min;

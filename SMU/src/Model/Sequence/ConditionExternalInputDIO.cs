@@ -21,11 +21,13 @@ namespace SMU.Model.Sequence
       }
 
       /// <summary>
-      /// Forwards any edit to a held pin as a change of this condition.
+      /// Forwards any edit to a held pin as a change of this condition, raised as HasChanged too so
+      /// the step sees it.
       /// </summary>
       void OnPinChanged(object sender, EventArgs e)
       {
           RaiseChangeEvent();
+          RaisePropertyChanged("HasChanged");
       }
 
       public override double Min

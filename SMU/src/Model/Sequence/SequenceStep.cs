@@ -710,12 +710,9 @@ namespace SMU.Model.Sequence
         public SequenceStep Duplicate()
         {
             SequenceStep result = new SequenceStep(StepNumber, DioConfig, Settings);
-            // A default "Step N" text is not copied, so the copy regenerates it. A custom text
-            // that begins with "Step" is also left out.
-            if (!Description.StartsWith("Step"))
-            {
-                result.Description = Description;
-            }
+            // The step's own text is copied; an empty one leaves the copy to show its default
+            // "Step N".
+            result.Description = description;
             // Parts are deep copied through their own Duplicate calls; the DIO config and settings
             // instances are shared with the original.
             result.Trigger = Trigger.Duplicate();

@@ -20,7 +20,8 @@ namespace SMU.Model.Sequence
         
         public event EventHandler TriggerChanged;
         /// <summary>
-        /// Does not call the base RaiseChangeEvent, so only TriggerChanged is raised.
+        /// Does not call the base RaiseChangeEvent, so only TriggerChanged is raised. A change the
+        /// step must see is raised as HasChanged as well.
         /// </summary>
         public override void RaiseChangeEvent()
         {
@@ -162,6 +163,8 @@ namespace SMU.Model.Sequence
         void OnPinChanged(object sender, EventArgs e)
         {
             RaiseChangeEvent();
+            // TriggerChanged does not reach the step, so the change is raised as HasChanged too.
+            RaisePropertyChanged("HasChanged");
         }
 
         public override string Name
