@@ -217,6 +217,7 @@ namespace SMU.ViewModel
                     LastReply = client1.Query(LastCommand);
                     // The results are reset before the search, so a reply with no matching key
                     // shows "None" rather than the previous device's values.
+                    foundInstSetings = null;
                     FoundType = InstrumentType.None;
 
 
@@ -247,6 +248,7 @@ namespace SMU.ViewModel
                 {
                     // The host did not answer, so the type is cleared and UseDevice stays
                     // disabled.
+                    foundInstSetings = null;
                     FoundType = InstrumentType.None;
                     FoundName = "";
                 }

@@ -36,8 +36,8 @@ namespace SMU.ViewModel
         {
             Shape = shape;
             foreach (ListPoint item in Shape.Points) item.PropertyChanged += ListPoint_Changed;
-            // This handler belongs to the current Points collection. ClearPoints moves it to the
-            // new collection it swaps in.
+            // This handler belongs to the current Points collection. ClearPoints and Build move it
+            // to the new collection they swap in.
             Shape.Points.CollectionChanged += Points_CollectionChanged;
         }
 
@@ -308,8 +308,7 @@ namespace SMU.ViewModel
                         Math.DivRem(count, mod, out remainder);
                         if (remainder == 0)
                         {
-                            // X here is the 1-based position in the list, not ListPoint.Index.
-                            displayPoints.Add(new DataPoint(count, item.Level));
+                            displayPoints.Add(new DataPoint(item.Index, item.Level));
                         }
                         count++;
                     }
@@ -582,14 +581,12 @@ namespace SMU.ViewModel
                         {
                             bool mid = true;
                             if (result == MessageBoxResult.Yes) mid = false;
-                            Shape.LoadPoints(sender.Points, mid);
-                            RaisePropertyChanged("PlotModel");
+                            LoadPoints(sender.Points, mid);
                         }
                     }
                     else
                     {
-                        Shape.LoadPoints(sender.Points, true);
-                        RaisePropertyChanged("PlotModel");
+                        LoadPoints(sender.Points, true);
                     }
                     sender.Close();
                 },
@@ -622,6 +619,20 @@ namespace SMU.ViewModel
         {
             Shape.Points.CollectionChanged -= Points_CollectionChanged;
             Shape.Points = new ObservableCollection<ListPoint>();
+            Shape.Points.CollectionChanged += Points_CollectionChanged;
+            RaisePropertyChanged("PlotModel");
+        }
+
+        /// <summary>
+        /// Replacing the points swaps in a new collection, so the handlers move to it and to its
+        /// points.
+        /// </summary>
+        private void LoadPoints(List<double> values, bool replace)
+        {
+            Shape.Points.CollectionChanged -= Points_CollectionChanged;
+            foreach (ListPoint item in Shape.Points) item.PropertyChanged -= ListPoint_Changed;
+            Shape.LoadPoints(values, replace);
+            foreach (ListPoint item in Shape.Points) item.PropertyChanged += ListPoint_Changed;
             Shape.Points.CollectionChanged += Points_CollectionChanged;
             RaisePropertyChanged("PlotModel");
         }

@@ -196,13 +196,11 @@ namespace SMU.ViewModel
                 case "LP Mode":
                     return new LoadPowerViewModel(new LoadPower(settings, sequence));
 
-                // Measure voltage and measure current models are built without the sequence flag,
-                // unlike the other modes.
                 case "MV Mode":
-                    return new MeasureVoltageViewModel(new MeasureVoltage(settings));
+                    return new MeasureVoltageViewModel(new MeasureVoltage(settings, sequence));
 
                 case "MC Mode":
-                    return new MeasureCurrentViewModel(new MeasureCurrent(settings));
+                    return new MeasureCurrentViewModel(new MeasureCurrent(settings, sequence));
 
                 case "MR Mode":
                     return new MeasureResistanceViewModel(new MeasureResistance(settings, sequence));

@@ -101,6 +101,7 @@ namespace SMU.ViewModel
                     RaisePropertyChanged(nameof(SlewRateValue));
                     break;
                 case "LimitValue":
+                    Source?.SetPowerLimit(Mode.Limit.Value);
                     RaisePropertyChanged(nameof(LimitValue));
                     break;
                 case "ProtectionOCPValue":
@@ -253,8 +254,8 @@ namespace SMU.ViewModel
 
 
         /// <summary>
-        /// Only the model value changes here; the source power limit is set from it only when
-        /// Source is assigned.
+        /// Only the model value changes here; the source takes the new power limit when the mode
+        /// raises LimitValue.
         /// </summary>
         public string LimitValue
         {

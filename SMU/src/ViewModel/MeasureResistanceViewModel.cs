@@ -94,6 +94,7 @@ namespace SMU.ViewModel
                RaisePropertyChanged(nameof(SlewRateValue));
                break;
             case nameof(MeasureResistance.LimitValue):
+               Source?.SetPowerLimit(Mode.Limit.Value);
                RaisePropertyChanged(nameof(LimitValue));
                break;
             case nameof(MeasureResistance.ProtectionOCPValue):

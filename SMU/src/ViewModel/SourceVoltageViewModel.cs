@@ -93,6 +93,7 @@ namespace SMU.ViewModel
                     RaisePropertyChanged("SlewRateValue");
                     break;
                 case "LimitValue":
+                    Source?.SetPowerLimit(Mode.Limit.Value);
                     RaisePropertyChanged("LimitValue");
                     break;
                 case "ProtectionOCPValue":

@@ -206,73 +206,47 @@ namespace SMU.ViewModel
                             var csvstring = "";
                             int nMaxPoints = 0;
 
-                            // The header names every series, but only LineSeries backed by
-                            // List<TimePlotItem> or List<DataPoint> add rows, so other series types
-                            // leave header columns without data.
+                            // The header names every series, but only LineSeries add rows: a
+                            // List<TimePlotItem> or List<DataPoint> is read as it is, other items
+                            // through the series' Mapping. Other series types leave header columns
+                            // without data.
+                            var sources = new List<IList>();
                             foreach (var series in pPlotModel.Series)
                             {
                                 if (csvstring != "") csvstring += delimiter;
                                 csvstring += $"{series.Title}.X{delimiter}{series.Title}.Y";
-                                if (series.GetType() == typeof(OxyPlot.Series.LineSeries))
+                                IList items = null;
+                                if (series is OxyPlot.Series.LineSeries ls)
                                 {
-                                    var ls = (OxyPlot.Series.LineSeries)series;
-                                    // An exact type match is required; a null ItemsSource throws here,
-                                    // and other collection types count as zero points.
-                                    if (ls.ItemsSource.GetType() == typeof(List<TimePlotItem>))
-                                    {
-                                        var n = ((List<TimePlotItem>)ls.ItemsSource).Count;
-                                        if (nMaxPoints < n) nMaxPoints = n;
-                                    }
-                                    else if (ls.ItemsSource.GetType() == typeof(List<DataPoint>))
-                                    {
-                                        var n = ((List<DataPoint>)ls.ItemsSource).Count;
-                                        if (nMaxPoints < n) nMaxPoints = n;
-                                    }
+                                    items = ls.ItemsSource is List<TimePlotItem> || ls.ItemsSource is List<DataPoint> ? (IList)ls.ItemsSource
+                                        : ls.Mapping != null ? ls.ItemsSource.Cast<object>().Select(ls.Mapping).ToList() : new List<DataPoint>();
+                                    if (nMaxPoints < items.Count) nMaxPoints = items.Count;
                                 }
+                                sources.Add(items);
                             }
 
                             sw.WriteLine(csvstring);
                             for (int i = 0; i < nMaxPoints; i++)
                             {
                                 var s = "";
-                                foreach (var series in pPlotModel.Series)
+                                foreach (IList items in sources.Where(source => source != null))
                                 {
-                                    if (series.GetType() == typeof(OxyPlot.Series.LineSeries))
+                                    // A series with fewer points than the row index writes two
+                                    // delimiters to keep later columns aligned.
+                                    if (i < items.Count)
                                     {
-                                        var ls = (OxyPlot.Series.LineSeries)series;
-                                        int n = 0;
-                                        if (ls.ItemsSource.GetType() == typeof(List<TimePlotItem>))
+                                        if (items[i] is TimePlotItem p)
                                         {
-                                            n = ((List<TimePlotItem>)ls.ItemsSource).Count;
-                                            if (nMaxPoints < n) nMaxPoints = n;
+                                            // Time stamps are written to a ten-thousandth of a
+                                            // second; each pair ends with a trailing delimiter.
+                                            s += $"{p.X:yyyy-MM-dd HH:mm:ss.ffff}{delimiter}{Model.Helpers.FileString(p.Y, delimiter)}{delimiter}";
                                         }
-                                        else if (ls.ItemsSource.GetType() == typeof(List<DataPoint>))
+                                        else if (items[i] is DataPoint d)
                                         {
-                                            n = ((List<DataPoint>)ls.ItemsSource).Count;
-                                            if (nMaxPoints < n) nMaxPoints = n;
+                                            s += $"{Model.Helpers.FileString(d.X, delimiter)}{delimiter}{Model.Helpers.FileString(d.Y, delimiter)}{delimiter}";
                                         }
-
-                                        // A series with fewer points than the row index writes two
-                                        // delimiters to keep later columns aligned.
-                                        if (i < n)
-                                        {
-                                            if (ls.ItemsSource.GetType() == typeof(List<TimePlotItem>))
-                                            {
-                                                var p = ((List<TimePlotItem>)ls.ItemsSource)[i];
-                                                // Time stamps are written to a ten-thousandth of a
-                                                // second; each pair ends with a trailing delimiter.
-                                                s += $"{p.X:yyyy-MM-dd HH:mm:ss.ffff}{delimiter}{Model.Helpers.FileString(p.Y, delimiter)}{delimiter}";
-                                            }
-                                            else if (ls.ItemsSource.GetType() == typeof(List<DataPoint>))
-                                            {
-                                                var p = ((List<DataPoint>)ls.ItemsSource)[i];
-                                                s += $"{Model.Helpers.FileString(p.X, delimiter)}{delimiter}{Model.Helpers.FileString(p.Y, delimiter)}{delimiter}";
-                                            }
-
-
-                                        }
-                                        else s += $"{delimiter}{delimiter}";
                                     }
+                                    else s += $"{delimiter}{delimiter}";
                                 }
                                 sw.WriteLine(s);
                             }
