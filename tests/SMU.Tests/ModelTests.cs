@@ -213,6 +213,10 @@ namespace SMU.Tests
             Assert.Equal(4, graph.Function.Evaluate(0));
             graph.Value = "2*1e-3";
             Assert.Equal(0.002, graph.Function.Evaluate(0), 12);
+            graph.Value = "2*1.5e3";
+            Assert.Equal(3000, graph.Function.Evaluate(0), 9);
+            graph.Value = "voltage*1e3";
+            Assert.Equal(4000, graph.Function.Evaluate(1), 9);
             Assert.ThrowsAny<Exception>(() => graph.Value = "()");
             Assert.False(graph.ValueIsValid);
 

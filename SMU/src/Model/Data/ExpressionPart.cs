@@ -147,11 +147,11 @@ namespace SMU.Model.Data
                     // look for numbers
                     // if we have a letter in the part then its not a possible number
                     bool contaisAlpha = false;
-                    // Any ASCII letter rules out a number. This includes exponent notation: "1e3"
-                    // is never parsed as a constant.
+                    // Any ASCII letter but the exponent's e rules out a number, so "1e3" is parsed
+                    // as a constant and a name such as "voltage" is not.
                     foreach (char c in part)
                     {
-                        contaisAlpha = contaisAlpha || IsAlpha(c);
+                        contaisAlpha = contaisAlpha || (IsAlpha(c) && char.ToUpperInvariant(c) != 'E');
                         if (contaisAlpha)
                         {
                             break;
