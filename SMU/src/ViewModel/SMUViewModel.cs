@@ -1990,30 +1990,31 @@ namespace SMU.ViewModel
                 var fd = new SaveFileDialogViewModel { Filter = "Sequence Files *.seq|*.seq|XML File|*.xml" };
                 if (fd.Show(MainWindowViewModel.Instance.Dialogs))
                 {
-                    try
+                    Task t = new Task(async () =>
                     {
-                        Task t = new Task(async () =>
+                        await Task.Delay(TimeSpan.FromSeconds(1)); //fix for instrument not returning settings on new file 1st save to Ethernet
+                        Application.Current.Dispatcher.Invoke(() =>
                         {
-                            await Task.Delay(TimeSpan.FromSeconds(1)); //fix for instrument not returning settings on new file 1st save to Ethernet
-                            Application.Current.Dispatcher.Invoke(() =>
+                            // Validity is checked again when the delayed save actually runs,
+                            // about one second after the dialog closed. An invalid mode is
+                            // silently not written. A failed write is caught here, where it is
+                            // thrown.
+                            try
                             {
-                                // Validity is checked again when the delayed save actually runs,
-                                // about one second after the dialog closed. An invalid mode is
-                                // silently not written.
                                 if (IsValid)
                                 {
                                     SaveFile(fd.FileName);
                                 }
-                            });
+                            }
+                            catch (Exception e)
+                            {
+                                DebugQueue.Instance.Add(DiagDebugType.Information, DiagSource.Main, nameof(OnSaveAsCommand)+",Sequence",
+                                    "Exception: " + e.Message);
+                                new MessageBoxViewModel("Error saving sequence to file.", "Save Error") { Buttons = MessageBoxButton.OK, Image = MessageBoxImage.Error }.Show(MainWindowViewModel.Instance.Dialogs);
+                            }
                         });
-                        t.Start();
-                    }
-                    catch (Exception e)
-                    {
-                        DebugQueue.Instance.Add(DiagDebugType.Information, DiagSource.Main, nameof(OnSaveAsCommand)+",Sequence",
-                            "Exception: " + e.Message);
-                        new MessageBoxViewModel("Error saving sequence to file.", "Save Error") { Buttons = MessageBoxButton.OK, Image = MessageBoxImage.Error }.Show(MainWindowViewModel.Instance.Dialogs);
-                    }
+                    });
+                    t.Start();
                 }
             }
             else
@@ -2021,27 +2022,28 @@ namespace SMU.ViewModel
                 var fd = new SaveFileDialogViewModel { Filter = "Mode Files *.stp|*.stp|XML File|*.xml" };
                 if (fd.Show(MainWindowViewModel.Instance.Dialogs))
                 {
-                    try
+                    Task t = new Task(async () =>
                     {
-                        Task t = new Task(async () =>
+                        await Task.Delay(TimeSpan.FromSeconds(1)); //fix for instrument not returning settings on new file 1st save to Ethernet
+                        Application.Current.Dispatcher.Invoke(() =>
                         {
-                            await Task.Delay(TimeSpan.FromSeconds(1)); //fix for instrument not returning settings on new file 1st save to Ethernet
-                            Application.Current.Dispatcher.Invoke(() =>
+                            // A failed write is caught here, where it is thrown.
+                            try
                             {
                                 if (IsValid)
                                 {
                                     SaveFile(fd.FileName);
                                 }
-                            });
+                            }
+                            catch (Exception e)
+                            {
+                                DebugQueue.Instance.Add(DiagDebugType.Information, DiagSource.Main, nameof(OnSaveAsCommand) + ",Mode",
+                                    "Exception: " + e.Message);
+                                new MessageBoxViewModel("Error saving mode to file.", "Save Error") { Buttons = MessageBoxButton.OK, Image = MessageBoxImage.Error }.Show(MainWindowViewModel.Instance.Dialogs);
+                            }
                         });
-                        t.Start();
-                    }
-                    catch (Exception e)
-                    {
-                        DebugQueue.Instance.Add(DiagDebugType.Information, DiagSource.Main, nameof(OnSaveAsCommand) + ",Mode",
-                            "Exception: " + e.Message);
-                        new MessageBoxViewModel("Error saving mode to file.", "Save Error") { Buttons = MessageBoxButton.OK, Image = MessageBoxImage.Error }.Show(MainWindowViewModel.Instance.Dialogs);
-                    }
+                    });
+                    t.Start();
                 }
 
             }

@@ -1114,8 +1114,10 @@ namespace SMU.ViewModel.Data
             TemporaryFiles.AddToUsedFilesList(file);
 
             FileStream fileStream = File.Create(file);
-            // ASCII encoding turns every non-ASCII character, such as µ or Ω in a name, into '?'.
-            fileStream.Write(System.Text.Encoding.ASCII.GetBytes(html));
+            // UTF-8 with its byte-order mark, so the viewer reads µ, Ω or a culture's minus sign
+            // as written.
+            fileStream.Write(System.Text.Encoding.UTF8.GetPreamble());
+            fileStream.Write(System.Text.Encoding.UTF8.GetBytes(html));
             fileStream.Close();
 
             htmlSource = new Uri(file);
@@ -1491,10 +1493,11 @@ namespace SMU.ViewModel.Data
 
             if (fd.Show(MainWindowViewModel.Instance.Dialogs))
             {
+                Exception writeError = null;
                 try
                 {
                     // Saving also runs on an STA thread, but Join blocks the caller until the file
-                    // is written.
+                    // is written. An error there is caught on that thread and reported after Join.
                     Thread t = new Thread(() =>
                     {
                         string delimiter;
@@ -1513,13 +1516,31 @@ namespace SMU.ViewModel.Data
                                 delimiter = ",";
                                 break;
                         }
-                        SelectedDataSet.Points.WriteData(fd.FileName, delimiter, true);
+                        try
+                        {
+                            SelectedDataSet.Points.WriteData(fd.FileName, delimiter, true);
+                        }
+                        catch (Exception e)
+                        {
+                            writeError = e;
+                        }
                     });
                     t.SetApartmentState(ApartmentState.STA);
                     t.Start();
                     t.Join();
                 }
                 catch { }
+                if (writeError != null)
+                {
+                    DebugQueue.Instance.Add
+                        (DebugQueue.DiagDebugType.Error, DebugQueue.DiagSource.GUI,
+                        "DataSetSave", "DataSetSave failed : " + writeError.Message);
+                    _ = new MessageBoxViewModel("Error saving data set:\n" + writeError.Message, "Failed to Save")
+                    {
+                        Buttons = (MessageBoxButton.OK),
+                        Image = MessageBoxImage.Error
+                    }.Show(MainWindowViewModel.Instance.Dialogs);
+                }
             }
         }
 
@@ -1542,14 +1563,13 @@ namespace SMU.ViewModel.Data
 
         public void AddDataSet(SMU.Model.SMUDataPoints smudataPoints, bool show, string filename)
         {
-            // The number passed is one more than the current count, even when the entry replaces
-            // an existing one.
-            DataViewModel dvm = new DataViewModel(DataSets.Count + 1, show, filename, smudataPoints);
-            // An OverWriteIndex inside the current range replaces that data set in place. Any
-            // other value, including a negative one, appends. The replacement raises
-            // CollectionChanged with both old and new items, so the property handlers move to the
-            // new view model.
-            if (smudataPoints.OverWriteIndex >= 0 && smudataPoints.OverWriteIndex < DataSets.Count)
+            // An OverWriteIndex inside the current range replaces that data set in place and keeps
+            // its number. Any other value, including a negative one, appends with the number one
+            // more than the current count. The replacement raises CollectionChanged with both old
+            // and new items, so the property handlers move to the new view model.
+            bool replace = smudataPoints.OverWriteIndex >= 0 && smudataPoints.OverWriteIndex < DataSets.Count;
+            DataViewModel dvm = new DataViewModel(replace ? DataSets[smudataPoints.OverWriteIndex].Number : DataSets.Count + 1, show, filename, smudataPoints);
+            if (replace)
             {
                 DataSets[smudataPoints.OverWriteIndex] = dvm;
             }
