@@ -215,21 +215,20 @@ namespace SMU.ViewModel
                             {
                                 if (csvstring != "") csvstring += delimiter;
                                 csvstring += $"{series.Title}.X{delimiter}{series.Title}.Y";
-                                IList items = null;
                                 if (series is OxyPlot.Series.LineSeries ls)
                                 {
-                                    items = ls.ItemsSource is List<TimePlotItem> || ls.ItemsSource is List<DataPoint> ? (IList)ls.ItemsSource
+                                    IList items = ls.ItemsSource is List<TimePlotItem> || ls.ItemsSource is List<DataPoint> ? (IList)ls.ItemsSource
                                         : ls.Mapping != null ? ls.ItemsSource.Cast<object>().Select(ls.Mapping).ToList() : new List<DataPoint>();
                                     if (nMaxPoints < items.Count) nMaxPoints = items.Count;
+                                    sources.Add(items);
                                 }
-                                sources.Add(items);
                             }
 
                             sw.WriteLine(csvstring);
                             for (int i = 0; i < nMaxPoints; i++)
                             {
                                 var s = "";
-                                foreach (IList items in sources.Where(source => source != null))
+                                foreach (IList items in sources)
                                 {
                                     // A series with fewer points than the row index writes two
                                     // delimiters to keep later columns aligned.
