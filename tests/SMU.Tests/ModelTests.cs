@@ -148,6 +148,12 @@ namespace SMU.Tests
             Assert.Equal("5mV", level.Value);
             Assert.Throws<Exception>(() => level.Value = "5 mA");
             Assert.Equal("5 mA", level.Value);
+
+            SteadySource current = new SteadySource(MeasurementType.Current, new MultiplierNone(), 0.001, new CurrentRangeAuto(CHNL_MODE.CHNL_MODE_SC),
+                new VoltageRangeAuto(Settings), Settings, "Level", CHNL_MODE.CHNL_MODE_SC);
+            current.Value = "5 nA";
+            Assert.Equal(5e-9, current.Level, 15);
+            Assert.Equal("5nA", current.Value);
         }
 
         [Fact]
@@ -169,6 +175,8 @@ namespace SMU.Tests
 
             Refused(steady.Level, () => steady.Level.Value, v => steady.Level.Value = v, "9999V");
             Assert.False(steady.Level.ValueIsValid);
+            Assert.Equal(1, steady.Level.Level);
+            Refused(steady.Level, () => steady.Level.Value, v => steady.Level.Value = v, "2 mA");
             Assert.Equal(1, steady.Level.Level);
             Refused(steady.Timing, () => steady.Timing.Value, v => steady.Timing.Value = v, "1.2.3ms");
             Assert.NotEqual(0.002, steady.Timing.Number);

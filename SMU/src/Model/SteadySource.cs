@@ -123,15 +123,15 @@ namespace SMU.Model
 		{
 			get
 			{
-				// The level is rounded to 6 decimals for display and comparison. For example,
-				// 1.23456789 reads back as 1.234568.
-				return System.Math.Round(level, 6);
+				// The level is rounded to 15 decimals for display and comparison, which drops float
+				// noise and keeps nanoamp levels. For example, 0.1 + 0.2 reads back as 0.3.
+				return System.Math.Round(level, 15);
 			}
 
 			set
 			{
-				// This compares with the getter's value, which is rounded to 6 decimals, so a
-				// change smaller than 0.000001 counts as equal and is dropped.
+				// This compares with the getter's value, which is rounded to 15 decimals, so a
+				// change smaller than 1e-15 counts as equal and is dropped.
 				if (Level != value)
 				{
 					// An out-of-range value is silently ignored: level keeps its previous value
@@ -515,9 +515,7 @@ namespace SMU.Model
 					else
 					{
 						invalidValue = value;
-						// With unknown units the bare number is still passed to Level. If it is in
-						// range it becomes the level, even though the input is reported invalid.
-						Level = number;
+						Level = -999999999.0;
 						RaisePropertyChanged("Value", raise: true, raiseHasChanged: true, raiseValidationRequired: true);
 						throw new Exception($"Incorrect units found, please use M{Units.Unit}, k{Units.Unit}, {Units.Unit}, m{Units.Unit}, µ{Units.Unit} (or u{Units.Unit}) or n{Units.Unit}");
 					}

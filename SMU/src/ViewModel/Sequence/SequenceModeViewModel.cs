@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Windows;
 using MvvmHelper;
+using static Utility.DebugQueue;
 
 namespace SMU.ViewModel.Sequence
 {
@@ -80,6 +81,7 @@ namespace SMU.ViewModel.Sequence
             // IndexOf returns -1 for a name not in the list, and indexing with it throws; the
             // step's mode must therefore be one of the listed modes.
             currentMode = AllModes[AllModes.IndexOf(name)];
+            modeVM.IsValidChanged += ViewModel_ValidationDone;
             // The field is set directly, not through CurrentMode, so opening a step does not
             // rebuild its mode or raise a change event.
             RaisePropertyChanged("CurrentMode");
@@ -243,7 +245,12 @@ namespace SMU.ViewModel.Sequence
                 {
                     SaveFile(sfdvm.FileName);
                 }
-                catch { }
+                catch (Exception e)
+                {
+                    Utility.DebugQueue.Instance.Add(DiagDebugType.Information, DiagSource.Main, nameof(OnSaveAsCommand) + ",Mode",
+                        "Exception: " + e.Message);
+                    new MessageBoxViewModel("Error saving mode to file.", "Save Error") { Buttons = MessageBoxButton.OK, Image = MessageBoxImage.Error }.Show(MainWindowViewModel.Instance.Dialogs);
+                }
             }
         }
 
