@@ -9,8 +9,8 @@ using Xunit;
 namespace SMU.Tests
 {
     /// <summary>
-    /// The arbitrary-waveform generator's points, and the condition and action item view models
-    /// over their models.
+    /// The arbitrary-waveform generator's points, and the condition, action and source-shape view
+    /// models over their models.
     /// </summary>
     public class SequenceViewModelTests
     {
@@ -132,6 +132,24 @@ namespace SMU.Tests
             jump.Step = 3;
 
             Assert.Equal(new object[] { trigger, condition, jump }, changed.Distinct());
+        }
+
+        [Fact]
+        public void ShapeSetThroughExtShapeDrivesTheEditor()
+        {
+            var settings = new Instrument.GenericInstrument();
+            SteadySourceShape Steady() => new SteadySourceShape(MeasurementType.Voltage, new MultiplierNone(), 1, new CurrentRangeAuto(CHNL_MODE.CHNL_MODE_SV),
+                new VoltageRangeAuto(settings), new MeasurementCount(true, 100000) { Value = "100" }, CHNL_MODE.CHNL_MODE_SV, true, true, settings, "");
+            SteadySourceShape first = Steady(), second = Steady();
+            var vm = new SMU.ViewModel.SteadySourceShapeViewModel(first);
+            vm.ExtShape = second;
+            int raised = 0;
+            vm.PropertyChanged += (sender, e) => { if (e.PropertyName == "ShapeLevelValue") raised++; };
+
+            first.Level.Value = "2V";
+            Assert.Equal(0, raised);
+            second.Level.Value = "3V";
+            Assert.Equal(1, raised);
         }
     }
 }

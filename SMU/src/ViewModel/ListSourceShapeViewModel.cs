@@ -180,8 +180,7 @@ namespace SMU.ViewModel
             {
                 if (value.GetType() == typeof(ListSourceShape))
                 {
-                    shape = (ListSourceShape)value;
-                    RaisePropertyChanged("Shape");
+                    Shape = (ListSourceShape)value;
                 }
             }
         }

@@ -832,8 +832,7 @@ namespace SMU.ViewModel
 				// SteadySourceShape.
 				if (value.GetType() == typeof(SteadySourceShape))
 				{
-					shape = (SteadySourceShape)value;
-					RaisePropertyChanged("Shape");
+					Shape = (SteadySourceShape)value;
 				}
 			}
 		}
@@ -1082,8 +1081,7 @@ namespace SMU.ViewModel
 				// PulseSourceShape.
 				if (value.GetType() == typeof(PulseSourceShape))
 				{
-					shape = (PulseSourceShape)value;
-					RaisePropertyChanged("Shape");
+					Shape = (PulseSourceShape)value;
 				}
 			}
 		}

@@ -185,8 +185,8 @@ namespace SMU.ViewModel
             }
         }
         /// <summary>
-        /// Values of any other type, including subclasses, are ignored silently. This path does not
-        /// move the PropertyChanged subscription, so the new shape's changes are not forwarded.
+        /// Values of any other type, including subclasses, are ignored silently. This path goes
+        /// through Shape, so change events come from the new model.
         /// </summary>
         public ISourceShape ExtShape
         {
@@ -195,8 +195,7 @@ namespace SMU.ViewModel
             {
                 if (value.GetType() == typeof(SweepSourceShape))
                 {
-                    shape = (SweepSourceShape)value;
-                    RaisePropertyChanged("Shape");
+                    Shape = (SweepSourceShape)value;
                 }
             }
         }
